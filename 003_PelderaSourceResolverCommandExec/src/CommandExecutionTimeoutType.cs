@@ -1,0 +1,8 @@
+namespace Peldera.SourceResolver.CommandExecution;
+public enum CommandExecutionTimeoutType
+{
+	Default,
+	Short,
+	Medium,
+	Long
+}

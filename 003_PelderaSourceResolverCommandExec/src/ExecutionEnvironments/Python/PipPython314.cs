@@ -1,0 +1,25 @@
+using System.Diagnostics.CodeAnalysis;
+using Peldera.SourceResolver.Infrastructure;
+
+namespace Peldera.SourceResolver.CommandExecution.ExecutionEnvironments.Python;
+
+[ExcludeFromCodeCoverage]
+public sealed class PipPython314 : ExecutionEnvironment
+{
+    internal PipPython314(bool allocateEnvironment = false)
+        : base(
+            nameof(PipPython314),
+            DependencyType.Pip,
+            "cx-pip-python314-cli:a1f8155",
+            allocateEnvironment)
+    {
+    }
+
+    protected override string MemoryRequest => "280Mi";
+
+    protected override string MemoryLimit => "3Gi";
+
+    protected override string CpuRequest => "1370m";
+
+    public override bool IsAllowedInFedRamp => true;
+}

@@ -1,0 +1,6 @@
+namespace Peldera.SourceResolver.Infrastructure.CommandLine;
+
+public interface ICommandExecutionInterceptor
+{
+    AdaptedProcessInfo AdaptExecutionParams(string processName, string processArgs, IDictionary<string, string> environmentVariables);
+}

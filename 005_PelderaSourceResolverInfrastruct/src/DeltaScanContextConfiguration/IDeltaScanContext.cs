@@ -1,0 +1,8 @@
+using Peldera.SourceResolver.Infrastructure.DeltaScan;
+
+namespace Peldera.SourceResolver.Infrastructure.DeltaScanContextConfiguration;
+
+public interface IDeltaScanContext
+{
+    DeltaScanInfo DeltaScanInfo { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Peldera.SourceResolver.Infrastructure.EmbeddedResources;
+
+public interface IEmbeddedResourceProvider
+{
+    Stream GetResourceStream<T>(string resourceName);
+}

@@ -1,0 +1,6 @@
+namespace Peldera.SourceResolver.Infrastructure.MetricsCollectors;
+
+public interface IArchiveExtractionCollector
+{
+    void CollectArchiveExtractionMetrics(ExtractionBudget extractionBudget);
+}

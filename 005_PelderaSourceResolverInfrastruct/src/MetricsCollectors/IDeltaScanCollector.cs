@@ -1,0 +1,8 @@
+using Peldera.SourceResolver.Infrastructure.DeltaScan;
+
+namespace Peldera.SourceResolver.Infrastructure.MetricsCollectors;
+
+public interface IDeltaScanCollector
+{
+    void CollectDeltaScanMetrics(DeltaScanInfo deltaScanInfo);
+}

@@ -1,0 +1,7 @@
+namespace Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+
+public interface IScanArgumentsProvider
+{
+    void SetScanArguments(IScanArguments scanArguments);
+    IScanArguments GetScanArguments();
+}

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
+
+using Peldera.SourceResolver.PackageManagersDomain.Models;
+using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+using Peldera.SourceResolver.ResultsManagement;
+
+namespace Peldera.SourceResolver.ScaResolver;
+
+[ExcludeFromCodeCoverage]
+public sealed class EmptyResultsManager : IResultsManager
+{
+    public Task SaveResults(SourceResolverResult scanResult, System.Guid scanId)
+    {
+        return Task.CompletedTask;
+    }
+
+    public Task<bool> CheckDependencyResolutionResults(System.Guid scanId)
+    {
+        return Task.FromResult(false);
+    }
+
+    public Task<IReadOnlyCollection<DependencyResolutionResult>> GetDependencyResolutionResults(System.Guid scanId)
+    {
+        IReadOnlyCollection<DependencyResolutionResult> results = [];
+        return Task.FromResult(results);
+    }
+}

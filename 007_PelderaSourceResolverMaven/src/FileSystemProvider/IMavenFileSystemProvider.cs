@@ -1,0 +1,6 @@
+namespace Peldera.SourceResolver.Maven.FileSystemProvider;
+
+internal interface IMavenFileSystemProvider
+{
+    string GetOutputFile(string workingDirectory);
+}

@@ -1,0 +1,6 @@
+namespace Peldera.SourceResolver.Maven.PrivateRepositoryChecker;
+
+public interface IPrivateRepositoryChecker
+{
+    Task<bool> HasPrivateRepositories(string workingDirectory, string relativeFilePath);
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Peldera.Infra;
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
+using Peldera.SourceResolver.Pnpm.Models;
+
+namespace Peldera.SourceResolver.Pnpm.Parsers;
+
+public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsingStrategy
+{
+    public bool ShouldParse(float lockFileVersion) => lockFileVersion >= 9.0f;
+
+    public void Parse(IDependencyResolutionService dependencyResolutionService, PnpmLockFile lockFile, float lockFileVersion)
+    {
+        var rootDeps = new Dictionary<string, List<string>>();
+        var rootDevDeps = new Dictionary<string, List<string>>();
+        ParseImportersSection(lockFile, rootDeps, rootDevDeps);
+
+        var directProdKeys = new HashSet<string>();
+        var snapshotNodes = new Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2>();
+        var snapshotByKey = new Dictionary<string, SnapshotInfo>();
+        ParseSnapshotsSection(dependencyResolutionService, lockFile, lockFileVersion, rootDevDeps, rootDeps, directProdKeys, snapshotByKey, snapshotNodes);
+        LinkChildrenToParents(dependencyResolutionService, lockFile, lockFileVersion, snapshotNodes, snapshotByKey);
+        PropagateIsDevelopmentStatus(lockFile.Packages, snapshotByKey, snapshotNodes, lockFileVersion, dependencyResolutionService, directProdKeys, isDev: true);
+        PropagateIsDevelopmentStatus(lockFile.Packages, snapshotByKey, snapshotNodes, lockFileVersion, dependencyResolutionService, directProdKeys, isDev: false);
+    }
+
+    private static void ParseImportersSection(PnpmLockFile lockFile, Dictionary<string, List<string>> deps, Dictionary<string, List<string>> devDeps)
+    {
+        foreach (var package in lockFile.Importers)
+        {
+            foreach (var (name, info) in package.Value.Dependencies)
+            {
+                if (!info.Version.IsNullOrEmpty())
+                {
+                    deps.TryAdd(name, []);
+                    deps[name].Add(info.Version);
+                }
+            }
+
+            foreach (var (name, info) in package.Value.DevDependencies)
+            {
+                if (!info.Version.IsNullOrEmpty())
+                {
+                    devDeps.TryAdd(name, []);
+                    devDeps[name].Add(info.Version);
+                }
+            }
+        }
+    }
+
+    private void ParseSnapshotsSection(IDependencyResolutionService dependencyResolutionService,
+                                       PnpmLockFile lockFile,
+                                       float lockFileVersion,
+                                       Dictionary<string, List<string>> devDeps,
+                                       Dictionary<string, List<string>> deps,
+                                       HashSet<string> directProdKeys,
+                                       Dictionary<string, SnapshotInfo> snapshotByKey,
+                                       Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes)
+    {
+        foreach (var kvp in lockFile.Snapshots)
+        {
+            var (name, snapshotVersion) = parserUtils.ParsePnpmKey(kvp.Key, lockFileVersion);
+            var resolvedUrl = snapshotVersion.StartsWith("http") || snapshotVersion.StartsWith("file:") ? snapshotVersion : null;
+            var version = ResolveVersion(lockFile.Packages, name, snapshotVersion);
+
+            var isDevelopment = false;
+            bool isDirect = false;
+            if (devDeps.TryGetValue(name, out var devDepsForName) && devDepsForName.Any(v => parserUtils.TrimPeerDeps(lockFileVersion, v).Equals(snapshotVersion)))
+            {
+                isDevelopment = true;
+                isDirect = true;
+            }
+
+            if (deps.TryGetValue(name, out var depsForName) && depsForName.Any(v => parserUtils.TrimPeerDeps(lockFileVersion, v).Equals(snapshotVersion)))
+            {
+                isDevelopment = false;
+                isDirect = true;
+                directProdKeys.Add(ResolveNodeKey(name, version));
+            }
+
+            var isPrivate = version.StartsWith("file:");
+            var dependency = parserUtils.MapToDependency(name, version, isDirect, isDevelopment, isPrivate, resolvedUrl);
+            dependencyResolutionService.AddDependency(dependency);
+            snapshotByKey[ResolveNodeKey(name, version)] = kvp.Value;
+            snapshotNodes[ResolveNodeKey(name, version)] = dependency;
+        }
+    }
+
+    private void LinkChildrenToParents(IDependencyResolutionService dependencyResolutionService,
+                                       PnpmLockFile lockFile,
+                                       float lockFileVersion,
+                                       Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes,
+                                       Dictionary<string, SnapshotInfo> snapshotByKey)
+    {
+        foreach (var (key, parentNode) in snapshotNodes)
+        {
+            var snapshotInfo = snapshotByKey[key];
+
+            if (!snapshotInfo.Dependencies.IsNullOrEmpty())
+            {
+                AddChildRelationships(lockFile.Packages, parentNode, lockFileVersion, snapshotInfo.Dependencies, snapshotNodes, dependencyResolutionService);
+            }
+
+            if (!snapshotInfo.OptionalDependencies.IsNullOrEmpty())
+            {
+                AddChildRelationships(lockFile.Packages, parentNode, lockFileVersion, snapshotInfo.OptionalDependencies, snapshotNodes, dependencyResolutionService);
+            }
+        }
+    }
+
+    private void PropagateIsDevelopmentStatus(Dictionary<string, PackageInfo> packages,
+                                              Dictionary<string, SnapshotInfo> snapshotByKey,
+                                              Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes,
+                                              float lockfileVersion,
+                                              IDependencyResolutionService dependencyResolutionService,
+                                              HashSet<string> directProdKeys,
+                                              bool isDev)
+    {
+        var queue = new Queue<Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2>(snapshotNodes.Values.Where(node => node.IsDirect && node.IsDevelopment == isDev));
+        var visited = new HashSet<string>();
+
+        while (queue.Count > 0)
+        {
+            var node = queue.Dequeue();
+            var pnpmKey = ResolveNodeKey(node.Id.Name, node.Id.Version);
+            if (!visited.Add(pnpmKey) || !snapshotByKey.TryGetValue(pnpmKey, out var snapshotInfo))
+                continue;
+
+            foreach (var dep in snapshotInfo.Dependencies.EmptyIfNull().Concat(snapshotInfo.OptionalDependencies))
+            {
+                var trimmedVersion = parserUtils.TrimPeerDeps(lockfileVersion, dep.Value);
+                var version = ResolveVersion(packages, dep.Key, trimmedVersion);
+                var childKey = ResolveNodeKey(dep.Key, version);
+                if (isDev && directProdKeys.Contains(childKey))
+                    continue;
+
+                if (!snapshotNodes.TryGetValue(childKey, out var childNode))
+                    continue;
+
+                if (childNode.IsDevelopment != isDev)
+                {
+                    dependencyResolutionService.SetDependencyIsDevelopmentStatus(childNode, isDev);
+                    childNode.IsDevelopment = isDev;
+                }
+
+                queue.Enqueue(childNode);
+            }
+        }
+    }
+
+    private void AddChildRelationships(Dictionary<string, PackageInfo> packages, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2 parentNode, float lockFileVersion, Dictionary<string, string> deps, Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes, IDependencyResolutionService dependencyResolutionService)
+    {
+        foreach (var (depName, depVersion) in deps)
+        {
+            var trimmedVersion = parserUtils.TrimPeerDeps(lockFileVersion, depVersion);
+            var resolvedVersion = ResolveVersion(packages, depName, trimmedVersion);
+            if (snapshotNodes.TryGetValue(ResolveNodeKey(depName, resolvedVersion), out var childNode))
+            {
+                dependencyResolutionService.AddChildDependency(parentNode, childNode);
+            }
+        }
+    }
+
+    private static string ResolveVersion(Dictionary<string, PackageInfo> packages, string name, string snapshotVersion)
+    {
+        var key = ResolveNodeKey(name, snapshotVersion);
+        return packages.TryGetValue(key, out var package) && !package.Version.IsNullOrEmpty() ? package.Version : snapshotVersion;
+    }
+
+    private static string ResolveNodeKey(string name, string version) => $"{name}@{version}";
+}

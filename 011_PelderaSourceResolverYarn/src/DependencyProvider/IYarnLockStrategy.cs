@@ -1,0 +1,6 @@
+namespace Peldera.SourceResolver.Yarn.DependencyProvider;
+
+public interface IYarnLockStrategy
+{
+    Task<Dictionary<string, YarnPackageLockDependency>> ParseFile(string lockFilePath);
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace Peldera.SourceResolver.Yarn.DependencyProvider;
+
+public sealed class YarnLockStrategy(
+    IEnumerable<IYarnLockParser> yarnLockParser) : IYarnLockStrategy
+{
+    public async Task<Dictionary<string, YarnPackageLockDependency>> ParseFile(string lockFilePath)
+    {
+        foreach (var parser in yarnLockParser)
+        {
+            if (await parser.ValidateFile(lockFilePath))
+                return await parser.ParseFile(lockFilePath);
+        }
+            
+        throw new Exception("yarn lockfile is in a non supported version");
+    }
+}

@@ -1,0 +1,11 @@
+using Peldera.SourceResolver.PackageManagersDomain.DomainModels;
+using Peldera.SourceResolver.PackageManagersDomain.Registries;
+
+namespace Peldera.SourceResolver.Yarn.Services;
+
+public interface IYarnConfig
+{
+    Task CleanYarnConfig(IEnumerable<string> configFiles);
+
+    Task BuildProxies(IEnumerable<string> configFiles);
+}
