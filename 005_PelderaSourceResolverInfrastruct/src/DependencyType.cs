@@ -23,5 +23,28 @@ public enum DependencyType
     CPAN,
     PUB,
     PNPM,
-    UV
+    UV,
+
+    // The names the callers use, joined to the same values.
+    Bower = BOWER,
+    Maven = MAVEN,
+    Npm = NPM,
+    Nuget = NUGET,
+    Pip = PYTHON,
+    Gradle = GRADLE,
+    Yarn = YARN,
+    Composer = COMPOSER,
+    Sbt = SBT,
+    Lerna = LERNA,
+    Ivy = IVY,
+    CocoaPods = COCOAPODS,
+    SwiftPm = SWIFTPM,
+    GoModules = GOMODULES,
+    RubyGems = RUBYGEMS,
+    PyPoetry = POETRY,
+    Poetry = POETRY,
+    Cpan = CPAN,
+    Pnpm = PNPM,
+    Uv = UV,
+    UvPip = UV
 }

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Autofac;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 
@@ -10,6 +9,7 @@ public sealed class RubyGemsRegistrarModule : Module
     {
         builder
             .RegisterAssemblyTypes(typeof(IAssemblyAnchor).Assembly)
+            .InNamespace(typeof(IAssemblyAnchor).Namespace!)
             .AsImplementedInterfaces()
             .InstancePerDependency();
 

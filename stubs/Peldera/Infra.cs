@@ -40,13 +40,49 @@ public static class InfraExtensions
 
     public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
 
-    public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
-    {
-        foreach (var item in source) action(item);
-    }
+    public static Stream ToStream(this string value) => new MemoryStream(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty));
 
     public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> target, IEnumerable<KeyValuePair<TKey, TValue>> items)
     {
         foreach (var (key, value) in items) target[key] = value;
+    }
+}
+
+/// <summary>
+/// Builds a configuration interface whose properties are read from environment variables of the same name
+/// (or the attribute's Name), falling back to the attribute's DefaultValue, and registers it in the container.
+/// </summary>
+public static class ConfigurationRegistration
+{
+    public static T RegisterConfiguration<T>(this Autofac.ContainerBuilder builder) where T : class
+    {
+        var configuration = System.Reflection.DispatchProxy.Create<T, ConfigurationProxy>();
+        Autofac.RegistrationExtensions.RegisterInstance(builder, configuration).As<T>();
+        return configuration;
+    }
+
+    public class ConfigurationProxy : System.Reflection.DispatchProxy
+    {
+        private readonly Dictionary<string, object> _values = new();
+
+        protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args)
+        {
+            var name = targetMethod.Name[4..];
+            if (targetMethod.Name.StartsWith("set_"))
+            {
+                _values[name] = args[0];
+                return null;
+            }
+
+            if (_values.TryGetValue(name, out var value)) return value;
+            var property = targetMethod.DeclaringType!.GetProperty(name)!;
+            var options = property.GetCustomAttributes(typeof(ConfigurationOptionsAttribute), true)
+                .OfType<ConfigurationOptionsAttribute>().FirstOrDefault();
+            var text = Environment.GetEnvironmentVariable(options?.Name ?? name);
+            var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+            if (text != null) return _values[name] = type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type);
+            if (options?.DefaultValue != null) return Convert.ChangeType(options.DefaultValue, type);
+            return property.PropertyType.IsValueType ? Activator.CreateInstance(property.PropertyType) : null;
+        }
     }
 }

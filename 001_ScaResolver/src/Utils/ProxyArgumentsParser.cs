@@ -46,8 +46,8 @@ namespace ScaResolver.Utils
 
                     var (proxyType, newProxy) = type.ToLower() switch
                     {
-                        "http" => (ProxyType.Http, new Proxy { Host = host, Port = port }),
-                        "https" => (ProxyType.Https, new Proxy { Host = host, Port = port }),
+                        "http" => (ProxyType.HTTP, new Proxy { Host = host, Port = port }),
+                        "https" => (ProxyType.HTTPS, new Proxy { Host = host, Port = port }),
                         _ => throw new ArgumentException("Unable to retrieve proxy type. Please make sure you are using http and/or https as proxy types.")
                     };
 

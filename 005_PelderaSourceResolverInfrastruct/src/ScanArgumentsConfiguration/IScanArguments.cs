@@ -42,6 +42,7 @@ public interface IScanArguments
     string IvyReportFilesDir { get; set; }
     bool OverrideDefaultExcludePattern { get; set; }
     Uri ProjectDownloadUrl { get; set; }
+    IDictionary<string, string> Headers { get; set; }
     int ScanTimeoutInSeconds { get; set; }
     bool UsingDeprecatedConfigurationIni { get; set; }
     string NetRcPath { get; set; }

@@ -16,6 +16,7 @@ public sealed class ScanArguments : IScanArguments
     public string TenantId { get; set; } = "0";
     
     public Uri ProjectDownloadUrl { get; set; }
+    public IDictionary<string, string> Headers { get; set; }
     
     public string StoragePath { get; set; }
     

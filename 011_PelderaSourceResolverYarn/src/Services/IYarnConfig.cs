@@ -1,6 +1,3 @@
-using Peldera.SourceResolver.PackageManagersDomain.DomainModels;
-using Peldera.SourceResolver.PackageManagersDomain.Registries;
-
 namespace Peldera.SourceResolver.Yarn.Services;
 
 public interface IYarnConfig

@@ -10,6 +10,7 @@ using Peldera.Infra;
 using ScaResolver.CommandLineArgs.CloudConfiguration;
 using ScaResolver.CommandLineArgs.GeneralConfigurations;
 using ScaResolver.CommandLineArgs.PackageManagers;
+using ScaResolver.CommandLineArgs.Reports;
 using ScaResolver.Configuration;
 using ScaResolver.Utils;
 using System;
@@ -38,7 +39,8 @@ namespace ScaResolver.Verbs.Offline
             flags.HandleSastConfiguration(scaResolverConfiguration, configurationFile);
             flags.HandleScanConfigurationFlags(scaResolverConfiguration, configurationFile);
             flags.HandleCommonConfigurationFlags(scaResolverConfiguration, configurationFile);
-            flags.HandlePackageManagersConfigurationFlags(scaResolverConfiguration, configurationFile, new FileSystem());
+            flags.HandlePackageManagersConfigurationFlags(scaResolverConfiguration, configurationFile, new global::ScaResolver.Utils.FileSystem());
+            flags.HandleReportsConfigurationFlags(scaResolverConfiguration, configurationFile);
             scaResolverConfiguration.ResolverResultPath = (flags.ResolverResultPath.Or(configurationFile.ResolverResultPath).AdjustResultsPath(flags.ProjectName, "sca")).ThrowIfNull(nameof(ScaResolverConfiguration.ResolverResultPath));
             scaResolverConfiguration.DisableDeltaScan = flags.DisableDeltaScan.Or(configurationFile.DisableDeltaScan, false);
             scaResolverConfiguration.EnableSbomFirst = flags.EnableSbomFirst.Or(configurationFile.EnableSbomFirst, false);

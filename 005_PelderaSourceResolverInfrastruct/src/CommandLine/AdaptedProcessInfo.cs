@@ -1,0 +1,3 @@
+namespace Peldera.SourceResolver.Infrastructure.CommandLine;
+
+public sealed record AdaptedProcessInfo(string ProcessName, string ProcessArgs, IDictionary<string, string> EnvironmentVariables);
