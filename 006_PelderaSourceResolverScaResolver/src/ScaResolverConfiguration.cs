@@ -32,7 +32,7 @@ internal sealed class ScaResolverConfiguration : ISourceResolverConfiguration
 
     public bool IsCloud => false;
 
-    public bool IsCxOne => false;
+    public bool IsBrimeDor => false;
 
     public bool IsDependencyResolutionEnabled => true;
 
@@ -40,7 +40,7 @@ internal sealed class ScaResolverConfiguration : ISourceResolverConfiguration
 
     public string FingerprintExtensions => @".dll,.pdb,.exe,.sys,.jar,.jad,.js,.ts,.cjs,.mjs,.tsx,.vue,.es,.es6,.pl,.pm,.php,.tar.gz,.whl,.egg,.nuspec,.nupkg,.c,.h,.cpp,.hpp,.cc,.cxx,.a,.lib,.so";
 
-    public string CxOneDomain => "https://invalid";
+    public string BrimeDorDomain => "https://invalid";
 
     public string CloudConnectionsGrpc => "https://invalid";
 
@@ -60,7 +60,7 @@ internal sealed class ScaResolverConfiguration : ISourceResolverConfiguration
 
     public string DeltaScanResolverApiResource => "/invalid";
 
-    public string CxOneAuthToken => "invalid-token";
+    public string BrimeDorAuthToken => "invalid-token";
 
     public int GrpcPort => 9090;
 

@@ -80,7 +80,7 @@ public sealed class ScaResolverScanExecutor : ScanExecutor
         _deltaScanResolverPublicClient = deltaScanResolverPublicClient;
 
         _deltaScanContextProvider.InitializeDeltaScanContext();
-        _isCxOne = sourceResolverConfiguration.IsCxOne;
+        _isCxOne = sourceResolverConfiguration.IsBrimeDor;
     }
     protected override async Task<DeltaScanInfo> DeltaScanAnalyzerStep(IReadOnlyCollection<FileMetadata> metadata, IReadOnlyCollection<ManifestResolvingConfiguration> dependencyResolutionConfigurations, List<string> configurationFiles, IReadOnlyCollection<FileMetadata> configurationFilesMetadata)
     {

@@ -35,6 +35,7 @@ public static class Ensure
 public static class InfraExtensions
 {
     public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
+    public static bool IsNullOrWhitespace(this string value) => string.IsNullOrWhiteSpace(value);
 
     public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
 

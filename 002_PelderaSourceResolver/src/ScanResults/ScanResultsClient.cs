@@ -1,7 +1,7 @@
 /*
  * Uploads scan results to the results API over HTTP. Manifests and warnings always go as
  * concurrent chunked POSTs through the shared microservice REST client. Fingerprints and
- * dependencies take that route only when IsCxOne is set; otherwise each is sent as one JSON body,
+ * dependencies take that route only when IsBrimeDor is set; otherwise each is sent as one JSON body,
  * streamed through an IHttpClientFactory client to a v2 route under a Polly retry policy. The
  * timeout, retry count and chunk size are read once from configuration in the constructor, and
  * both routes use them.
@@ -99,9 +99,9 @@ public sealed class ScanResultsClient : IScanResultsClient
         Ensure.That("scanId should not be empty", scanId != Guid.Empty);
         Ensure.That("fingerprints should not be empty", fingerprints.Any());
 
-        // With IsCxOne, fingerprints use the chunked route; otherwise the whole collection goes in
+        // With IsBrimeDor, fingerprints use the chunked route; otherwise the whole collection goes in
         // one streamed request to the v2 route.
-        if (_sourceResolverConfiguration.IsCxOne)
+        if (_sourceResolverConfiguration.IsBrimeDor)
         {
             await PostInChunks($"{scanId}/fingerprints", fingerprints, _bulkSize);
             return;
@@ -122,7 +122,7 @@ public sealed class ScanResultsClient : IScanResultsClient
         Ensure.That("scanId should not be empty", scanId != Guid.Empty);
         Ensure.That("dependencies should not be empty", dependencies.Any());
         
-        if (_sourceResolverConfiguration.IsCxOne)
+        if (_sourceResolverConfiguration.IsBrimeDor)
         {
             await PostInChunks($"{scanId}/dependencies", dependencies, _bulkSize);
             return;

@@ -50,7 +50,7 @@ public class OfflineConfigurationFlags : IScanConfigurationFlags, ICommonConfigu
     public string PrivateDependencyType
     {
         get => _privateDependencyType;
-        set => _privateDependencyType = GeneralConfigurations.PrivateDependencyType.Validate(value);
+        set => _privateDependencyType = CommandLineArgs.GeneralConfigurations.PrivateDependencyType.Validate(value);
     }
     [Option("private-dependency-name")]
     public string PrivateDependencyName { get; set; }

@@ -1,0 +1,51 @@
+using System.IO.Abstractions;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.PackageManagersDomain.Models;
+
+namespace Peldera.SourceResolver.FolderAnalysis;
+
+/// <summary>
+/// Lists every file under the project with its size; a file whose name or relative path matches
+/// one of the scan's exclude patterns (wildcards allowed) is left out.
+/// </summary>
+public sealed class FolderAnalyzer(IFileSystem fileSystem) : IFolderAnalyzer
+{
+    public IReadOnlyCollection<FileMetadata> AnalyzeFolder(string projectPath, IScanArguments scanArguments)
+    {
+        var excludePatterns = scanArguments.ExcludePatterns?.Patterns ?? [];
+
+        return fileSystem.Directory.EnumerateFiles(projectPath, "*", SearchOption.AllDirectories)
+            .Select(path => fileSystem.Path.GetRelativePath(projectPath, path).Replace('\\', '/'))
+            .Where(relativePath => !excludePatterns.Any(pattern => FileNameMatcher.IsMatch(relativePath, pattern)))
+            .Select(relativePath => new FileMetadata
+            {
+                RelativePath = relativePath,
+                Size = fileSystem.FileInfo.New(fileSystem.Path.Combine(projectPath, relativePath)).Length
+            })
+            .ToList();
+    }
+}
+
+public sealed class ConfigurationFileMetadataProvider : IConfigurationFileMetadataProvider
+{
+    private readonly List<FileMetadata> _configurationFilesMetadata = [];
+
+    public void AddConfigurationFileMetadata(FileMetadata fileMetadata) => _configurationFilesMetadata.Add(fileMetadata);
+
+    public IReadOnlyCollection<FileMetadata> GetConfigurationFilesMetadata() => _configurationFilesMetadata;
+}
+
+/// <summary>
+/// Matches a relative path, or its file name, against a pattern where * stands for any run of
+/// characters and ? for one.
+/// </summary>
+public static class FileNameMatcher
+{
+    public static bool IsMatch(string relativePath, string pattern) =>
+        IsWildcardMatch(relativePath, pattern) || IsWildcardMatch(Path.GetFileName(relativePath), pattern);
+
+    private static bool IsWildcardMatch(string text, string pattern) =>
+        System.Text.RegularExpressions.Regex.IsMatch(text,
+            "^" + System.Text.RegularExpressions.Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
+            System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+}

@@ -1,0 +1,40 @@
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using MediatR;
+using Peldera.SourceResolver.DeltaScan;
+using Peldera.SourceResolver.DependenciesResolution;
+using Peldera.SourceResolver.FolderAnalysis;
+using Peldera.SourceResolver.FolderAnalysis.FingerprintCollectors;
+using Peldera.SourceResolver.ScaResolverResults;
+using Peldera.SourceResolver.TempFolderManagement;
+
+namespace Peldera.SourceResolver;
+
+/// <summary>
+/// Registers the scan's orchestration: the source resolver, its settings builder and the steps the
+/// scan executor runs. The host registers the scan executor itself.
+/// </summary>
+public sealed class SourceResolverRegistrar : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<SourceResolver>().AsImplementedInterfaces().SingleInstance();
+        builder.RegisterType<ScanSettingsBuilder>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<TempFolderCreator>().AsImplementedInterfaces().SingleInstance();
+        builder.Register(context => new Mediator(new AutofacServiceProvider(context.Resolve<ILifetimeScope>())))
+            .As<IMediator>().InstancePerLifetimeScope();
+
+        builder.RegisterType<FolderAnalyzer>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<FingerprintService>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<ConfigurationFileMetadataProvider>().AsImplementedInterfaces().InstancePerLifetimeScope();
+        builder.RegisterType<ScaResolverChecker>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<FingerprintsFileParser>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<PredictScanTimeService>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<ResolutionConfigurationGenerator>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<DependencyResolutionConfigurationManager>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<DependencyResolvingService>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<ResolutionResultsAggregator>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<DeltaScanAnalyzer>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<InMemoryDeltaScanResolverPublicClient>().AsImplementedInterfaces().SingleInstance();
+    }
+}
