@@ -36,7 +36,7 @@ namespace Peldera.SourceResolver.Infrastructure
 
             builder.RegisterType<ClientProxyService>().As<IClientProxyService>().InstancePerDependency();
 
-            builder.RegisterType<FileSystem>().As<IFileSystem>().InstancePerDependency();
+            builder.RegisterType<System.IO.Abstractions.FileSystem>().As<IFileSystem>().InstancePerDependency();
 
             builder.RegisterType<RestClient>().As<IRestClient>().InstancePerDependency();
             

@@ -1,5 +1,5 @@
 /*
- * Registers every type in the assembly containing IAssemblyAnchor under all of its interfaces,
+ * Registers every type in IAssemblyAnchor's namespace (Maven's part of the program) under all of its interfaces,
  * with a new instance for each resolve. It also registers MavenDependencyResolver as
  * IDependencyResolver under the name "MavenDependencyResolver".
  */
@@ -15,6 +15,7 @@ public sealed class MavenRegistrarModule : Module
     protected override void Load(ContainerBuilder builder)
     {
         builder.RegisterAssemblyTypes(typeof(IAssemblyAnchor).Assembly)
+            .InNamespace(typeof(IAssemblyAnchor).Namespace!)
             .AsImplementedInterfaces()
             .InstancePerDependency();
         builder.RegisterType<MavenDependencyResolver>().Named<IDependencyResolver>("MavenDependencyResolver");

@@ -2,7 +2,7 @@ using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 
 namespace Peldera.SourceResolver.PackageManagersDomain.ExecutionEnvironmentInfo;
 
-public interface IExecutionEnvironmentInfoRequest
+public interface IExecutionEnvironmentInfoRequest : MediatR.IRequest
 {
     /// <summary>
     /// A command to activate package manager in execution environment.
