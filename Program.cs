@@ -8,7 +8,6 @@ using CommandLine;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Peldera.Logging.Abstractions.Interfaces;
-using Peldera.SourceResolver.CommandExecution.Container;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
@@ -64,7 +63,6 @@ public static class Program
         builder.RegisterInstance(configuration).As<IScaResolverConfiguration>();
         builder.RegisterInstance(new SourceResolverScaResolverConfiguration()).As<ISourceResolverConfiguration>();
         builder.RegisterModule<InfrastructureRegistrar>();
-        builder.RegisterModule<ContainersCommandExecutorRegistrar>();
         builder.RegisterModule<MavenRegistrarModule>();
         builder.RegisterModule<RubyGemsRegistrarModule>();
         builder.RegisterModule<PnpmRegistrarModule>();

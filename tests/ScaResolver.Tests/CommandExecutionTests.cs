@@ -1,4 +1,6 @@
+using System.Text.RegularExpressions;
 using Peldera.SourceResolver.CommandExecution;
+using Peldera.SourceResolver.CommandExecution.Local;
 using Xunit;
 
 namespace ScaResolver.Tests;
@@ -14,5 +16,20 @@ public class CommandExecutionTests
         process.WaitForExit();
 
         Assert.Equal($"hello\n{Path.GetTempPath().TrimEnd('/')}\n", output);
+    }
+
+    [Fact]
+    public async Task LocalExecutorRunsTheCommandInItsFolderAndRetriesOnlyFailuresMatchingARule()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var command = "echo run >> runs.txt; cat runs.txt | wc -l; echo flaky 1>&2; exit 3";
+        var executor = new LocalCommandExecutor(new ProcessManager());
+
+        var retried = await executor.ExecuteCommand(new CommandRequest(folder, command, new Dictionary<string, string>(), null)
+            { RetryRules = [new Regex("flaky")] });
+        var notRetried = await executor.ExecuteCommand(new CommandRequest(folder, command, new Dictionary<string, string>(), null));
+
+        Assert.Equal(("3", "flaky", 3, false), (retried.Output.Trim(), retried.Error.Trim(), retried.ExitCode, retried.Success));
+        Assert.Equal("4", notRetried.Output.Trim());
     }
 }
