@@ -217,3 +217,96 @@ public sealed class ActiveProfiles
     [XmlElement("activeProfile")]
     public List<string> ActiveProfile { get; set; }
 }
+
+[SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]
+[ExcludeFromCodeCoverage]
+public sealed class Proxy
+{
+    [XmlElement("id")]
+    public string Id { get; set; }
+
+    [XmlElement("active")]
+    public string Active { get; set; }
+
+    [XmlElement("protocol")]
+    public string Protocol { get; set; }
+
+    [XmlElement("host")]
+    public string Host { get; set; }
+
+    [XmlElement("port")]
+    public string Port { get; set; }
+
+    [XmlElement("username")]
+    public string Username { get; set; }
+
+    [XmlElement("password")]
+    public string Password { get; set; }
+}
+
+[SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]
+[ExcludeFromCodeCoverage]
+public sealed class Server
+{
+    [XmlElement("id")]
+    public string Id { get; set; }
+
+    [XmlElement("username")]
+    public string Username { get; set; }
+
+    [XmlElement("password")]
+    public string Password { get; set; }
+}
+
+[SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]
+[ExcludeFromCodeCoverage]
+public sealed class Mirror
+{
+    [XmlElement("id")]
+    public string Id { get; set; }
+
+    [XmlElement("mirrorOf")]
+    public string MirrorOf { get; set; }
+
+    [XmlElement("url")]
+    public string Url { get; set; }
+}
+
+[SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]
+[ExcludeFromCodeCoverage]
+public sealed class Property
+{
+    [XmlElement("name")]
+    public string Name { get; set; }
+
+    [XmlElement("value")]
+    public string Value { get; set; }
+}
+
+[SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]
+[ExcludeFromCodeCoverage]
+public sealed class Repository
+{
+    [XmlElement("id")]
+    public string Id { get; set; }
+
+    [XmlElement("url")]
+    public string Url { get; set; }
+
+    [XmlElement("snapshots")]
+    public Snapshots Snapshots { get; set; }
+}
+
+[SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]
+[ExcludeFromCodeCoverage]
+public sealed class PluginRepository
+{
+    [XmlElement("id")]
+    public string Id { get; set; }
+
+    [XmlElement("url")]
+    public string Url { get; set; }
+
+    [XmlElement("snapshots")]
+    public Snapshots Snapshots { get; set; }
+}

@@ -64,7 +64,7 @@ public interface IDependencyResolutionService
     /// <param name="dependencies">Dependencies Id's to include in final result</param>
     /// <param name="devDependencies">Dev Dependencies Id's to include in final result</param>
     /// <param name="useMavenModules">Whether or not to return info about the different maven modules detected</param>
-    DependencyResolutionResult EndDependencyResolution(
+    IEnumerable<DependencyResolutionResult> EndDependencyResolution(
         IEnumerable<ResolvedDependencyId>? dependencies = null, 
         IEnumerable<ResolvedDependencyId>? devDependencies = null, 
         bool useMavenModules = false);

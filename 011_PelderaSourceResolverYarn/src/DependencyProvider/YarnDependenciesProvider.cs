@@ -199,7 +199,7 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
                     if (!string.IsNullOrEmpty(fullDependency))
                     {
                         string version = lockDependencies[fullDependency].Version;
-                        return new ChildDependencyId(name, version);
+                        return new ResolvedDependencyId(name, version);
                     }
 
                     _logger.Warning($"Not found yarn dependency named {dep}");
@@ -222,7 +222,7 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
 
             childrenRode.Add(childDependency);
 
-            parent.Children.Add(new ChildDependencyId(name, dependency.Version));
+            parent.Children.Add(new ResolvedDependencyId(name, dependency.Version));
         }
 
         return childrenRode;

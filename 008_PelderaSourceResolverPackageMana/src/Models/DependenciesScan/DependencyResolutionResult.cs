@@ -9,23 +9,36 @@ public sealed class DependencyResolutionResult
     public DependencyResolverStatus DependencyResolverStatus { get; set; }
     public ResolvingModuleType ResolvingModuleType { get; set; }
     public string Message { get; set; }
-    public IEnumerable<ResolvedDependencyV2> Dependencies { get; set; } = [];
+    public IEnumerable<ResolvedDependencyV1> Dependencies { get; set; } = [];
+    public MavenModuleInfo MavenModuleInfo { get; set; }
 }
 
 /// <summary>
 /// A package named in a manifest (name and version).
 /// </summary>
-public sealed class Package
+public class Package
 {
-    public string Name { get; set; }
-    public string Version { get; set; }
+    public virtual string Name { get; set; }
+    public virtual string Version { get; set; }
 }
 
 /// <summary>
-/// A node of the dependency tree with its children.
+/// A node of the dependency tree with the node ids of its children.
 /// </summary>
 public sealed class DependencyNode
 {
     public ResolvedDependencyV2 Dependency { get; set; }
-    public List<Guid> Children { get; } = new();
+    public List<Guid> Children { get; set; } = new();
+}
+
+/// <summary>
+/// A Maven module of a multi-module project: its coordinates, its parent and its module paths.
+/// </summary>
+public sealed class MavenModuleInfo
+{
+    public string GroupId { get; set; }
+    public string ArtifactId { get; set; }
+    public string Version { get; set; }
+    public string Parent { get; set; }
+    public List<string> Modules { get; set; }
 }
