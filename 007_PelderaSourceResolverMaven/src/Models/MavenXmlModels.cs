@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Xml;
 using System.Xml.Serialization;
+using PluginRepository = Peldera.SourceResolver.Maven.Models.Repository;
 
 namespace Peldera.SourceResolver.Maven.Models;
 
@@ -286,20 +287,6 @@ public sealed class Property
 [SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]
 [ExcludeFromCodeCoverage]
 public sealed class Repository
-{
-    [XmlElement("id")]
-    public string Id { get; set; }
-
-    [XmlElement("url")]
-    public string Url { get; set; }
-
-    [XmlElement("snapshots")]
-    public Snapshots Snapshots { get; set; }
-}
-
-[SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]
-[ExcludeFromCodeCoverage]
-public sealed class PluginRepository
 {
     [XmlElement("id")]
     public string Id { get; set; }
