@@ -5,6 +5,7 @@ using Peldera.SourceResolver.DeltaScan;
 using Peldera.SourceResolver.DependenciesResolution;
 using Peldera.SourceResolver.FolderAnalysis;
 using Peldera.SourceResolver.FolderAnalysis.FingerprintCollectors;
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder.Builder;
 using Peldera.SourceResolver.ScaResolverResults;
 using Peldera.SourceResolver.TempFolderManagement;
 
@@ -33,6 +34,8 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterType<ResolutionConfigurationGenerator>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<DependencyResolutionConfigurationManager>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<DependencyResolvingService>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<DependencyResolutionService>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<DependencyNodeManager>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ResolutionResultsAggregator>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<DeltaScanAnalyzer>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<InMemoryDeltaScanResolverPublicClient>().AsImplementedInterfaces().SingleInstance();

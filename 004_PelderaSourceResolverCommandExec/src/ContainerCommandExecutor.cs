@@ -74,7 +74,7 @@ public sealed class ContainerCommandExecutor : ICommandExecutor
         var fileFullPath = _fileSystem.Path.Combine(tempDir, tempFile);
 
         request.Command += " >> " + fileFullPath;
-        var result = await ExecuteCommand(request);
+        var result = await ExecuteCommand(request, commandExecutionTimeout);
 
         if (result.ExitCode != 0)
         {
@@ -82,7 +82,7 @@ public sealed class ContainerCommandExecutor : ICommandExecutor
         }
 
         var readOutputFileRequest = new CommandRequest(string.Empty, $"cat {fileFullPath}", request.ExecutionEnvironment);
-        var fileResult = await ExecuteCommand(readOutputFileRequest);
+        var fileResult = await ExecuteCommand(readOutputFileRequest, commandExecutionTimeout);
 
         return fileResult.ExitCode == 0
             ? new CommandResult(fileResult.Output, fileResult.Error, fileResult.ExitCode)

@@ -53,11 +53,17 @@ public static class InfraExtensions
 /// Builds a configuration interface whose properties are read from environment variables of the same name
 /// (or the attribute's Name), falling back to the attribute's DefaultValue, and registers it in the container.
 /// </summary>
+public static class ConfigurationProvider
+{
+    public static T LoadFromEnvironmentVariables<T>() where T : class =>
+        System.Reflection.DispatchProxy.Create<T, ConfigurationRegistration.ConfigurationProxy>();
+}
+
 public static class ConfigurationRegistration
 {
     public static T RegisterConfiguration<T>(this Autofac.ContainerBuilder builder) where T : class
     {
-        var configuration = System.Reflection.DispatchProxy.Create<T, ConfigurationProxy>();
+        var configuration = ConfigurationProvider.LoadFromEnvironmentVariables<T>();
         Autofac.RegistrationExtensions.RegisterInstance(builder, configuration).As<T>();
         return configuration;
     }
