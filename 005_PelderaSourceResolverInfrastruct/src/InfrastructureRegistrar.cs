@@ -11,7 +11,12 @@ using System.IO.Abstractions;
 using JetBrains.Annotations;
 using CxSca.Storage.Abstractions;
 using CxSca.Storage.Abstractions.Null;
+using Grpc.Net.Client;
+using GrpcRepostoreSourcesFetcher;
 using Peldera.Infra;
+using Peldera.SourceResolver.Infrastructure.CodeDownloader;
+using Peldera.SourceResolver.CommandExecution;
+using Peldera.SourceResolver.CommandExecution.Decorators;
 using Peldera.SourceResolver.Infrastructure.DeltaScanContextConfiguration;
 using Peldera.SourceResolver.Infrastructure.EmbeddedResources;
 using Peldera.SourceResolver.Infrastructure.FeatureFlags;
@@ -80,13 +85,16 @@ namespace Peldera.SourceResolver.Infrastructure
 
             builder.RegisterType<CustomConverter>().As<ICustomConverter>().InstancePerLifetimeScope();
 
+            builder.Register(context => new RepostoreSourcesFetcherService.RepostoreSourcesFetcherServiceClient(
+                GrpcChannel.ForAddress(context.Resolve<ISourceResolverConfiguration>().RepostoreGrpc))).SingleInstance();
+
+            builder.RegisterType<ProjectCodeDownloader>().As<IProjectCodeDownloader>().InstancePerDependency();
+
             RegisterStorage(builder);
         }
 
         private static void RegisterStorage(ContainerBuilder builder)
         {
-            builder.RegisterConfiguration<IStorageConfig>();
-
             // The configuration object is read here during container building, so the storage
             // choice is fixed once the container is built.
             var storageConfig = builder.RegisterConfiguration<IStorageConfig>();
@@ -95,11 +103,20 @@ namespace Peldera.SourceResolver.Infrastructure
             {
                 // With cloud storage off, both the default IStorageClient and the one named
                 // MANIFESTS resolve to a NullStorageClient, each its own singleton; with it on,
-                // nothing is registered here.
+                // the default client is the cloud storage client.
                 builder.RegisterType<NullStorageClient>().As<IStorageClient>().SingleInstance();
 
                 builder.RegisterType<NullStorageClient>().Named<IStorageClient>("MANIFESTS")
                     .SingleInstance();
+            }
+            else
+            {
+                builder.RegisterType<FolderStorageClient>().As<IStorageClient>().SingleInstance();
+            }
+
+            if (storageConfig.EnableCommandOutputStorage)
+            {
+                builder.RegisterDecorator<WriteToS3, ICommandExecutor>();
             }
         }
     }

@@ -187,7 +187,7 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
         {
             var repostoreSourcesPresignedUrl =
                 await GetRepostoreSources(scanArguments.TenantId.ToString(), scanArguments.ScanId.ToString(), binaries);
-            using var response = await _httpClient.GetAsync(repostoreSourcesPresignedUrl);
+            var response = await _httpClient.GetAsync(repostoreSourcesPresignedUrl);
             return await response.Content.ReadAsStreamAsync();
         }
 
@@ -226,7 +226,7 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
             {
                 var warningMessage = !binaries ? "No project sources to fetch from repostore" : "No project binaries sources to fetch from repostore";
                 _logger.Warning(warningMessage);
-                throw new Exception(warningMessage);
+                throw binaries ? new ProjectBinariesDownloadException(warningMessage, null) : new Exception(warningMessage);
             }
             return response.PresignedURL;
         }
