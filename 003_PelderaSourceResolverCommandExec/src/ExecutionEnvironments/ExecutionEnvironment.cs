@@ -35,7 +35,7 @@ public abstract class ExecutionEnvironment : Enumeration
     }
 
     protected ExecutionEnvironment(string env, DependencyType dependencyType, string value = "", bool allocateEnvironment = false)
-        : base(env, dependencyType.ToString(), value)
+        : base(env, Enum.GetNames<DependencyType>().First(name => name.All(char.IsUpper) && Enum.Parse<DependencyType>(name) == dependencyType), value)
         => AllocateEnvironment = allocateEnvironment;
 
     public string GetDefaultImage(string baseUrl) => $"{baseUrl}/{Value}";
