@@ -54,7 +54,7 @@ public static class Program
 
         using var loggerFactory = LoggerFactory.Create(logging => logging
             .AddSimpleConsole(console => console.SingleLine = true)
-            .SetMinimumLevel(configuration.Quiet ? LogLevel.Warning : configuration.LogLevel.ToLogLevel()));
+            .SetMinimumLevel(configuration.Quiet ? LogLevel.Warning : (configuration.LogLevel ?? "info").ToLogLevel()));
         IExtendedLogger logger = new ExtendedLogger(loggerFactory.CreateLogger("ScaResolver"));
         configuration.WarnIfUvParametersWithoutUvPackageManager(logger);
 

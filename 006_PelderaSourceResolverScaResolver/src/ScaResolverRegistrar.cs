@@ -4,6 +4,7 @@ using Autofac;
 
 using Peldera.MicroserviceCommunication;
 using Peldera.SourceResolver.CommandExecution.Local;
+using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.CacheProvider;
 using Peldera.SourceResolver.Infrastructure.PermissionsManagement;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;

@@ -32,14 +32,29 @@ public static class Ensure
     }
 }
 
+public static class EnumerableExtensions
+{
+    public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
+
+    public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
+}
+
 public static class InfraExtensions
 {
     public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
     public static bool IsNullOrWhitespace(this string value) => string.IsNullOrWhiteSpace(value);
 
-    public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
+    public static bool EqualsIgnoreCase(this string value, string other) => string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 
-    public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
+    public static T[] ToSingleItemArray<T>(this T item) => [item];
+
+    public static async Task<MemoryStream> CopyToNewMemoryStreamAsync(this Stream stream)
+    {
+        var memoryStream = new MemoryStream();
+        await stream.CopyToAsync(memoryStream);
+        memoryStream.Position = 0;
+        return memoryStream;
+    }
 
     public static Stream ToStream(this string value) => new MemoryStream(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty));
 

@@ -36,13 +36,13 @@ public sealed class ExecutionEnvironmentDataProvider : IExecutionEnvironmentData
         return executionEnvironment switch
         {
             Npm7 or Npm6 or Lerna => GetImage(executionEnvironment, _packageManagerImagesConfiguration.NpmImage),
-            Composer => GetImage(executionEnvironment, _packageManagerImagesConfiguration.ComposerImage),
-            Bower => GetImage(executionEnvironment, _packageManagerImagesConfiguration.BowerImage),
-            Maven => GetImage(executionEnvironment, _packageManagerImagesConfiguration.MavenImage),
-            CocoaPods => GetImage(executionEnvironment, _packageManagerImagesConfiguration.CocoaPodsImage),
-            Cpan => GetImage(executionEnvironment, _packageManagerImagesConfiguration.CpanImage),
-            GoModules => GetImage(executionEnvironment, _packageManagerImagesConfiguration.GoModulesImage),
-            Ivy => GetImage(executionEnvironment, _packageManagerImagesConfiguration.IvyImage),
+            ExecutionEnvironments.Composer.Composer => GetImage(executionEnvironment, _packageManagerImagesConfiguration.ComposerImage),
+            ExecutionEnvironments.Bower.Bower => GetImage(executionEnvironment, _packageManagerImagesConfiguration.BowerImage),
+            ExecutionEnvironments.Maven.Maven => GetImage(executionEnvironment, _packageManagerImagesConfiguration.MavenImage),
+            ExecutionEnvironments.CocoaPods.CocoaPods => GetImage(executionEnvironment, _packageManagerImagesConfiguration.CocoaPodsImage),
+            ExecutionEnvironments.Cpan.Cpan => GetImage(executionEnvironment, _packageManagerImagesConfiguration.CpanImage),
+            ExecutionEnvironments.GoModules.GoModules => GetImage(executionEnvironment, _packageManagerImagesConfiguration.GoModulesImage),
+            ExecutionEnvironments.Ivy.Ivy => GetImage(executionEnvironment, _packageManagerImagesConfiguration.IvyImage),
             NugetDotnet10 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.NugetDotnet10Image),
             GradleJdk8 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.GradleJdk8Image),
             GradleJdk11 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.GradleJdk11Image),
@@ -53,16 +53,16 @@ public sealed class ExecutionEnvironmentDataProvider : IExecutionEnvironmentData
             PoetryPython312 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.PoetryPython312Image),
             PoetryPython313 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.PoetryPython313Image),
             PoetryPython314 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.PoetryPython314Image),
-            Sbt => GetImage(executionEnvironment, _packageManagerImagesConfiguration.SbtImage),
-            RubyGems => GetImage(executionEnvironment, _packageManagerImagesConfiguration.RubyImage),
-            Yarn => GetImage(executionEnvironment, _packageManagerImagesConfiguration.YarnImage),
+            ExecutionEnvironments.Sbt.Sbt => GetImage(executionEnvironment, _packageManagerImagesConfiguration.SbtImage),
+            ExecutionEnvironments.RubyGems.RubyGems => GetImage(executionEnvironment, _packageManagerImagesConfiguration.RubyImage),
+            ExecutionEnvironments.Yarn.Yarn => GetImage(executionEnvironment, _packageManagerImagesConfiguration.YarnImage),
             PipPython27 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.PipPython27Image),
             PipPython311 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.PipPython311Image),
             PipPython312 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.PipPython312Image),
             PipPython313 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.PipPython313Image),
             PipPython314 => GetImage(executionEnvironment, _packageManagerImagesConfiguration.PipPython314Image),
-            SwiftPm => GetImage(executionEnvironment, _packageManagerImagesConfiguration.SwiftPmImage),
-            Uv => GetImage(executionEnvironment, _packageManagerImagesConfiguration.UvImage),
+            ExecutionEnvironments.SwiftPm.SwiftPm => GetImage(executionEnvironment, _packageManagerImagesConfiguration.SwiftPmImage),
+            ExecutionEnvironments.Uv.Uv => GetImage(executionEnvironment, _packageManagerImagesConfiguration.UvImage),
             _ => string.Empty
         };
     }
@@ -73,7 +73,7 @@ public sealed class ExecutionEnvironmentDataProvider : IExecutionEnvironmentData
         {
             Npm7 or Npm6 or NugetDotnet10 or PipPython311 or PipPython312 or PipPython313 or PipPython314 =>
                 new Certificate(_containersConfig.CertManagerOpensslMountPath, _containersConfig.CertManagerOpenSslCertName),
-            Maven or GradleJdk8 or GradleJdk11 or GradleJdk17 or GradleJdk21 or GradleJdk25 =>
+            ExecutionEnvironments.Maven.Maven or GradleJdk8 or GradleJdk11 or GradleJdk17 or GradleJdk21 or GradleJdk25 =>
                 new Certificate(_containersConfig.CertManagerJavaMountPath, _containersConfig.CertManagerJavaCertName),
             _ => Certificate.Empty
         };

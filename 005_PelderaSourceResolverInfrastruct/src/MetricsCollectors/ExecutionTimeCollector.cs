@@ -34,12 +34,12 @@ public sealed class ExecutionTimeCollector : IExecutionTimeCollector
     }
 
     public async Task<T> CollectExecutionTimeForManifestFileByFlowAsync<T>(Func<Task<T>> method, string metricName, string manifestFile, string packageManager,
-        bool fallback = false)
+        bool isFallback = false)
     {
         var metric = BuildMetric(metricName);
         metric.Dimensions.Add("ManifestFile", manifestFile);
         metric.Dimensions.Add("PackageManager", packageManager);
-        var flowType = fallback ? "Fallback" : "Normal";
+        var flowType = isFallback ? "Fallback" : "Normal";
         metric.Dimensions.Add("Flow", flowType);
 
         return await CollectExecutionTime(method, metric);

@@ -22,7 +22,7 @@ public interface IExecutionTimeCollector
 
     Task<T> CollectExecutionTimeForManifestFileByFlowAsync<T>(Func<Task<T>> method, string metricName,
                                                               string manifestFile, string packageManager,
-                                                              bool fallback = false);
+                                                              bool isFallback = false);
 
     Task<T> CollectExecutionTimeForPackageManagerAsync<T>(Func<Task<T>> method, string metricName,
                                                           Dictionary<string, string> dimensions);

@@ -64,7 +64,7 @@ internal sealed class PrivateRepositoryChecker : IPrivateRepositoryChecker
             if (!invalidUrl)
             {
                 invalidUrl = await _restClient.IsUrlUnreachableWithTimeout(ValidateHttpResponse, _logger,
-                    repository, Method.Head);
+                    repository, Method.HEAD);
             }
 
             if (invalidUrl) return true;

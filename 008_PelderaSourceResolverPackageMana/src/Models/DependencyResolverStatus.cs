@@ -17,5 +17,6 @@ public enum DependencyResolverStatus
     PrivateArtifactoryDetected,
     DependencyResolverMissing,
     ErrorOccurredDuringExecution,
-    ErrorOccurredDuringParsing
+    ErrorOccurredDuringParsing,
+    FailedToResolve
 }

@@ -1,3 +1,4 @@
+using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure;
 
 namespace Peldera.SourceResolver.PackageManagersDomain.Models;
@@ -9,10 +10,13 @@ public abstract class ResolveOptions
 {
     public DependencyType DependencyType { get; }
     public string ResolverName { get; }
+    public bool ShouldNotBeResolved { get; }
+    public ExecutionEnvironment ExecutionEnvironment { get; init; }
 
-    protected ResolveOptions(DependencyType dependencyType, string resolverName)
+    protected ResolveOptions(DependencyType dependencyType, string resolverName, bool shouldNotBeResolved = false)
     {
         DependencyType = dependencyType;
         ResolverName = resolverName;
+        ShouldNotBeResolved = shouldNotBeResolved;
     }
 }

@@ -50,10 +50,12 @@ public sealed class ResolvedDependencyV2 : ResolvedDependencyV1
     public IEnumerable<string> SourcesExclusionPaths { get; set; }
     public string ResolutionContext { get; set; }
     public bool IsStandardProcessed { get; set; }
+    public bool IsResultProcessed { get; set; }
 
     public ResolvedDependencyV2(Guid nodeId, string name, string version, bool isDirect, bool isDevelopment,
         ResolvingModuleType resolvingModuleType, bool isOptional, bool isBundled, ResolvedDependencyAdditionalData additionalData,
-        IEnumerable<ResolvedDependencyId> childDependencies, string resolutionContext, bool isPrivate, bool isStandardProcessed, bool isProvidedDependency)
+        IEnumerable<ResolvedDependencyId> childDependencies, string resolutionContext, bool isPrivate, bool isStandardProcessed, bool isProvidedDependency = false,
+        bool isResultProcessed = false)
         : this(nodeId, name, version, isDirect, isDevelopment, resolvingModuleType, false, false, additionalData, childDependencies, null)
     {
         IsOptional = isOptional;
@@ -62,6 +64,7 @@ public sealed class ResolvedDependencyV2 : ResolvedDependencyV1
         IsPrivate = isPrivate;
         IsStandardProcessed = isStandardProcessed;
         IsProvidedDependency = isProvidedDependency;
+        IsResultProcessed = isResultProcessed;
     }
 
     public ResolvedDependencyV2(Guid nodeId, string name, string version, bool isDirect, bool isDevelopment,

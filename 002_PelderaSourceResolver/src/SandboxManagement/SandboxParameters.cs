@@ -1,0 +1,5 @@
+namespace Peldera.SourceResolver.SandboxManagement;
+
+public sealed class SandboxParameters
+{
+}

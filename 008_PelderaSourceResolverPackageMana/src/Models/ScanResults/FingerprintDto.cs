@@ -1,0 +1,5 @@
+namespace Peldera.SourceResolver.PackageManagersDomain.Models.ScanResults;
+
+public sealed class FingerprintDto
+{
+}
