@@ -5,6 +5,7 @@ using Peldera.SourceResolver.DeltaScan;
 using Peldera.SourceResolver.DependenciesResolution;
 using Peldera.SourceResolver.FolderAnalysis;
 using Peldera.SourceResolver.FolderAnalysis.FingerprintCollectors;
+using Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager.Legacy;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder.Builder;
 using Peldera.SourceResolver.ScaResolverResults;
 using Peldera.SourceResolver.TempFolderManagement;
@@ -28,6 +29,7 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterType<FolderAnalyzer>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<FingerprintService>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ConfigurationFileMetadataProvider>().AsImplementedInterfaces().InstancePerLifetimeScope();
+        builder.RegisterType<ConfigurationFileProvider>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ScaResolverChecker>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<FingerprintsFileParser>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<PredictScanTimeService>().AsImplementedInterfaces().InstancePerDependency();
