@@ -7,6 +7,7 @@ using Peldera.SourceResolver.FolderAnalysis;
 using Peldera.SourceResolver.FolderAnalysis.FingerprintCollectors;
 using Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager.Legacy;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder.Builder;
+using Peldera.SourceResolver.PackageManagersDomain.Services;
 using Peldera.SourceResolver.ScaResolverResults;
 using Peldera.SourceResolver.TempFolderManagement;
 
@@ -30,6 +31,7 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterType<FingerprintService>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ConfigurationFileMetadataProvider>().AsImplementedInterfaces().InstancePerLifetimeScope();
         builder.RegisterType<ConfigurationFileProvider>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<JsonFileParser>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ScaResolverChecker>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<FingerprintsFileParser>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<PredictScanTimeService>().AsImplementedInterfaces().InstancePerDependency();
