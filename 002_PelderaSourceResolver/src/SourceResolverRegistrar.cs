@@ -8,7 +8,13 @@ using Peldera.SourceResolver.FolderAnalysis.FingerprintCollectors;
 using Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager.Legacy;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder.Builder;
 using Peldera.SourceResolver.PackageManagersDomain.Services;
+using Peldera.Infra;
+using Peldera.SourceResolver.SandboxManagement;
+using Peldera.SourceResolver.SandboxManagement.CodeArtifact;
+using Peldera.SourceResolver.SandboxManagement.Docker;
+using Peldera.SourceResolver.SandboxManagement.Kubernetes;
 using Peldera.SourceResolver.ScaResolverResults;
+using Peldera.SourceResolver.ScanResults;
 using Peldera.SourceResolver.TempFolderManagement;
 
 namespace Peldera.SourceResolver;
@@ -42,6 +48,15 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterType<DependencyNodeManager>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ResolutionResultsAggregator>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<DeltaScanAnalyzer>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<ScanResultsClient>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterDecorator<ScanResultsObfuscator, IScanResultsProvider>();
+
+        builder.RegisterConfiguration<IKubernetesConfiguration>();
+        builder.RegisterConfiguration<IEnvironmentConfiguration>();
+        builder.RegisterType<CodeArtifactTokenProvider>().AsImplementedInterfaces().SingleInstance();
+        builder.RegisterType<TemplateManager>().AsSelf().InstancePerDependency();
+        builder.RegisterType<SecureTemplateManager>().AsSelf().InstancePerDependency();
+        builder.RegisterType<SandboxWaiter>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<InMemoryDeltaScanResolverPublicClient>().AsImplementedInterfaces().SingleInstance();
     }
 }

@@ -39,7 +39,7 @@ public sealed class ScanResultsClient : IScanResultsClient
     private readonly int _bulkSize;
     private static readonly JsonSerializerOptions JsonSerializerOptions;
     private static readonly RecyclableMemoryStreamManager MemoryStreamManager;
-    private static AsyncRetryPolicy<HttpResponseMessage> _retryPolicy; 
+    private readonly AsyncRetryPolicy<HttpResponseMessage> _retryPolicy;
 
     /// <summary>
     /// The serializer options and stream manager are built once and shared by every instance. The
