@@ -1,0 +1,42 @@
+using Autofac;
+using GrpcRepostoreSourcesFetcher;
+using Microsoft.Extensions.Logging.Abstractions;
+using Peldera.Infra;
+using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.SourceResolver.Infrastructure;
+using Peldera.SourceResolver.Infrastructure.CodeDownloader;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
+using Peldera.SourceResolver.ScaResolver;
+using Xunit;
+
+namespace ScaResolver.Tests;
+
+public class ProjectCodeDownloaderTests
+{
+    [Fact]
+    public async Task DownloaderFetchesTheScansSourcesFromRepostoreAndExtractsThem()
+    {
+        var repostoreRoot = Directory.CreateTempSubdirectory().FullName;
+        var scanId = Guid.NewGuid();
+        Directory.CreateDirectory(Path.Combine(repostoreRoot, scanId.ToString(), "app"));
+        await File.WriteAllTextAsync(Path.Combine(repostoreRoot, scanId.ToString(), "app", "pom.xml"), "<project/>");
+        using var repostore = new LocalRepostoreServer(repostoreRoot);
+        Environment.SetEnvironmentVariable("RepostoreGrpc", repostore.Address);
+        var builder = new ContainerBuilder();
+        builder.RegisterInstance<IExtendedLogger>(new ExtendedLogger(NullLogger.Instance));
+        builder.RegisterInstance(ConfigurationProvider.LoadFromEnvironmentVariables<ISourceResolverConfiguration>());
+        builder.RegisterModule<InfrastructureRegistrar>();
+        builder.RegisterModule<ScaResolverRegistrar>();
+        await using var container = builder.Build();
+        container.Resolve<ICancellationTokenProvider>().SetScanCancellationToken(60);
+        var projectFolder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "code");
+
+        await container.Resolve<IProjectCodeDownloader>().DownloadAndExtractCode(
+            new ScanArguments { ScanId = scanId, ReplaceWorkerProjectDownloadEnabled = true, ScanFilters = "" }, projectFolder);
+
+        Assert.Equal("<project/>", await File.ReadAllTextAsync(Path.Combine(projectFolder, "app", "pom.xml")));
+        Assert.Single(Directory.EnumerateFileSystemEntries(projectFolder));
+        Environment.SetEnvironmentVariable("RepostoreGrpc", null);
+    }
+}
