@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.CommandExecution.Local;
+using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Xunit;
 
 namespace ScaResolver.Tests;
@@ -31,5 +32,19 @@ public class CommandExecutionTests
 
         Assert.Equal(("3", "flaky", 3, false), (retried.Output.Trim(), retried.Error.Trim(), retried.ExitCode, retried.Success));
         Assert.Equal("4", notRetried.Output.Trim());
+    }
+}
+
+public class ExecutionEnvironmentTests
+{
+    [Fact]
+    public void EnvironmentsAreKeyedByTheUpperCaseDependencyTypeWhateverNameTheyUse()
+    {
+        Assert.Equal(["PYTHON", "NPM", "POETRY", "MAVEN"], new[]
+        {
+            ExecutionEnvironment.PipPython312, ExecutionEnvironment.Lerna, ExecutionEnvironment.PoetryPython312, ExecutionEnvironment.Maven
+        }.Select(environment => environment.Key));
+        Assert.True(ExecutionEnvironment.Maven.SupportsCodeArtifact);
+        Assert.False(ExecutionEnvironment.Lerna.SupportsCodeArtifact);
     }
 }
