@@ -1,0 +1,63 @@
+using System.IO.Abstractions;
+using Peldera.Infra;
+using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.PackageManagersDomain.Models;
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
+using Peldera.SourceResolver.PackageManagersDomain.StoreScanFiles;
+
+namespace Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
+
+/// <summary>
+/// Every manifest with its lock file beside it is resolved from that lock file; both are stored with the scan's files.
+/// </summary>
+public abstract class LockFileResolveOptionsAnalyzer(IFileSystem fileSystem, IExtendedLogger logger,
+    IExecutionTimeCollector executionTimeCollector, IScanArgumentsProvider scanArgumentsProvider, IStoreScanFiles storeScanFiles,
+    string packageManager, string manifestFileName, string lockFileName) : IResolveOptionsAnalyzer
+{
+    private readonly IScanArguments _scanArguments = scanArgumentsProvider.GetScanArguments();
+
+    public bool IsQuickAnalyzer => true;
+
+    public async Task<DependencyResolutionConfiguration> GenerateResolveOptions(IEnumerable<string> relativeFilePaths, string baseDirectory)
+    {
+        var telemetryProperties = new Dictionary<string, string> { { "PackageManager", packageManager } };
+        return await executionTimeCollector.CollectExecutionTimeForPackageManagerAsync(() => GenerateResolveOptionsAnalyzer(relativeFilePaths, baseDirectory),
+            "ResolveOptionsAnalyzerPM",
+            telemetryProperties);
+    }
+
+    protected abstract ResolveOptions CreateResolveOptions(string manifestFullPath, string lockFileFullPath);
+
+    private async Task<DependencyResolutionConfiguration> GenerateResolveOptionsAnalyzer(IEnumerable<string> relativeFilePaths, string baseDirectory)
+    {
+        var resolutionConfiguration = new DependencyResolutionConfiguration();
+        var filesToStore = new List<string>();
+
+        var manifests = relativeFilePaths.Where(filePath => fileSystem.Path.GetFileName(filePath).EqualsIgnoreCase(manifestFileName));
+        foreach (var manifestRelativePath in manifests)
+        {
+            try
+            {
+                var fullManifestPath = fileSystem.Path.Combine(baseDirectory, manifestRelativePath);
+                var lockFile = fileSystem.Path.Combine(fileSystem.Path.GetDirectoryName(fullManifestPath) ?? string.Empty, lockFileName);
+                if (!fileSystem.File.Exists(lockFile))
+                {
+                    continue;
+                }
+
+                resolutionConfiguration.FileResolveConfigurations.Add(manifestRelativePath, CreateResolveOptions(fullManifestPath, lockFile));
+                filesToStore.Add(manifestRelativePath);
+                filesToStore.Add(fileSystem.Path.GetRelativePath(baseDirectory, lockFile));
+            }
+            catch (Exception e)
+            {
+                logger.Warning("Fail to add " + manifestRelativePath + " to resolution", e);
+            }
+        }
+
+        await storeScanFiles.Store(baseDirectory, _scanArguments, filesToStore);
+        return resolutionConfiguration;
+    }
+}
