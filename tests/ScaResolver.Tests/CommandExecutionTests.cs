@@ -1,4 +1,12 @@
+using System.IO.Abstractions;
 using System.Text.RegularExpressions;
+using Peldera.Infra;
+using Microsoft.Extensions.Logging.Abstractions;
+using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.SourceResolver.CommandExecution.Container;
+using Peldera.SourceResolver.CommandExecution.Container.ContainerManagement;
+using Peldera.SourceResolver.CommandExecution.Docker;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.CommandExecution.Local;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
@@ -46,5 +54,45 @@ public class ExecutionEnvironmentTests
         }.Select(environment => environment.Key));
         Assert.True(ExecutionEnvironment.Maven.SupportsCodeArtifact);
         Assert.False(ExecutionEnvironment.Lerna.SupportsCodeArtifact);
+    }
+}
+
+public class ContainerCommandExecutorTests
+{
+    private sealed class RecordingExecutor : ICommandExecutor
+    {
+        public List<(string Command, CommandExecutionTimeout Timeout)> Calls { get; } = [];
+
+        public Task<CommandResult> ExecuteCommand(CommandRequest request, CommandExecutionTimeout commandExecutionTimeout = null)
+        {
+            Calls.Add((request.Command, commandExecutionTimeout));
+            return Task.FromResult(new CommandResult("output", string.Empty, 0));
+        }
+
+        public Task<CommandResult> ExecuteCommandAndReadOutputFile(CommandRequest request, CommandExecutionTimeout commandExecutionTimeout = null) =>
+            ExecuteCommand(request, commandExecutionTimeout);
+
+        public Task<bool> IsCommandSuccessfullyExecuted(CommandRequest request, CommandExecutionTimeout commandExecutionTimeout = null) =>
+            Task.FromResult(true);
+    }
+
+    [Fact]
+    public async Task ReadingAContainerCommandsOutputFileKeepsTheCallersTimeoutOnBothCommands()
+    {
+        var inner = new RecordingExecutor();
+        var scanArguments = new ScanArgumentsProvider(new ExtendedLogger(NullLogger.Instance));
+        scanArguments.SetScanArguments(new ScanArguments { InternalExecutionId = "42" });
+        var containerConfig = ConfigurationProvider.LoadFromEnvironmentVariables<IContainerConfig>();
+        var executor = new ContainerCommandExecutor(new FileSystem(), inner, containerConfig, new LocalContainerNameFactory(),
+            new LocalContainerCommandsFactory(), scanArguments,
+            new ExecutionEnvironmentDataProvider(ConfigurationProvider.LoadFromEnvironmentVariables<IPackageManagerImagesConfiguration>(), containerConfig));
+        var timeout = new CommandExecutionTimeout(CommandExecutionTimeoutType.Long);
+
+        var result = await executor.ExecuteCommandAndReadOutputFile(new CommandRequest("/tmp/scans/42/code/app", "mvn -v", ExecutionEnvironment.Maven), timeout);
+
+        Assert.Equal("output", result.Output);
+        Assert.Equal(2, inner.Calls.Count);
+        Assert.StartsWith("cd 'app'; mvn -v >> ", inner.Calls[0].Command);
+        Assert.All(inner.Calls, call => Assert.Same(timeout, call.Timeout));
     }
 }
