@@ -37,8 +37,8 @@ public static class PackageManagersConfigurationFlagsExtensions
         if (configuration.AdditionalScanArguments is null)
             return;
 
-        // The UV flag is stored under DependencyType.UV, so that is the only entry looked up.
-        if (!configuration.AdditionalScanArguments.TryGetValue(Peldera.SourceResolver.Infrastructure.DependencyType.UV, out var uvParameters))
+        // The UV flag is stored under DependencyType.UvPip, so that is the only entry looked up.
+        if (!configuration.AdditionalScanArguments.TryGetValue(Peldera.SourceResolver.Infrastructure.DependencyType.UvPip, out var uvParameters))
             return;
 
         // An empty or whitespace-only value counts as not supplied and produces no warning.
@@ -68,20 +68,20 @@ public static class PackageManagersConfigurationFlagsExtensions
         // A fresh dictionary discards entries from any earlier call. Each manager's flag is then
         // added under its own DependencyType key.
         configurationsToBePopulated.AdditionalScanArguments = new Dictionary<DependencyType, string>();
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.BowerAdditionalParameters, DependencyType.BOWER);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.ComposerAdditionalParameters, DependencyType.COMPOSER);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.GradleAdditionalParameters, DependencyType.GRADLE);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.LernaAdditionalParameters, DependencyType.LERNA);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.MavenAdditionalParameters, DependencyType.MAVEN);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.NpmAdditionalParameters, DependencyType.NPM);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.NugetAdditionalParameters, DependencyType.NUGET);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.PipAdditionalParameters, DependencyType.PYTHON);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.SbtAdditionalParameters, DependencyType.SBT);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.YarnAdditionalParameters, DependencyType.YARN);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.IvyAdditionalParameters, DependencyType.IVY);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.CocoaPodsAdditionalParameters, DependencyType.COCOAPODS);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.PoetryAdditionalParameters, DependencyType.POETRY);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.UvAdditionalParameters, DependencyType.UV);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.BowerAdditionalParameters, DependencyType.Bower);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.ComposerAdditionalParameters, DependencyType.Composer);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.GradleAdditionalParameters, DependencyType.Gradle);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.LernaAdditionalParameters, DependencyType.Lerna);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.MavenAdditionalParameters, DependencyType.Maven);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.NpmAdditionalParameters, DependencyType.Npm);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.NugetAdditionalParameters, DependencyType.Nuget);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.PipAdditionalParameters, DependencyType.Pip);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.SbtAdditionalParameters, DependencyType.Sbt);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.YarnAdditionalParameters, DependencyType.Yarn);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.IvyAdditionalParameters, DependencyType.Ivy);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.CocoaPodsAdditionalParameters, DependencyType.CocoaPods);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.PoetryAdditionalParameters, DependencyType.Poetry);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.UvAdditionalParameters, DependencyType.UvPip);
 
         // Gradle scope and module lists come only from the flags; the configuration file is not
         // consulted.
