@@ -66,7 +66,7 @@ public static class InfraExtensions
 
 /// <summary>
 /// Builds a configuration interface whose properties are read from environment variables of the same name
-/// (or the attribute's Name), falling back to the attribute's DefaultValue, and registers it in the container.
+/// (or the attribute's Name), falling back to the attribute's DefaultValue.
 /// </summary>
 public static class ConfigurationProvider
 {
@@ -74,6 +74,9 @@ public static class ConfigurationProvider
         System.Reflection.DispatchProxy.Create<T, ConfigurationRegistration.ConfigurationProxy>();
 }
 
+/// <summary>
+/// Registers such a configuration in the container.
+/// </summary>
 public static class ConfigurationRegistration
 {
     public static T RegisterConfiguration<T>(this Autofac.ContainerBuilder builder) where T : class
