@@ -49,6 +49,7 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterType<ResolutionResultsAggregator>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<DeltaScanAnalyzer>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ScanResultsClient>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<ScanResultsProvider>().As<IScanResultsProvider>().InstancePerDependency();
         builder.RegisterDecorator<ScanResultsObfuscator, IScanResultsProvider>();
 
         builder.RegisterConfiguration<IKubernetesConfiguration>();

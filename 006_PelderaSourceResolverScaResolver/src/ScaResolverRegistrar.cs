@@ -46,5 +46,6 @@ public sealed class ScaResolverRegistrar : Module
 
         builder.RegisterType<DefaultHttpClientFactory>().As<IHttpClientFactory>().SingleInstance();
         builder.RegisterType<EmptyRequestHeadersCreator>().As<IRequestHeadersCreator>().SingleInstance();
+        builder.RegisterType<MicroserviceRestClient>().As<IMicroserviceRestClient>().SingleInstance();
     }
 }

@@ -15,6 +15,35 @@ namespace ScaResolver.Tests;
 public class ProjectCodeDownloaderTests
 {
     [Fact]
+    public async Task IncludeFilterIsMatchedAgainstTheEntrysPathInTheArchive()
+    {
+        var repostoreRoot = Directory.CreateTempSubdirectory().FullName;
+        var scanId = Guid.NewGuid();
+        foreach (var module in new[] { "app", "core" })
+        {
+            Directory.CreateDirectory(Path.Combine(repostoreRoot, scanId.ToString(), module));
+            await File.WriteAllTextAsync(Path.Combine(repostoreRoot, scanId.ToString(), module, "pom.xml"), "<project/>");
+        }
+        using var repostore = new LocalRepostoreServer(repostoreRoot);
+        Environment.SetEnvironmentVariable("RepostoreGrpc", repostore.Address);
+        var builder = new ContainerBuilder();
+        builder.RegisterInstance<IExtendedLogger>(new ExtendedLogger(NullLogger.Instance));
+        builder.RegisterInstance(ConfigurationProvider.LoadFromEnvironmentVariables<ISourceResolverConfiguration>());
+        builder.RegisterModule<InfrastructureRegistrar>();
+        builder.RegisterModule<ScaResolverRegistrar>();
+        await using var container = builder.Build();
+        container.Resolve<ICancellationTokenProvider>().SetScanCancellationToken(60);
+        var projectFolder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "code");
+
+        await container.Resolve<IProjectCodeDownloader>().DownloadAndExtractCode(
+            new ScanArguments { ScanId = scanId, ReplaceWorkerProjectDownloadEnabled = true, ScanFilters = "app/**" }, projectFolder);
+
+        Assert.Equal(["app/pom.xml"], Directory.EnumerateFiles(projectFolder, "*", SearchOption.AllDirectories)
+            .Select(file => Path.GetRelativePath(projectFolder, file)));
+        Environment.SetEnvironmentVariable("RepostoreGrpc", null);
+    }
+
+    [Fact]
     public async Task DownloaderFetchesTheScansSourcesFromRepostoreAndExtractsThem()
     {
         var repostoreRoot = Directory.CreateTempSubdirectory().FullName;

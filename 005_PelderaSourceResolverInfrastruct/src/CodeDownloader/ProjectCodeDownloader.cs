@@ -298,7 +298,7 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
             {
                 var extractedFilePath = _fileSystem.Path.GetFullPath(_fileSystem.Path.Combine(normalizedDestinationPath, entry.Name));
 
-                if (zipFileEvaluator.IsZipFileProtected(extractedFilePath) || !zipFileEvaluator.IsZipFileToExclude(extractedFilePath))
+                if (zipFileEvaluator.IsZipFileProtected(entry.Name) || !zipFileEvaluator.IsZipFileToExclude(entry.Name))
                 {
                     if (!extractedFilePath.StartsWith(normalizedDestinationPath, StringComparison.OrdinalIgnoreCase))
                     {
