@@ -65,26 +65,10 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
     }
 
     /// <summary>
-    /// Sets the scope of the node and of everything below it that is reached through it.
+    /// Sets the scope of the one node, whatever it was before; the nodes below it keep theirs.
     /// </summary>
-    public void SetDependencyIsDevelopmentStatus(ResolvedDependencyV2 childNode, bool markAsDev)
-    {
-        var pending = new Stack<DependencyNode>([FindNode(childNode) ?? _nodes[AddNode(childNode)]]);
-        var seen = new HashSet<Guid>();
-        while (pending.TryPop(out var node))
-        {
-            if (!seen.Add(node.Dependency.NodeId))
-            {
-                continue;
-            }
-
-            node.Dependency.IsDevelopment = markAsDev;
-            foreach (var child in node.Children.Where(_nodes.ContainsKey))
-            {
-                pending.Push(_nodes[child]);
-            }
-        }
-    }
+    public void SetDependencyIsDevelopmentStatus(ResolvedDependencyV2 childNode, bool markAsDev) =>
+        (FindNode(childNode) ?? _nodes[AddNode(childNode)]).Dependency.IsDevelopment = markAsDev;
 
     private DependencyNode FindNode(ResolvedDependencyV2 dependency) => _nodes.GetValueOrDefault(dependency.NodeId);
 
