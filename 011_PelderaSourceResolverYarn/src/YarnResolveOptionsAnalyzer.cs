@@ -5,17 +5,51 @@ using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.StoreScanFiles;
+using Peldera.SourceResolver.Yarn.Services;
 
 namespace Peldera.SourceResolver.Yarn;
 
 /// <summary>
-/// Every package.json with a yarn.lock beside it is resolved from that lock file.
+/// Every package.json with a yarn.lock beside it is resolved from that lock file; a package.json with no lock file of
+/// any package manager beside it is resolved by yarn too, unless it is a workspace of a package.json above it or lies
+/// in node_modules.
 /// </summary>
 public sealed class YarnResolveOptionsAnalyzer(IFileSystem fileSystem, IExtendedLogger logger, IExecutionTimeCollector executionTimeCollector,
-    IScanArgumentsProvider scanArgumentsProvider, IStoreScanFiles storeScanFiles)
+    IScanArgumentsProvider scanArgumentsProvider, IStoreScanFiles storeScanFiles, IWorkspacesCollector workspacesCollector)
     : LockFileResolveOptionsAnalyzer(fileSystem, logger, executionTimeCollector, scanArgumentsProvider, storeScanFiles,
         "Yarn", Constants.ManifestFileName, Constants.LockFileName)
 {
+    internal static readonly string[] OtherLockFiles = ["pnpm-lock.yaml", "package-lock.json", "npm-shrinkwrap.json"];
+
     protected override ResolveOptions CreateResolveOptions(string manifestFullPath, string lockFileFullPath) =>
         new YarnResolveOptions(manifestFullPath, lockFileFullPath);
+
+    protected override bool IsResolvable(string baseDirectory, string manifestFullPath, string lockFileFullPath)
+    {
+        if (fileSystem.File.Exists(lockFileFullPath))
+        {
+            return true;
+        }
+
+        var directory = fileSystem.Path.GetDirectoryName(manifestFullPath)!;
+        if (OtherLockFiles.Any(file => fileSystem.File.Exists(fileSystem.Path.Combine(directory, file))) ||
+            fileSystem.Path.GetRelativePath(baseDirectory, directory).Split('/').Contains("node_modules"))
+        {
+            return false;
+        }
+
+        for (var parent = fileSystem.Path.GetDirectoryName(directory); parent is not null && parent.StartsWith(baseDirectory);
+             parent = fileSystem.Path.GetDirectoryName(parent))
+        {
+            var parentManifest = fileSystem.Path.Combine(parent, Constants.ManifestFileName);
+            if (fileSystem.File.Exists(parentManifest) && workspacesCollector
+                    .CollectWorkspacesFiles(baseDirectory, parent, fileSystem.File.ReadAllText(parentManifest))
+                    .Any(file => file.FilePath == fileSystem.Path.GetFullPath(manifestFullPath)))
+            {
+                return false;
+            }
+        }
+
+        return true;
+    }
 }

@@ -30,6 +30,9 @@ public abstract class LockFileResolveOptionsAnalyzer(IFileSystem fileSystem, IEx
 
     protected abstract ResolveOptions CreateResolveOptions(string manifestFullPath, string lockFileFullPath);
 
+    /// <summary>Whether the manifest is resolved: by default when its lock file is there.</summary>
+    protected virtual bool IsResolvable(string baseDirectory, string manifestFullPath, string lockFileFullPath) => fileSystem.File.Exists(lockFileFullPath);
+
     private async Task<DependencyResolutionConfiguration> GenerateResolveOptionsAnalyzer(IEnumerable<string> relativeFilePaths, string baseDirectory)
     {
         var resolutionConfiguration = new DependencyResolutionConfiguration();
@@ -42,14 +45,17 @@ public abstract class LockFileResolveOptionsAnalyzer(IFileSystem fileSystem, IEx
             {
                 var fullManifestPath = fileSystem.Path.Combine(baseDirectory, manifestRelativePath);
                 var lockFile = fileSystem.Path.Combine(fileSystem.Path.GetDirectoryName(fullManifestPath) ?? string.Empty, lockFileName);
-                if (!fileSystem.File.Exists(lockFile))
+                if (!IsResolvable(baseDirectory, fullManifestPath, lockFile))
                 {
                     continue;
                 }
 
                 resolutionConfiguration.FileResolveConfigurations.Add(manifestRelativePath, CreateResolveOptions(fullManifestPath, lockFile));
                 filesToStore.Add(manifestRelativePath);
-                filesToStore.Add(fileSystem.Path.GetRelativePath(baseDirectory, lockFile));
+                if (fileSystem.File.Exists(lockFile))
+                {
+                    filesToStore.Add(fileSystem.Path.GetRelativePath(baseDirectory, lockFile));
+                }
             }
             catch (Exception e)
             {

@@ -228,7 +228,7 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
         return childrenRode;
     }
 
-    private static (string fullDependency, string name) SearchLockDependencies(Dictionary<string, YarnPackageLockDependency> lockDependencies, string dep)
+    internal static (string fullDependency, string name) SearchLockDependencies(Dictionary<string, YarnPackageLockDependency> lockDependencies, string dep)
     {
         var searchResult = lockDependencies.Keys.FirstOrDefault(k => k.Split(", ").Contains(dep));
         if (TryGetNameFromKey(dep, out var name) && string.IsNullOrEmpty(searchResult))
