@@ -41,20 +41,10 @@ public class OfflineScanTests
     [Fact]
     public async Task MavenScanReadsEachModulesTreeAndStoresTheCommandOutputWhenAsked()
     {
+        // Debian's mvn and dependency plugin compute the trees, through the settings.xml mirror that the install step writes.
         var folder = CopySample("maven");
-        // A stand-in mvn answers the version check; the trees it would write are already there, so they are read as they are.
-        var bin = Directory.CreateDirectory(Path.Combine(folder, "..", "bin")).FullName;
-        File.WriteAllText(Path.Combine(bin, "mvn"), "#!/bin/sh\necho 'Apache Maven 3.8.7 (x)'\necho ' Java version: 17.0.1, vendor'\n");
-        File.SetUnixFileMode(Path.Combine(bin, "mvn"), (UnixFileMode)0b111_101_101);
-        File.WriteAllText(Path.Combine(folder, "dependency_tree.txt"), "com.example:sample-parent:pom:1.0-SNAPSHOT\n");
-        File.WriteAllText(Path.Combine(folder, "core", "dependency_tree.txt"), "com.example:core:jar:1.0-SNAPSHOT\n" +
-            "\\- org.example:greeting:jar:1.0:compile\n   \\- org.example:words:jar:1.0:compile\n");
-        File.WriteAllText(Path.Combine(folder, "app", "dependency_tree.txt"), "com.example:app:jar:1.0-SNAPSHOT\n" +
-            "\\- com.example:core:jar:1.0-SNAPSHOT:compile\n   \\- org.example:greeting:jar:1.0:compile\n" +
-            "      \\- org.example:words:jar:1.0:compile\n");
+        WriteMirrorSettings(folder);
         var storage = Directory.CreateTempSubdirectory().FullName;
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", $"{bin}:{path}");
         Environment.SetEnvironmentVariable("UseCloudStorage", "true");
         Environment.SetEnvironmentVariable("EnableCommandOutputStorage", "true");
         Environment.SetEnvironmentVariable("STORAGE_ROOT", storage);
@@ -62,15 +52,14 @@ public class OfflineScanTests
         {
             var tree = await ScanTree(folder, "app/pom.xml");
 
-            Assert.Equal(["org.example:greeting"], tree["com.example:core@1.0-SNAPSHOT"]);
-            Assert.Equal(["org.example:words"], tree["org.example:greeting@1.0"]);
+            Assert.Equal(["org.apache.commons:commons-text"], tree["com.example:core@1.0-SNAPSHOT"]);
+            Assert.Equal(["org.apache.commons:commons-lang3"], tree["org.apache.commons:commons-text@1.10.0"]);
             Assert.False(File.Exists(Path.Combine(folder, "app", "dependency_tree.txt")));
             Assert.Contains(Directory.EnumerateFiles(storage, "*.txt", SearchOption.AllDirectories),
                 file => File.ReadAllText(file).Contains("Command: mvn --version"));
         }
         finally
         {
-            Environment.SetEnvironmentVariable("PATH", path);
             Environment.SetEnvironmentVariable("UseCloudStorage", null);
             Environment.SetEnvironmentVariable("EnableCommandOutputStorage", null);
             Environment.SetEnvironmentVariable("STORAGE_ROOT", null);
@@ -87,6 +76,9 @@ public class OfflineScanTests
         return result["Dependencies"]!.ToDictionary(dependency => $"{dependency["Name"]}@{dependency["Version"]}",
             dependency => dependency["Children"]!.Select(child => (string)child["Name"]).ToArray());
     }
+
+    private static void WriteMirrorSettings(string folder) => File.WriteAllText(Path.Combine(folder, "settings.xml"),
+        "<settings><mirrors><mirror><id>debian</id><mirrorOf>*</mirrorOf><url>file:///usr/share/maven-repo</url></mirror></mirrors></settings>");
 
     private static string CopySample(string name)
     {
