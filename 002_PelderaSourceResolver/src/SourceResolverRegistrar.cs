@@ -5,6 +5,7 @@ using Peldera.SourceResolver.DeltaScan;
 using Peldera.SourceResolver.DependenciesResolution;
 using Peldera.SourceResolver.FolderAnalysis;
 using Peldera.SourceResolver.FolderAnalysis.FingerprintCollectors;
+using Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager;
 using Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager.Legacy;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder.Builder;
 using Peldera.SourceResolver.PackageManagersDomain.Services;
@@ -37,6 +38,7 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterType<FingerprintService>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ConfigurationFileMetadataProvider>().AsImplementedInterfaces().InstancePerLifetimeScope();
         builder.RegisterType<ConfigurationFileProvider>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<IntegrationsConfigurationMapper>().AsSelf().SingleInstance();
         builder.RegisterType<JsonFileParser>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ScaResolverChecker>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<FingerprintsFileParser>().AsImplementedInterfaces().InstancePerDependency();

@@ -34,7 +34,7 @@ public sealed class ScaResolverRegistrar : Module
         builder.RegisterType<EmptyCxLinkClient>().As<ICxLinkClient>().SingleInstance();
         builder.RegisterType<ScaResolverContextProvider>().As<ISourceResolverContextProvider>().SingleInstance();
         builder.RegisterType<EmptyPermissionsManager>().As<IPermissionsManager>().SingleInstance();
-        builder.RegisterType<EmptyConfigurationManager>().As<IConfigurationManager>().SingleInstance();
+        builder.RegisterType<EmptyConfigurationManager>().As<IConfigurationManager>().SingleInstance().IfNotRegistered(typeof(IConfigurationManager));
         builder.RegisterInstance(new DistributedCacheProviderDecorator()).AsImplementedInterfaces();
         builder.RegisterType<FeatureFlagsEvaluatorStub>().AsImplementedInterfaces();
 

@@ -106,8 +106,9 @@ internal sealed class MavenDependencyResolver : IDependencyResolver
         {
             _logger.Info("MavenDependencyResolver could not resolve in standard way, working with fallback logic", exception);
             // Discards whatever the failed attempt wrote, so the fallback starts from the same
-            // clean state as the first try.
+            // clean state as the first try, but keeps why mvn failed.
             ResetDependencyResolution(relativeFilePath);
+            _dependencyResolutionService.SetMessage($"Maven package manager failed - {exception.Message}");
             await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(() =>
             {
                 return RunMavenNativeApi(options, baseDirectory, relativeFilePath);

@@ -86,16 +86,21 @@ internal sealed class MavenResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                     dependencyResolutionConfiguration.ConfigurationFiles.AddRange([configurationFileRelativePath]);
                 }
 
+                // A module's own settings.xml is passed to mvn for it; the others get the project's.
+                var configurationFileFullPath = string.IsNullOrEmpty(configurationFileRelativePath)
+                    ? userConfigurationFileFullPath
+                    : _fileSystem.Path.Combine(baseDirectory, configurationFileRelativePath);
+
                 if (_scanArguments.EnableSbomFirst)
                 {
                     var module = mavenModules.FirstOrDefault(module => module.PomPath == NormalizeRelativePath(manifestFileRelativePath));
                     dependencyResolutionConfiguration.FileResolveConfigurations.Add(manifestFileRelativePath,
-                    new MavenResolveOptions(ignorePrivateRepos, userConfigurationFileFullPath, module));
+                    new MavenResolveOptions(ignorePrivateRepos, configurationFileFullPath, module));
                 }
                 else
                 {
                     dependencyResolutionConfiguration.FileResolveConfigurations.Add(manifestFileRelativePath,
-                        new MavenResolveOptions(ignorePrivateRepos, userConfigurationFileFullPath));
+                        new MavenResolveOptions(ignorePrivateRepos, configurationFileFullPath));
                 }
             }
             catch (Exception ex)

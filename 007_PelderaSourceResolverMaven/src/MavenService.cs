@@ -1,5 +1,6 @@
 using System.IO.Abstractions;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.Infrastructure;
@@ -241,30 +242,46 @@ internal sealed class MavenService : IMavenService
 
     private static void HandleProxies(string pathSettingsFile, string originalSettingsFileContent, IEnumerable<Proxy> xmlProxies)
     {
-        var mavenSettingsXml = originalSettingsFileContent.IsNullOrEmpty() ? CreateSettingsXml(xmlProxies) : AppendProxyToSettingsXml(originalSettingsFileContent, xmlProxies);
+        var mavenSettingsXml = originalSettingsFileContent.IsNullOrEmpty() ? null : AppendProxyToSettingsXml(originalSettingsFileContent, xmlProxies);
+        if (mavenSettingsXml is null)
+        {
+            WriteSettingsXmlFile(pathSettingsFile, CreateSettingsXml(xmlProxies));
+            return;
+        }
 
-        WriteSettingsXmlFile(pathSettingsFile, mavenSettingsXml);
+        File.WriteAllText(pathSettingsFile, mavenSettingsXml);
     }
 
-    private static Settings AppendProxyToSettingsXml(string originalFileSettingsContent, IEnumerable<Proxy> proxies)
+    /// <summary>
+    /// The user's settings as they are, whatever their namespace, with the proxies added; null when they cannot be read.
+    /// </summary>
+    private static string? AppendProxyToSettingsXml(string originalFileSettingsContent, IEnumerable<Proxy> proxies)
     {
         try
         {
-            var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(Settings));
-            var mavenSettingsXml = (Settings)xmlSerializer.Deserialize(new StringReader(originalFileSettingsContent)) ?? CreateSettingsXml(proxies);
-
-            mavenSettingsXml.Proxies ??= new Proxies();
-            mavenSettingsXml.Proxies.Proxy ??= [];
-            foreach (var proxy in proxies)
+            var document = XDocument.Parse(originalFileSettingsContent, LoadOptions.PreserveWhitespace);
+            var ns = document.Root!.Name.Namespace;
+            var proxiesElement = document.Root.Element(ns + "proxies");
+            if (proxiesElement is null)
             {
-                mavenSettingsXml.Proxies.Proxy.Add(proxy);
+                proxiesElement = new XElement(ns + "proxies");
+                document.Root.Add(proxiesElement);
             }
 
-            return mavenSettingsXml;
+            foreach (var proxy in proxies)
+            {
+                proxiesElement.Add(new XElement(ns + "proxy", new[]
+                    {
+                        ("id", proxy.Id), ("active", proxy.Active), ("protocol", proxy.Protocol), ("host", proxy.Host),
+                        ("port", proxy.Port), ("username", proxy.Username), ("password", proxy.Password)
+                    }.Where(field => field.Item2 is not null).Select(field => new XElement(ns + field.Item1, field.Item2))));
+            }
+
+            return document.Declaration is null ? document.ToString() : $"{document.Declaration}{Environment.NewLine}{document}";
         }
         catch (Exception)
         {
-            return CreateSettingsXml(proxies);
+            return null;
         }
     }
 

@@ -28,10 +28,10 @@ namespace Peldera.SourceResolver.Maven.CommandGenerator
             
             // dependency_tree.txt is the default file name, no need to change it unless we will support to run in parallel.
             return string.Format(mavenDependencyTreeCommandFormat,
-                    configFilePath == null ? string.Empty : $"-s {configFilePath}",
+                    configFilePath == null ? string.Empty : $"-s {PathUtil.SanitizeFilePath(_operatingSystemProvider, configFilePath)}",
                     $"\"{Constants.MavenDependencyTreeOutputFile}\"",
                     additionalArguments,
-                    string.IsNullOrEmpty(modulePath) ? string.Empty : $"-pl {modulePath} -am")
+                    string.IsNullOrEmpty(modulePath) ? string.Empty : $"-pl {PathUtil.SanitizeFilePath(_operatingSystemProvider, modulePath)} -am")
                 .Trim();
         }
 
@@ -41,7 +41,7 @@ namespace Peldera.SourceResolver.Maven.CommandGenerator
         public string BuildResolveDependenciesNativeApiArgs(string relativeFilePath, string localRepositoryFolder, string outputFilePath, bool ignorePrivateRepos)
         {
             var sanitizedFilePath = PathUtil.SanitizeFilePath(_operatingSystemProvider, relativeFilePath);
-            var command = $"maven-resolver dependencies p={sanitizedFilePath} l={localRepositoryFolder} o={outputFilePath}";
+            var command = $"maven-resolver dependencies p={sanitizedFilePath} l={PathUtil.SanitizeFilePath(_operatingSystemProvider, localRepositoryFolder)} o={PathUtil.SanitizeFilePath(_operatingSystemProvider, outputFilePath)}";
             if (ignorePrivateRepos)
             {
                 command += " use-default-repo";
@@ -53,7 +53,7 @@ namespace Peldera.SourceResolver.Maven.CommandGenerator
         public string BuildResolveRepositoriesNativeApiArgs(string relativeFilePath, string localRepositoryFolder, string outputFilePath)
         {
             var sanitizedFilePath = PathUtil.SanitizeFilePath(_operatingSystemProvider, relativeFilePath);
-            return $"maven-resolver repositories p={sanitizedFilePath} l={localRepositoryFolder} o={outputFilePath}";
+            return $"maven-resolver repositories p={sanitizedFilePath} l={PathUtil.SanitizeFilePath(_operatingSystemProvider, localRepositoryFolder)} o={PathUtil.SanitizeFilePath(_operatingSystemProvider, outputFilePath)}";
         }
     }
 }

@@ -101,7 +101,6 @@ namespace Peldera.SourceResolver.Maven.MavenApi
                 dependencies = new List<ResolvedDependency>();
             }
 
-            var nestedNodeErrorOccurred = false;
             var hasRepositoryNotAvailableError = false;
 
             foreach (var node in nodes)
@@ -115,7 +114,6 @@ namespace Peldera.SourceResolver.Maven.MavenApi
                 {
                     AddPotentialPrivatePackage(dependencyResolutionService, isDev, resolvedDependency.Id);
                     _logger.Warning($"Skipping the node {node} due to errors: {string.Join(',', node.Failures.Select(f => $"[{f.Reason}:{f.Details}]"))}");
-                    nestedNodeErrorOccurred = true;
                     continue;
                 }
 
@@ -128,13 +126,12 @@ namespace Peldera.SourceResolver.Maven.MavenApi
 
                 if (node.NestedDependencies != null)
                 {
-                    var hasNestedNodeErrorOccurred = AggregateResolvedDependencies(dependencyResolutionService, node.NestedDependencies,
+                    hasRepositoryNotAvailableError |= AggregateResolvedDependencies(dependencyResolutionService, node.NestedDependencies,
                         resolvingModuleType, resolvedDependency, dependencies, false);
-                    nestedNodeErrorOccurred |= hasNestedNodeErrorOccurred;
                 }
             }
 
-            return nestedNodeErrorOccurred;
+            return hasRepositoryNotAvailableError;
         }
 
         private void AddPotentialPrivatePackage(IDependencyResolutionService dependencyResolutionService, bool isDev, Package package)

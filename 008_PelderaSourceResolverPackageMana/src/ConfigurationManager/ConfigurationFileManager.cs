@@ -11,8 +11,9 @@ using Peldera.SourceResolver.PackageManagersDomain.CxLink;
 namespace Peldera.SourceResolver.PackageManagersDomain.ConfigurationManager;
 
 /// <summary>
-/// Installs a package manager's configuration file found in the project (e.g. settings.xml) into the user's
-/// package-manager directory (e.g. ~/.m2) when the project uses one of that package manager's environments.
+/// Installs a package manager's configuration file found in the project (e.g. settings.xml, the one nearest the root)
+/// into the user's package-manager directory (e.g. ~/.m2) when the project uses one of that package manager's
+/// environments, and records the metadata of each such file. The user's own file is put back when the scan ends.
 /// </summary>
 public abstract class ConfigurationFileManager(
     IntegrationsConfigurationMapper integrationsConfigurationMapper,
@@ -23,23 +24,60 @@ public abstract class ConfigurationFileManager(
     IExtendedLogger logger,
     ICxLinkClient cxLinkClient,
     IConfigurationFileMetadataProvider configurationFileMetadataProvider,
-    IFingerprintService fingerprintService) : IConfigurationManager
+    IFingerprintService fingerprintService) : IConfigurationManager, IDisposable
 {
+    private string _installedFile;
+    private string _userFileContent;
+
     public Task ApplyTransformations(string projectPath, IReadOnlyCollection<ExecutionEnvironment> allExecutionEnvironments,
         IReadOnlyCollection<string> allConfigurationFiles)
     {
-        var configurationFile = allConfigurationFiles.FirstOrDefault(file => fileSystem.Path.GetFileName(file) == GetPackageManagerConfigurationFile());
-        if (configurationFile is null || !allExecutionEnvironments.Intersect(GetPackageManagerExecutionEnvironments()).Any())
+        var configurationFiles = allConfigurationFiles.Where(file => fileSystem.Path.GetFileName(file) == GetPackageManagerConfigurationFile()).Distinct().ToList();
+        if (configurationFiles.Count == 0 || !allExecutionEnvironments.Intersect(GetPackageManagerExecutionEnvironments()).Any())
         {
             return Task.CompletedTask;
         }
 
+        foreach (var file in configurationFiles)
+        {
+            configurationFileMetadataProvider.AddConfigurationFileMetadata(fingerprintService.GetFileMetadata(projectPath, file));
+        }
+
         var targetDirectory = fileSystem.Path.Combine(userContextProvider.GetUserContext().GetUserFilePath(), GetPackageManagerDirectory());
+        var target = fileSystem.Path.Combine(targetDirectory, GetPackageManagerConfigurationFile());
+        if (_installedFile is null)
+        {
+            _userFileContent = fileSystem.File.Exists(target) ? fileSystem.File.ReadAllText(target) : null;
+            _installedFile = target;
+        }
+
         fileSystem.Directory.CreateDirectory(targetDirectory);
-        fileSystem.File.Copy(fileSystem.Path.Combine(projectPath, configurationFile),
-            fileSystem.Path.Combine(targetDirectory, GetPackageManagerConfigurationFile()), true);
-        logger.Info($"Configuration file {configurationFile} installed in {targetDirectory}");
+        fileSystem.File.Copy(fileSystem.Path.Combine(projectPath, configurationFiles[0]), target, true);
+        logger.Info($"Configuration file {configurationFiles[0]} installed in {targetDirectory}");
         return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Puts the user's configuration file back, or removes the installed one when the user had none.
+    /// </summary>
+    public void Dispose()
+    {
+        if (_installedFile is null)
+        {
+            return;
+        }
+
+        if (_userFileContent is null)
+        {
+            fileSystem.File.Delete(_installedFile);
+        }
+        else
+        {
+            fileSystem.File.WriteAllText(_installedFile, _userFileContent);
+        }
+
+        logger.Info($"Configuration file {_installedFile} restored");
+        _installedFile = null;
     }
 
     public abstract string GetPackageManagerConfigurationFile();
