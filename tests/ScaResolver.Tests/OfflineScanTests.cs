@@ -7,9 +7,10 @@ namespace ScaResolver.Tests;
 /// Runs the start on copies of the sample folders and reads the results file it writes. The scans share the
 /// process's environment variables, so they run one after another in this class.
 /// </summary>
+[Collection("Offline scans")]
 public class OfflineScanTests
 {
-    private static readonly string Root = FindRoot(AppContext.BaseDirectory);
+    internal static readonly string Root = FindRoot(AppContext.BaseDirectory);
 
     [Fact]
     public async Task RubyGemsScanListsTheLockFileTreeWithoutBundler()
@@ -38,49 +39,26 @@ public class OfflineScanTests
         Assert.Equal(["has-flag"], tree["supports-color@7.2.0"]);
     }
 
-    [Fact]
-    public async Task MavenScanReadsEachModulesTreeAndStoresTheCommandOutputWhenAsked()
-    {
-        // Debian's mvn and dependency plugin compute the trees, through the settings.xml mirror that the install step writes.
-        var folder = CopySample("maven");
-        WriteMirrorSettings(folder);
-        var storage = Directory.CreateTempSubdirectory().FullName;
-        Environment.SetEnvironmentVariable("UseCloudStorage", "true");
-        Environment.SetEnvironmentVariable("EnableCommandOutputStorage", "true");
-        Environment.SetEnvironmentVariable("STORAGE_ROOT", storage);
-        try
-        {
-            var tree = await ScanTree(folder, "app/pom.xml");
+    internal static async Task<Dictionary<string, string[]>> ScanTree(string folder, string manifest, params string[] arguments) =>
+        Tree(await ScanResult(folder, manifest, arguments));
 
-            Assert.Equal(["org.apache.commons:commons-text"], tree["com.example:core@1.0-SNAPSHOT"]);
-            Assert.Equal(["org.apache.commons:commons-lang3"], tree["org.apache.commons:commons-text@1.10.0"]);
-            Assert.False(File.Exists(Path.Combine(folder, "app", "dependency_tree.txt")));
-            Assert.Contains(Directory.EnumerateFiles(storage, "*.txt", SearchOption.AllDirectories),
-                file => File.ReadAllText(file).Contains("Command: mvn --version"));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("UseCloudStorage", null);
-            Environment.SetEnvironmentVariable("EnableCommandOutputStorage", null);
-            Environment.SetEnvironmentVariable("STORAGE_ROOT", null);
-        }
-    }
-
-    private static async Task<Dictionary<string, string[]>> ScanTree(string folder, string manifest)
+    internal static async Task<JToken> ScanResult(string folder, string manifest, params string[] arguments)
     {
         var results = Path.Combine(folder, "..", "results.json");
-        Assert.Equal(0, await Program.Main(["offline", "-s", folder, "-r", results]));
+        Assert.Equal(0, await Program.Main(["offline", "-s", folder, "-r", results, .. arguments]));
 
-        var result = JObject.Parse(await File.ReadAllTextAsync(results))["DependencyResolutionResults"]!
+        return JObject.Parse(await File.ReadAllTextAsync(results))["DependencyResolutionResults"]!
             .Single(file => (string)file["PackageManagerFile"] == manifest);
-        return result["Dependencies"]!.ToDictionary(dependency => $"{dependency["Name"]}@{dependency["Version"]}",
-            dependency => dependency["Children"]!.Select(child => (string)child["Name"]).ToArray());
     }
 
-    private static void WriteMirrorSettings(string folder) => File.WriteAllText(Path.Combine(folder, "settings.xml"),
+    internal static Dictionary<string, string[]> Tree(JToken result) =>
+        result["Dependencies"]!.ToDictionary(dependency => $"{dependency["Name"]}@{dependency["Version"]}",
+            dependency => dependency["Children"]!.Select(child => (string)child["Name"]).ToArray());
+
+    internal static void WriteMirrorSettings(string folder) => File.WriteAllText(Path.Combine(folder, "settings.xml"),
         "<settings><mirrors><mirror><id>debian</id><mirrorOf>*</mirrorOf><url>file:///usr/share/maven-repo</url></mirror></mirrors></settings>");
 
-    private static string CopySample(string name)
+    internal static string CopySample(string name)
     {
         var folder = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
         foreach (var file in Directory.EnumerateFiles(Path.Combine(Root, "samples", name), "*", SearchOption.AllDirectories))

@@ -1,0 +1,148 @@
+using Peldera.SourceResolver.PackageManagersDomain;
+using Xunit;
+using static ScaResolver.Tests.OfflineScanTests;
+
+namespace ScaResolver.Tests;
+
+/// <summary>
+/// Runs the start on Maven projects with Debian's mvn and dependency plugin and the maven-resolver stand-in. The scan
+/// installs settings.xml under $HOME/.m2 and mvn reads it from Java's user.home, so both point at a temporary home
+/// (mvn keeps the shared local repository).
+/// </summary>
+[Collection("Offline scans")]
+public sealed class MavenScanTests : IDisposable
+{
+    private const string PrivateRepositoryPom = """
+        <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
+          <groupId>x</groupId><artifactId>y</artifactId><version>1</version>{0}
+          <dependencies>
+            <dependency><groupId>org.apache.commons</groupId><artifactId>commons-text</artifactId><version>1.10.0</version></dependency>{1}
+          </dependencies>
+        </project>
+        """;
+
+    private readonly string _home = Directory.CreateTempSubdirectory().FullName;
+    private readonly Dictionary<string, string> _environment = new[] { "HOME", "PATH", "MAVEN_OPTS" }
+        .ToDictionary(name => name, Environment.GetEnvironmentVariable);
+
+    public MavenScanTests()
+    {
+        Environment.SetEnvironmentVariable("HOME", _home);
+        Environment.SetEnvironmentVariable("MAVEN_OPTS",
+            $"-Duser.home={_home} -Dmaven.repo.local={Path.Combine(_environment["HOME"] ?? "/root", ".m2", "repository")}");
+        Environment.SetEnvironmentVariable("PATH", $"{Path.Combine(Root, "stubs", "maven")}:{_environment["PATH"]}");
+    }
+
+    public void Dispose()
+    {
+        foreach (var (name, value) in _environment)
+        {
+            Environment.SetEnvironmentVariable(name, value);
+        }
+    }
+
+    [Fact]
+    public async Task MavenScanReadsEachModulesTreeAndStoresTheCommandOutputWhenAsked()
+    {
+        // The settings.xml mirror that the install step writes sends mvn to Debian's repository.
+        var folder = CopySample("maven");
+        WriteMirrorSettings(folder);
+        var storage = Directory.CreateTempSubdirectory().FullName;
+        Environment.SetEnvironmentVariable("UseCloudStorage", "true");
+        Environment.SetEnvironmentVariable("EnableCommandOutputStorage", "true");
+        Environment.SetEnvironmentVariable("STORAGE_ROOT", storage);
+        try
+        {
+            var tree = await ScanTree(folder, "app/pom.xml");
+
+            Assert.Equal(["org.apache.commons:commons-text"], tree["com.example:core@1.0-SNAPSHOT"]);
+            Assert.Equal(["org.apache.commons:commons-lang3"], tree["org.apache.commons:commons-text@1.10.0"]);
+            Assert.False(File.Exists(Path.Combine(folder, "app", "dependency_tree.txt")));
+            Assert.Contains(Directory.EnumerateFiles(storage, "*.txt", SearchOption.AllDirectories),
+                file => File.ReadAllText(file).Contains("Command: mvn --version"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UseCloudStorage", null);
+            Environment.SetEnvironmentVariable("EnableCommandOutputStorage", null);
+            Environment.SetEnvironmentVariable("STORAGE_ROOT", null);
+        }
+    }
+
+    [Fact]
+    public async Task UnreachableRepositoryTakesTheNativePathWithTheMissingDependencyAsPotentialPrivate()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        WriteMirrorSettings(folder);
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(PrivateRepositoryPom,
+            "<repositories><repository><id>corp</id><url>http://127.0.0.1:9/maven</url></repository></repositories>",
+            "<dependency><groupId>com.corp</groupId><artifactId>secret</artifactId><version>2.0</version></dependency>"));
+
+        var result = await ScanResult(folder, "pom.xml");
+
+        Assert.Equal(DependencyResolverStatus.Resolved, (DependencyResolverStatus)(int)result["DependencyResolverStatus"]!);
+        Assert.Equal(["org.apache.commons:commons-lang3"], Tree(result)["org.apache.commons:commons-text@1.10.0"]);
+        Assert.True((bool)result["Dependencies"]!.Single(dependency => (string)dependency["Name"] == "com.corp:secret")["IsPrivate"]!);
+    }
+
+    [Fact]
+    public async Task FailedMvnKeepsItsMessageWhenTheNativeToolGivesTheTree()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        WriteMirrorSettings(folder);
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(PrivateRepositoryPom,
+            "<dependencyManagement><dependencies><dependency><groupId>com.corp</groupId><artifactId>bom</artifactId><version>1</version>" +
+            "<type>pom</type><scope>import</scope></dependency></dependencies></dependencyManagement>", ""));
+
+        var result = await ScanResult(folder, "pom.xml");
+
+        Assert.Equal("Maven package manager failed - Failed to install dependencies", (string)result["Message"]);
+        Assert.Equal(["org.apache.commons:commons-lang3"], Tree(result)["org.apache.commons:commons-text@1.10.0"]);
+    }
+
+    [Fact]
+    public async Task ProxiesJoinTheProjectsOwnSettingsWhichAreRestoredAfterwards()
+    {
+        var folder = CopySample("maven");
+        var settings = """
+            <?xml version="1.0" encoding="UTF-8"?>
+            <settings xmlns="http://maven.apache.org/SETTINGS/1.2.0">
+              <servers><server><id>a</id><username>u</username></server><server><id>b</id><username>v</username></server></servers>
+              <mirrors><mirror><id>debian</id><name>Debian</name><mirrorOf>*</mirrorOf><url>file:///usr/share/maven-repo</url></mirror></mirrors>
+            </settings>
+            """;
+        File.WriteAllText(Path.Combine(folder, "settings.xml"), settings);
+
+        var tree = await ScanTree(folder, "app/pom.xml", "--proxies", "http:127.0.0.1:9");
+
+        Assert.Equal(["org.apache.commons:commons-text"], tree["com.example:core@1.0-SNAPSHOT"]);
+        Assert.Equal(settings, File.ReadAllText(Path.Combine(folder, "settings.xml")));
+    }
+
+    [Fact]
+    public async Task ScanFolderWithASpaceGivesMvnItsSettingsAsOneArgument()
+    {
+        var folder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "with space");
+        Directory.Move(CopySample("maven"), folder);
+        WriteMirrorSettings(folder);
+
+        var tree = await ScanTree(folder, "app/pom.xml");
+
+        Assert.Equal(["org.apache.commons:commons-text"], tree["com.example:core@1.0-SNAPSHOT"]);
+    }
+
+    [Fact]
+    public async Task ModuleSettingsAreInstalledForTheScanAndTheUsersOwnRestored()
+    {
+        var folder = CopySample("maven");
+        File.Delete(Path.Combine(folder, "settings.xml"));
+        WriteMirrorSettings(Path.Combine(folder, "core"));
+        var userSettings = Path.Combine(Directory.CreateDirectory(Path.Combine(_home, ".m2")).FullName, "settings.xml");
+        File.WriteAllText(userSettings, "<settings/>");
+
+        var tree = await ScanTree(folder, "app/pom.xml");
+
+        Assert.Equal(["org.apache.commons:commons-text"], tree["com.example:core@1.0-SNAPSHOT"]);
+        Assert.Equal("<settings/>", File.ReadAllText(userSettings));
+    }
+}
