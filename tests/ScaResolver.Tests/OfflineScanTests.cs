@@ -7,9 +7,10 @@ namespace ScaResolver.Tests;
 /// Runs the start on copies of the sample folders and reads the results file it writes. The scans share the
 /// process's environment variables, so they run one after another in this class.
 /// </summary>
+[Collection("Offline scans")]
 public partial class OfflineScanTests
 {
-    private static readonly string Root = FindRoot(AppContext.BaseDirectory);
+    internal static readonly string Root = FindRoot(AppContext.BaseDirectory);
 
     [Fact]
     public async Task RubyGemsScanListsTheLockFileTreeWithoutBundler()
@@ -38,57 +39,26 @@ public partial class OfflineScanTests
         Assert.Equal(["has-flag"], tree["supports-color@7.2.0"]);
     }
 
-    [Fact]
-    public async Task MavenScanReadsEachModulesTreeAndStoresTheCommandOutputWhenAsked()
-    {
-        var folder = CopySample("maven");
-        // A stand-in mvn answers the version check; the trees it would write are already there, so they are read as they are.
-        var bin = Directory.CreateDirectory(Path.Combine(folder, "..", "bin")).FullName;
-        File.WriteAllText(Path.Combine(bin, "mvn"), "#!/bin/sh\necho 'Apache Maven 3.8.7 (x)'\necho ' Java version: 17.0.1, vendor'\n");
-        File.SetUnixFileMode(Path.Combine(bin, "mvn"), (UnixFileMode)0b111_101_101);
-        File.WriteAllText(Path.Combine(folder, "dependency_tree.txt"), "com.example:sample-parent:pom:1.0-SNAPSHOT\n");
-        File.WriteAllText(Path.Combine(folder, "core", "dependency_tree.txt"), "com.example:core:jar:1.0-SNAPSHOT\n" +
-            "\\- org.example:greeting:jar:1.0:compile\n   \\- org.example:words:jar:1.0:compile\n");
-        File.WriteAllText(Path.Combine(folder, "app", "dependency_tree.txt"), "com.example:app:jar:1.0-SNAPSHOT\n" +
-            "\\- com.example:core:jar:1.0-SNAPSHOT:compile\n   \\- org.example:greeting:jar:1.0:compile\n" +
-            "      \\- org.example:words:jar:1.0:compile\n");
-        var storage = Directory.CreateTempSubdirectory().FullName;
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", $"{bin}:{path}");
-        Environment.SetEnvironmentVariable("UseCloudStorage", "true");
-        Environment.SetEnvironmentVariable("EnableCommandOutputStorage", "true");
-        Environment.SetEnvironmentVariable("STORAGE_ROOT", storage);
-        try
-        {
-            var tree = await ScanTree(folder, "app/pom.xml");
+    internal static async Task<Dictionary<string, string[]>> ScanTree(string folder, string manifest, params string[] arguments) =>
+        Tree(await ScanResult(folder, manifest, arguments));
 
-            Assert.Equal(["org.example:greeting"], tree["com.example:core@1.0-SNAPSHOT"]);
-            Assert.Equal(["org.example:words"], tree["org.example:greeting@1.0"]);
-            Assert.False(File.Exists(Path.Combine(folder, "app", "dependency_tree.txt")));
-            Assert.Contains(Directory.EnumerateFiles(storage, "*.txt", SearchOption.AllDirectories),
-                file => File.ReadAllText(file).Contains("Command: mvn --version"));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-            Environment.SetEnvironmentVariable("UseCloudStorage", null);
-            Environment.SetEnvironmentVariable("EnableCommandOutputStorage", null);
-            Environment.SetEnvironmentVariable("STORAGE_ROOT", null);
-        }
-    }
-
-    private static async Task<Dictionary<string, string[]>> ScanTree(string folder, string manifest)
+    internal static async Task<JToken> ScanResult(string folder, string manifest, params string[] arguments)
     {
         var results = Path.Combine(folder, "..", "results.json");
-        Assert.Equal(0, await Program.Main(["offline", "-s", folder, "-r", results]));
+        Assert.Equal(0, await Program.Main(["offline", "-s", folder, "-r", results, .. arguments]));
 
-        var result = JObject.Parse(await File.ReadAllTextAsync(results))["DependencyResolutionResults"]!
+        return JObject.Parse(await File.ReadAllTextAsync(results))["DependencyResolutionResults"]!
             .Single(file => (string)file["PackageManagerFile"] == manifest);
-        return result["Dependencies"]!.ToDictionary(dependency => $"{dependency["Name"]}@{dependency["Version"]}",
-            dependency => dependency["Children"]!.Select(child => (string)child["Name"]).ToArray());
     }
 
-    private static string CopySample(string name)
+    internal static Dictionary<string, string[]> Tree(JToken result) =>
+        result["Dependencies"]!.ToDictionary(dependency => $"{dependency["Name"]}@{dependency["Version"]}",
+            dependency => dependency["Children"]!.Select(child => (string)child["Name"]).ToArray());
+
+    internal static void WriteMirrorSettings(string folder) => File.WriteAllText(Path.Combine(folder, "settings.xml"),
+        "<settings><mirrors><mirror><id>debian</id><mirrorOf>*</mirrorOf><url>file:///usr/share/maven-repo</url></mirror></mirrors></settings>");
+
+    internal static string CopySample(string name)
     {
         var folder = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
         foreach (var file in Directory.EnumerateFiles(Path.Combine(Root, "samples", name), "*", SearchOption.AllDirectories))
