@@ -7,6 +7,7 @@ using Autofac;
 using CommandLine;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using NReco.Logging.File;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure;
@@ -15,6 +16,7 @@ using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanMetadata;
 using Peldera.SourceResolver.Interfaces;
 using Peldera.SourceResolver.Maven;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.Pnpm;
 using Peldera.SourceResolver.RubyGems;
@@ -41,7 +43,24 @@ public static class Program
             .MapResult(RunOfflineAsync, _ => Task.FromResult(1));
     }
 
+    /// <summary>
+    /// Runs the scan; a failure prints its message and exits with the exception's error code (1 when it has
+    /// none), and --bypass-exitcode exits 0 whatever happened.
+    /// </summary>
     public static async Task<int> RunOfflineAsync(OfflineConfigurationFlags flags)
+    {
+        try
+        {
+            return await ScanAsync(flags);
+        }
+        catch (Exception exception)
+        {
+            await Console.Error.WriteLineAsync(exception.Message);
+            return flags.BypassExitCode ? 0 : (int)((exception as ScanExecutionException)?.ErrorCode ?? ErrorCodes.GeneralError);
+        }
+    }
+
+    private static async Task<int> ScanAsync(OfflineConfigurationFlags flags)
     {
         var scanPath = Path.GetFullPath(flags.ScanPath ?? ".");
         var configuration = flags.HandleConfigurationFlags(new ScaResolverConfiguration
@@ -54,6 +73,7 @@ public static class Program
 
         using var loggerFactory = LoggerFactory.Create(logging => logging
             .AddSimpleConsole(console => console.SingleLine = true)
+            .AddFile(Path.Combine(configuration.LogsDirectory, $"{configuration.ProjectName}-{DateTime.Now:yyyyMMdd-HHmmssfff}.log"))
             .SetMinimumLevel(configuration.Quiet ? LogLevel.Warning : (configuration.LogLevel ?? "info").ToLogLevel()));
         IExtendedLogger logger = new ExtendedLogger(loggerFactory.CreateLogger("ScaResolver"));
         configuration.WarnIfUvParametersWithoutUvPackageManager(logger);
@@ -89,6 +109,14 @@ public static class Program
 
         await File.WriteAllTextAsync(configuration.ResolverResultPath, JsonConvert.SerializeObject(scanTask.Result, Formatting.Indented));
         logger.Info($"Results written to {configuration.ResolverResultPath}");
+        var failedManifests = scanTask.Result.DependencyResolutionResults.Where(result => result.DependencyResolverStatus is not (DependencyResolverStatus.Success
+            or DependencyResolverStatus.Succeed or DependencyResolverStatus.Resolved or DependencyResolverStatus.FullyResolved
+            or DependencyResolverStatus.FullyResolvedWithPrivate)).Select(result => $"{result.PackageManagerFile} ({result.DependencyResolverStatus})").ToList();
+        if (configuration.BreakOnManifestFailure && failedManifests.Count > 0)
+        {
+            throw new ScanExecutionException($"Manifest resolution failed: {string.Join(", ", failedManifests)}", ErrorCodes.GeneralError, null);
+        }
+
         return 0;
     }
 
