@@ -1,7 +1,9 @@
+using System.IO.Abstractions;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.DeltaScan;
 using Peldera.SourceResolver.FolderAnalysis;
+using Peldera.SourceResolver.FolderAnalysis.FingerprintCollectors;
 using Peldera.SourceResolver.Infrastructure.DeltaScan;
 using Peldera.SourceResolver.Infrastructure.DeltaScanContextConfiguration;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
@@ -11,6 +13,7 @@ using Peldera.SourceResolver.Interfaces.DeltaScan;
 using Peldera.SourceResolver.Interfaces.DependenciesResolution;
 using Peldera.SourceResolver.Interfaces.FingerprintsParser;
 using Peldera.SourceResolver.Interfaces.PredictScanTime;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.ScaResolverResults;
 
@@ -85,6 +88,13 @@ public abstract class ScanExecutor : IScanExecutor
         var deltaScanInfo = await DeltaScanAnalyzerStep(metadata, configurations, configurationFiles, configurationFilesMetadata);
 
         var dependencyResolutionResults = await _dependencyResolvingService.ResolveDependencies(projectPath, configurations);
+        foreach (var result in dependencyResolutionResults)
+        {
+            // Maven marks its test scope as development, so that is what --ignore-test-dependencies drops there.
+            result.Dependencies = result.Dependencies.Where(dependency => !(dependency.IsProvidedDependency && scanArguments.IgnoreProvidedDependencies)
+                && !(dependency.IsDevelopment && (dependency.ResolvingModuleType is ResolvingModuleType.Maven or ResolvingModuleType.MavenDependencyTree
+                    ? scanArguments.IgnoreTestDependencies : scanArguments.IgnoreDevDependencies))).ToList();
+        }
 
         var privateDependencyInfo = projectContext.PrivateDependencyInfo;
         var scanResult = _resultsAggregator.Aggregate(new ScanMetadata
@@ -97,7 +107,9 @@ public abstract class ScanExecutor : IScanExecutor
         if (deltaScanInfo.DeltaScanInfoDetails.PotentialDeltaScan)
         {
             var manifests = configurations.Select(configuration => configuration.ManifestFileRelativePath).ToHashSet();
-            var hash = DeltaScanAnalyzer.GetHash(metadata.Where(file => manifests.Contains(file.RelativePath)).Concat(configurationFilesMetadata));
+            var manifestFiles = metadata.Where(file => manifests.Contains(file.RelativePath)).ToList();
+            manifestFiles.ForEach(file => file.Sha1 ??= new FingerprintService(new FileSystem()).GetFileMetadata(projectPath, file.RelativePath).Sha1);
+            var hash = DeltaScanAnalyzer.GetHash(manifestFiles.Concat(configurationFilesMetadata));
             await DeltaScanStoreStep(scanArguments.ProjectId, scanArguments.ScanId, hash, DeltaScanTtlInDays);
         }
 
