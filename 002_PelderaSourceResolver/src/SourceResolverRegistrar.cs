@@ -34,6 +34,7 @@ public sealed class SourceResolverRegistrar : Module
             .As<IMediator>().InstancePerLifetimeScope();
 
         builder.RegisterType<FolderAnalyzer>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<ArchiveExtractor>().AsSelf().InstancePerDependency();
         builder.RegisterType<FingerprintService>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<ConfigurationFileMetadataProvider>().AsImplementedInterfaces().InstancePerLifetimeScope();
         builder.RegisterType<ConfigurationFileProvider>().AsImplementedInterfaces().InstancePerDependency();

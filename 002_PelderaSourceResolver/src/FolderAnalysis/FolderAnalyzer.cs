@@ -5,16 +5,20 @@ using Peldera.SourceResolver.PackageManagersDomain.Models;
 namespace Peldera.SourceResolver.FolderAnalysis;
 
 /// <summary>
-/// Lists every file under the project with its size; a file whose name or relative path matches
-/// one of the scan's exclude patterns (wildcards allowed) is left out.
+/// Extracts the scan's archives, then lists every file under the project with its size; a file whose name or
+/// relative path matches one of the scan's exclude patterns (wildcards allowed) is left out, and so is an
+/// extracted archive unless its type is one of the scan's include-archive types.
 /// </summary>
-public sealed class FolderAnalyzer(IFileSystem fileSystem) : IFolderAnalyzer
+public sealed class FolderAnalyzer(IFileSystem fileSystem, ArchiveExtractor archiveExtractor) : IFolderAnalyzer
 {
     public IReadOnlyCollection<FileMetadata> AnalyzeFolder(string projectPath, IScanArguments scanArguments)
     {
         var excludePatterns = scanArguments.ExcludePatterns?.Patterns ?? [];
+        var extractedArchives = archiveExtractor.ExtractArchives(projectPath, scanArguments);
 
         return fileSystem.Directory.EnumerateFiles(projectPath, "*", SearchOption.AllDirectories)
+            .Where(path => !extractedArchives.TryGetValue(path, out var type)
+                || scanArguments.IncludeArchiveFiles?.Contains(type, StringComparer.OrdinalIgnoreCase) == true)
             .Select(path => fileSystem.Path.GetRelativePath(projectPath, path).Replace('\\', '/'))
             .Where(relativePath => !excludePatterns.Any(pattern => FileNameMatcher.IsMatch(relativePath, pattern)))
             .Select(relativePath => new FileMetadata
