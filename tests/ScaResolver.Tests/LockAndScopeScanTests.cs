@@ -39,7 +39,7 @@ public partial class OfflineScanTests
                 """
         });
 
-        Assert.Equal(["js-tokens direct", "loose-envify dev", "react direct dev"], Flags((await Scan(folder))["package.json"]));
+        Assert.Equal(["js-tokens direct", "loose-envify dev", "react direct dev"], Flags((await ScanByManifest(folder))["package.json"]));
     }
 
     [Fact]
@@ -55,7 +55,7 @@ public partial class OfflineScanTests
                             "ms@2.1.3:\n  version \"2.1.3\"\n"
         });
 
-        var results = await Scan(folder);
+        var results = await ScanByManifest(folder);
 
         Assert.Equal(["has-flag direct", "js-tokens", "loose-envify direct", "ms direct dev"], Flags(results["package.json"]));
         Assert.Equal(["js-tokens", "loose-envify direct"], Flags(results["packages/a/package.json"]));
@@ -78,7 +78,7 @@ public partial class OfflineScanTests
         Console.SetOut(output);
         try
         {
-            var flags = Flags((await Scan(folder, "--proxies", "http:127.0.0.1:9"))["package.json"]);
+            var flags = Flags((await ScanByManifest(folder, "--proxies", "http:127.0.0.1:9"))["package.json"]);
 
             Assert.Equal(["a direct", "b direct dev", "gone direct"], flags);
         }
@@ -105,7 +105,7 @@ public partial class OfflineScanTests
         Environment.SetEnvironmentVariable("GEM_SOURCE", gemSource);
         try
         {
-            var gemfile = (await Scan(folder))["Gemfile"];
+            var gemfile = (await ScanByManifest(folder))["Gemfile"];
 
             Assert.Equal(["greeter direct", "words"], Flags(gemfile));
             Assert.Equal(["words"], gemfile.Single(dependency => (string)dependency["Name"] == "greeter")["Children"]!.Select(child => (string)child["Name"]));
@@ -117,13 +117,9 @@ public partial class OfflineScanTests
         }
     }
 
-    private static async Task<Dictionary<string, JToken>> Scan(string folder, params string[] flags)
-    {
-        var results = Path.Combine(folder, "..", "results.json");
-        Assert.Equal(0, await Program.Main(["offline", "-s", folder, "-r", results, ..flags]));
-        return JObject.Parse(await File.ReadAllTextAsync(results))["DependencyResolutionResults"]!
+    private static async Task<Dictionary<string, JToken>> ScanByManifest(string folder, params string[] flags) =>
+        (await Scan(folder, flags))["DependencyResolutionResults"]!
             .ToDictionary(file => (string)file["PackageManagerFile"], file => file["Dependencies"]);
-    }
 
     private static string[] Flags(JToken dependencies) => dependencies
         .Select(dependency => $"{dependency["Name"]}{((bool)dependency["IsDirect"] ? " direct" : "")}{((bool)dependency["IsDevelopment"] ? " dev" : "")}")
