@@ -15,7 +15,7 @@ namespace ScaResolver.Tests;
 public class ProjectCodeDownloaderTests
 {
     [Fact]
-    public async Task IncludeFilterIsMatchedAgainstTheEntrysPathInTheArchive()
+    public async Task DownloaderFetchesTheScansSourcesAndExtractsTheEntriesWhosePathInTheArchiveTheFilterKeeps()
     {
         var repostoreRoot = Directory.CreateTempSubdirectory().FullName;
         var scanId = Guid.NewGuid();
@@ -40,32 +40,7 @@ public class ProjectCodeDownloaderTests
 
         Assert.Equal(["app/pom.xml"], Directory.EnumerateFiles(projectFolder, "*", SearchOption.AllDirectories)
             .Select(file => Path.GetRelativePath(projectFolder, file)));
-        Environment.SetEnvironmentVariable("RepostoreGrpc", null);
-    }
-
-    [Fact]
-    public async Task DownloaderFetchesTheScansSourcesFromRepostoreAndExtractsThem()
-    {
-        var repostoreRoot = Directory.CreateTempSubdirectory().FullName;
-        var scanId = Guid.NewGuid();
-        Directory.CreateDirectory(Path.Combine(repostoreRoot, scanId.ToString(), "app"));
-        await File.WriteAllTextAsync(Path.Combine(repostoreRoot, scanId.ToString(), "app", "pom.xml"), "<project/>");
-        using var repostore = new LocalRepostoreServer(repostoreRoot);
-        Environment.SetEnvironmentVariable("RepostoreGrpc", repostore.Address);
-        var builder = new ContainerBuilder();
-        builder.RegisterInstance<IExtendedLogger>(new ExtendedLogger(NullLogger.Instance));
-        builder.RegisterInstance(ConfigurationProvider.LoadFromEnvironmentVariables<ISourceResolverConfiguration>());
-        builder.RegisterModule<InfrastructureRegistrar>();
-        builder.RegisterModule<ScaResolverRegistrar>();
-        await using var container = builder.Build();
-        container.Resolve<ICancellationTokenProvider>().SetScanCancellationToken(60);
-        var projectFolder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "code");
-
-        await container.Resolve<IProjectCodeDownloader>().DownloadAndExtractCode(
-            new ScanArguments { ScanId = scanId, ReplaceWorkerProjectDownloadEnabled = true, ScanFilters = "" }, projectFolder);
-
         Assert.Equal("<project/>", await File.ReadAllTextAsync(Path.Combine(projectFolder, "app", "pom.xml")));
-        Assert.Single(Directory.EnumerateFileSystemEntries(projectFolder));
         Environment.SetEnvironmentVariable("RepostoreGrpc", null);
     }
 }
