@@ -57,6 +57,7 @@ public sealed class SourceResolverRegistrar : Module
         builder.RegisterType<TemplateManager>().AsSelf().InstancePerDependency();
         builder.RegisterType<SecureTemplateManager>().AsSelf().InstancePerDependency();
         builder.RegisterType<SandboxWaiter>().AsImplementedInterfaces().InstancePerDependency();
+        builder.RegisterType<SandboxCreator>().AsImplementedInterfaces().InstancePerDependency();
         builder.RegisterType<InMemoryDeltaScanResolverPublicClient>().AsImplementedInterfaces().SingleInstance();
     }
 }

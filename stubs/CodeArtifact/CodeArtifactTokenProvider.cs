@@ -1,9 +1,12 @@
-// Stand-in for the AWS CodeArtifact token service, which cannot be reached here: every token request is refused,
-// so a sandbox template is written without CodeArtifact.
+// Stand-in for the AWS CodeArtifact token service, which cannot be reached here: it answers with the token set in
+// the CodeArtifactToken setting (an environment variable), and refuses when none is set, so a sandbox template is
+// then written without CodeArtifact.
 namespace Peldera.SourceResolver.SandboxManagement.CodeArtifact;
 
 public sealed class CodeArtifactTokenProvider : ICodeArtifactTokenProvider
 {
     public Task<string> GetAuthorizationTokenAsync(CancellationToken cancellationToken) =>
-        throw new InvalidOperationException("No CodeArtifact token service is available.");
+        Environment.GetEnvironmentVariable("CodeArtifactToken") is { Length: > 0 } token
+            ? Task.FromResult(token)
+            : throw new InvalidOperationException("No CodeArtifact token is set (CodeArtifactToken).");
 }

@@ -83,8 +83,8 @@ public class ContainerCommandExecutorTests
         var scanArguments = new ScanArgumentsProvider(new ExtendedLogger(NullLogger.Instance));
         scanArguments.SetScanArguments(new ScanArguments { InternalExecutionId = "42" });
         var containerConfig = ConfigurationProvider.LoadFromEnvironmentVariables<IContainerConfig>();
-        var executor = new ContainerCommandExecutor(new FileSystem(), inner, containerConfig, new LocalContainerNameFactory(),
-            new LocalContainerCommandsFactory(), scanArguments,
+        var executor = new ContainerCommandExecutor(new FileSystem(), inner, containerConfig, new DockerContainerNameFactory(),
+            new DockerContainerCommandsFactory(), scanArguments,
             new ExecutionEnvironmentDataProvider(ConfigurationProvider.LoadFromEnvironmentVariables<IPackageManagerImagesConfiguration>(), containerConfig));
         var timeout = new CommandExecutionTimeout(CommandExecutionTimeoutType.Long);
 
@@ -92,7 +92,7 @@ public class ContainerCommandExecutorTests
 
         Assert.Equal("output", result.Output);
         Assert.Equal(2, inner.Calls.Count);
-        Assert.StartsWith("cd 'app'; mvn -v >> ", inner.Calls[0].Command);
+        Assert.StartsWith(@"docker exec maven-42 sh -c 'cd '\''app'\''; mvn -v >> ", inner.Calls[0].Command);
         Assert.All(inner.Calls, call => Assert.Same(timeout, call.Timeout));
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Text.RegularExpressions;
 using Autofac;
 
 namespace Peldera.SourceResolver.CommandExecution.Local;
@@ -44,7 +45,10 @@ public sealed class LocalCommandExecutor(IProcessManager processManager) : IComm
 
         var workingDirectory = string.IsNullOrEmpty(request.WorkingDirectory) ? Environment.CurrentDirectory : request.WorkingDirectory;
         var (shell, argumentsPrefix) = OperatingSystem.IsWindows() ? ("cmd.exe", "/c ") : ("/bin/sh", "-c ");
-        var arguments = argumentsPrefix + (OperatingSystem.IsWindows() ? request.Command : $"\"{request.Command.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"");
+        // The argument string is split as on Windows: only backslashes before a quote (or the closing quote) are
+        // escapes, so those are doubled and each quote escaped, and the shell receives the command unchanged.
+        var arguments = argumentsPrefix + (OperatingSystem.IsWindows() ? request.Command
+            : $"\"{Regex.Replace(request.Command, "(\\\\*)(\"|\\z)", match => match.Groups[1].Value + match.Groups[1].Value + (match.Groups[2].Value == "\"" ? "\\\"" : ""))}\"");
 
         using var process = processManager.ExecuteProcess(workingDirectory, shell, arguments, environmentVariables);
         var output = process.StandardOutput.ReadToEndAsync();
@@ -58,7 +62,8 @@ public sealed class LocalCommandExecutor(IProcessManager processManager) : IComm
         catch (OperationCanceledException)
         {
             process.Kill(entireProcessTree: true);
-            return new CommandResult(await output, $"Command timed out after {timeout.TimeoutInSeconds} seconds: {request.Command}", -1);
+            return new CommandResult(await output,
+                $"Timeout limit exceeded for the command execution. Retrying... ({timeout.TimeoutInSeconds} seconds: {request.Command})", -1);
         }
 
         return new CommandResult(await output, await error, process.ExitCode);

@@ -103,7 +103,10 @@ public abstract class KubernetesTemplateManagerBase(
         return section.ToString().TrimEnd();
     }
 
-    /// <summary>A volumes entry for the cert-manager trust bundle, or empty text when it is disabled.</summary>
+    /// <summary>
+    /// A volumes entry for the cert-manager trust bundle, or empty text when it is disabled; its OpenSSL and Java
+    /// keys appear as files under their certificate names, which the package-manager containers mount.
+    /// </summary>
     protected string CreateCertManagerVolumeSection()
     {
         if (!ContainerConfig.CertManagerEnabled)
@@ -115,6 +118,11 @@ public abstract class KubernetesTemplateManagerBase(
         section.AppendIndentString("- name: " + CertManagerVolumeName);
         section.AppendIndentString("configMap:", 10);
         section.AppendIndentString("name: " + ContainerConfig.CertManagerConfigMapName, 12);
+        section.AppendIndentString("items:", 12);
+        section.AppendIndentString("- key: " + ContainerConfig.CertManagerOpenSslKeyName, 12);
+        section.AppendIndentString("path: " + ContainerConfig.CertManagerOpenSslCertName, 14);
+        section.AppendIndentString("- key: " + ContainerConfig.CertManagerJavaKeyName, 12);
+        section.AppendIndentString("path: " + ContainerConfig.CertManagerJavaCertName, 14);
         return section.ToString().TrimEnd();
     }
 
@@ -170,6 +178,17 @@ public abstract class KubernetesTemplateManagerBase(
         container.AppendIndentString("volumeMounts:", 10);
         container.AppendIndentString("- name: {SharedVolumeName}", 10);
         container.AppendIndentString("mountPath: /tmp/scans", 12);
+
+        // The environment's CA bundle file from the cert-manager volume replaces the one its tools read.
+        var certificate = executionEnvironmentDataProvider.GetCaCertificate(executionEnvironment);
+        if (ContainerConfig.CertManagerEnabled && !string.IsNullOrEmpty(certificate?.MountPath))
+        {
+            container.AppendIndentString("- name: " + CertManagerVolumeName, 10);
+            container.AppendIndentString("mountPath: " + certificate.MountPath.TrimEnd('/') + "/" + certificate.CertName, 12);
+            container.AppendIndentString("subPath: " + certificate.CertName, 12);
+            container.AppendIndentString("readOnly: true", 12);
+        }
+
         return container.ToString().TrimEnd();
     }
 }

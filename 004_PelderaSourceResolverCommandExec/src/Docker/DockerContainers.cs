@@ -1,0 +1,33 @@
+using Autofac;
+using Peldera.SourceResolver.CommandExecution.Abstractions;
+using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
+
+namespace Peldera.SourceResolver.CommandExecution.Docker;
+
+/// <summary>
+/// Docker container names are shared by the whole host, so each carries the release and the execution id,
+/// for example "rel-maven-42".
+/// </summary>
+public sealed class DockerContainerNameFactory : IContainerNameFactory
+{
+    public string GetContainerName(ExecutionEnvironment executionEnvironment, string releaseName, string internalExecutionId) =>
+        $"{releaseName}{executionEnvironment.Env}-{internalExecutionId}".ToLowerInvariant();
+}
+
+/// <summary>Runs the command in the named container through its shell: docker exec name sh -c 'command'.</summary>
+public sealed class DockerContainerCommandsFactory : IContainerCommandsFactory
+{
+    public string CreateExecuteCommand(string packageManagersNamespace, string jobName, string containerName, string command) =>
+        $"docker exec {containerName} sh -c {ShellQuote(command)}";
+
+    internal static string ShellQuote(string text) => $"'{text.Replace("'", "'\\''")}'";
+}
+
+public sealed class DockerRegistrar : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<DockerContainerNameFactory>().As<IContainerNameFactory>().SingleInstance();
+        builder.RegisterType<DockerContainerCommandsFactory>().As<IContainerCommandsFactory>().SingleInstance();
+    }
+}
