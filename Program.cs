@@ -58,17 +58,7 @@ public static class Program
         IExtendedLogger logger = new ExtendedLogger(loggerFactory.CreateLogger("ScaResolver"));
         configuration.WarnIfUvParametersWithoutUvPackageManager(logger);
 
-        var builder = new ContainerBuilder();
-        builder.RegisterInstance(logger).As<IExtendedLogger>();
-        builder.RegisterInstance(configuration).As<IScaResolverConfiguration>();
-        builder.RegisterInstance(new SourceResolverScaResolverConfiguration()).As<ISourceResolverConfiguration>();
-        builder.RegisterModule<InfrastructureRegistrar>();
-        builder.RegisterModule<MavenRegistrarModule>();
-        builder.RegisterModule<RubyGemsRegistrarModule>();
-        builder.RegisterModule<PnpmRegistrarModule>();
-        builder.RegisterModule<YarnRegistrarModule>();
-        builder.RegisterModule<Peldera.SourceResolver.ScaResolver.ScaResolverRegistrar>();
-        await using var container = builder.Build();
+        await using var container = CreateContainerBuilder(configuration, logger).Build();
 
         var relativeFilePaths = Directory.EnumerateFiles(scanPath, "*", SearchOption.AllDirectories)
             .Select(path => Path.GetRelativePath(scanPath, path)).ToList();
@@ -90,6 +80,22 @@ public static class Program
         await File.WriteAllTextAsync(configuration.ResolverResultPath, JsonConvert.SerializeObject(scanTask.Result, Formatting.Indented));
         logger.Info($"Results written to {configuration.ResolverResultPath}");
         return 0;
+    }
+
+    /// <summary>The engine's registrations for this program; an engine caller can add its own before building.</summary>
+    public static ContainerBuilder CreateContainerBuilder(ScaResolverConfiguration configuration, IExtendedLogger logger)
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterInstance(logger).As<IExtendedLogger>();
+        builder.RegisterInstance(configuration).As<IScaResolverConfiguration>();
+        builder.RegisterInstance(new SourceResolverScaResolverConfiguration()).As<ISourceResolverConfiguration>();
+        builder.RegisterModule<InfrastructureRegistrar>();
+        builder.RegisterModule<MavenRegistrarModule>();
+        builder.RegisterModule<RubyGemsRegistrarModule>();
+        builder.RegisterModule<PnpmRegistrarModule>();
+        builder.RegisterModule<YarnRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.ScaResolver.ScaResolverRegistrar>();
+        return builder;
     }
 
     private static ScanArguments ToScanArguments(ScaResolverConfiguration configuration) => new()
