@@ -41,6 +41,15 @@ public class CommandExecutionTests
         Assert.Equal(("3", "flaky", 3, false), (retried.Output.Trim(), retried.Error.Trim(), retried.ExitCode, retried.Success));
         Assert.Equal("4", notRetried.Output.Trim());
     }
+
+    [Fact]
+    public async Task LocalExecutorHandsTheShellTheCommandUnchanged()
+    {
+        var result = await new LocalCommandExecutor(new ProcessManager()).ExecuteCommand(
+            new CommandRequest(Path.GetTempPath(), @"printf 'x\ny|'; echo 'it'\''s' ""a\""b"" 'c\'", ExecutionEnvironment.Default));
+
+        Assert.Equal("x\ny|it's a\"b c\\\n", result.Output);
+    }
 }
 
 public class ExecutionEnvironmentTests

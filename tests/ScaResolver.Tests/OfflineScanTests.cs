@@ -7,6 +7,7 @@ namespace ScaResolver.Tests;
 /// Runs the start on copies of the sample folders and reads the results file it writes. The scans share the
 /// process's environment variables, so they run one after another in this class.
 /// </summary>
+[Collection("Process environment")]
 public class OfflineScanTests
 {
     private static readonly string Root = FindRoot(AppContext.BaseDirectory);
