@@ -92,7 +92,7 @@ public static class Program
         await sourceResolver.LogSandboxEvents(packageManagers);
 
         var result = await container.Resolve<ICommandExecutor>().ExecuteCommand(new CommandRequest($"{codeFolder}/core",
-            "mvn -B -o -q -Dstyle.color=never dependency:tree -DoutputFile=tree.txt && cat tree.txt", ExecutionEnvironment.Maven));
+            "mvn -B -o -q dependency:tree -DoutputFile=tree.txt && cat tree.txt", ExecutionEnvironment.Maven));
         Console.WriteLine($"mvn in the maven container (exit {result.ExitCode}):\n{result.Output}{result.Error}");
         return result.Success ? 0 : 1;
     }
