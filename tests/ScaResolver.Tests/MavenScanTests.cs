@@ -9,7 +9,7 @@ namespace ScaResolver.Tests;
 /// installs settings.xml under $HOME/.m2 and mvn reads it from Java's user.home, so both point at a temporary home
 /// (mvn keeps the shared local repository).
 /// </summary>
-[Collection("Offline scans")]
+[Collection("Process environment")]
 public sealed class MavenScanTests : IDisposable
 {
     private const string PrivateRepositoryPom = """
