@@ -1,4 +1,3 @@
-using System.IO.Abstractions;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.DeltaScan;
@@ -39,6 +38,7 @@ public abstract class ScanExecutor : IScanExecutor
     private readonly IDependencyResolutionConfigurationManager _configurationManager;
     private readonly IFingerprintsFileParser _fingerprintsFileParser;
     private readonly IConfigurationFileMetadataProvider _configurationFileMetadataProvider;
+    private readonly IFingerprintService _fingerprintService;
 
     protected ScanExecutor(IExtendedLogger logger,
         IFolderAnalyzer folderAnalyzer,
@@ -54,7 +54,8 @@ public abstract class ScanExecutor : IScanExecutor
         IDeltaScanContextProvider deltaScanContextProvider,
         IDeltaScanAnalyzer deltaScanAnalyzer,
         IDeltaScanResolverPublicClient deltaScanResolverPublicClient,
-        IConfigurationFileMetadataProvider configurationFileMetadataProvider)
+        IConfigurationFileMetadataProvider configurationFileMetadataProvider,
+        IFingerprintService fingerprintService)
     {
         _logger = logger;
         _folderAnalyzer = folderAnalyzer;
@@ -67,6 +68,7 @@ public abstract class ScanExecutor : IScanExecutor
         _configurationManager = configurationManager;
         _fingerprintsFileParser = fingerprintsFileParser;
         _configurationFileMetadataProvider = configurationFileMetadataProvider;
+        _fingerprintService = fingerprintService;
     }
 
     public async Task<SourceResolverResult> ScanProjectAsync(IReadOnlyCollection<ExecutionEnvironment> executionEnvironments)
@@ -108,7 +110,7 @@ public abstract class ScanExecutor : IScanExecutor
         {
             var manifests = configurations.Select(configuration => configuration.ManifestFileRelativePath).ToHashSet();
             var manifestFiles = metadata.Where(file => manifests.Contains(file.RelativePath)).ToList();
-            manifestFiles.ForEach(file => file.Sha1 ??= new FingerprintService(new FileSystem()).GetFileMetadata(projectPath, file.RelativePath).Sha1);
+            manifestFiles.ForEach(file => file.Sha1 ??= _fingerprintService.GetFileMetadata(projectPath, file.RelativePath).Sha1);
             var hash = DeltaScanAnalyzer.GetHash(manifestFiles.Concat(configurationFilesMetadata));
             await DeltaScanStoreStep(scanArguments.ProjectId, scanArguments.ScanId, hash, DeltaScanTtlInDays);
         }

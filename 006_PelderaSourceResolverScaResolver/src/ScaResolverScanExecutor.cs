@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.DeltaScan;
 using Peldera.SourceResolver.FolderAnalysis;
+using Peldera.SourceResolver.FolderAnalysis.FingerprintCollectors;
 using Peldera.SourceResolver.Infrastructure.DeltaScan;
 using Peldera.SourceResolver.Infrastructure.DeltaScanContextConfiguration;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
@@ -53,7 +54,8 @@ public sealed class ScaResolverScanExecutor : ScanExecutor
         IDeltaScanAnalyzer deltaScanAnalyzer,
         IDeltaScanResolverPublicClient deltaScanResolverPublicClient,
         ISourceResolverConfiguration sourceResolverConfiguration,
-        IConfigurationFileMetadataProvider configurationFileMetadataProvider
+        IConfigurationFileMetadataProvider configurationFileMetadataProvider,
+        IFingerprintService fingerprintService
     ) : base(
         logger,
         folderAnalyzer,
@@ -69,7 +71,8 @@ public sealed class ScaResolverScanExecutor : ScanExecutor
         deltaScanContextProvider,
         deltaScanAnalyzer,
         deltaScanResolverPublicClient,
-        configurationFileMetadataProvider
+        configurationFileMetadataProvider,
+        fingerprintService
     )
     {
         _executionTimeCollector = executionTimeCollector;

@@ -8,5 +8,8 @@ public static class PathUtil
     public static string SanitizeFilePath(IOperatingSystemProvider operatingSystemProvider, string filePath) =>
         operatingSystemProvider.IsWindows()
             ? $"\"{filePath.Replace("\"", "\\\"")}\""
-            : $"'{filePath.Replace("'", "'\\''")}'";
+            : QuoteForShell(filePath);
+
+    /// <summary>Quotes text so that a POSIX shell (sh -c) passes it on as one argument, unchanged.</summary>
+    public static string QuoteForShell(string text) => $"'{text.Replace("'", "'\\''")}'";
 }

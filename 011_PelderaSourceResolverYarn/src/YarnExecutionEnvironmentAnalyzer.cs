@@ -12,9 +12,9 @@ internal sealed class YarnExecutionEnvironmentAnalyzer(IFileSystem fileSystem) :
     public Task<IEnumerable<ExecutionEnvironment>> GetExecutionEnvironment(IEnumerable<string> relativeFilePaths, string baseDirectory)
     {
         var needsYarn = relativeFilePaths
-            .Where(path => fileSystem.Path.GetFileName(path) == Constants.ManifestFileName && !path.Split('/').Contains("node_modules"))
+            .Where(path => fileSystem.Path.GetFileName(path) == Constants.ManifestFileName)
             .Select(path => fileSystem.Path.GetDirectoryName(fileSystem.Path.Combine(baseDirectory, path))!)
-            .Any(directory => !YarnResolveOptionsAnalyzer.OtherLockFiles.Any(file => fileSystem.File.Exists(fileSystem.Path.Combine(directory, file))));
+            .Any(directory => !YarnResolveOptionsAnalyzer.IsLeftToOthers(fileSystem, baseDirectory, directory));
         return Task.FromResult<IEnumerable<ExecutionEnvironment>>(needsYarn ? [ExecutionEnvironment.Yarn] : []);
     }
 }

@@ -19,7 +19,12 @@ public sealed class YarnResolveOptionsAnalyzer(IFileSystem fileSystem, IExtended
     : LockFileResolveOptionsAnalyzer(fileSystem, logger, executionTimeCollector, scanArgumentsProvider, storeScanFiles,
         "Yarn", Constants.ManifestFileName, Constants.LockFileName)
 {
-    internal static readonly string[] OtherLockFiles = ["pnpm-lock.yaml", "package-lock.json", "npm-shrinkwrap.json"];
+    private static readonly string[] OtherLockFiles = ["pnpm-lock.yaml", "package-lock.json", "npm-shrinkwrap.json"];
+
+    /// <summary>Whether a package.json in the directory is another package manager's (its lock file is there) or lies in node_modules.</summary>
+    internal static bool IsLeftToOthers(IFileSystem fileSystem, string baseDirectory, string directory) =>
+        OtherLockFiles.Any(file => fileSystem.File.Exists(fileSystem.Path.Combine(directory, file)))
+        || fileSystem.Path.GetRelativePath(baseDirectory, directory).Split('/').Contains("node_modules");
 
     protected override ResolveOptions CreateResolveOptions(string manifestFullPath, string lockFileFullPath) =>
         new YarnResolveOptions(manifestFullPath, lockFileFullPath);
@@ -32,8 +37,7 @@ public sealed class YarnResolveOptionsAnalyzer(IFileSystem fileSystem, IExtended
         }
 
         var directory = fileSystem.Path.GetDirectoryName(manifestFullPath)!;
-        if (OtherLockFiles.Any(file => fileSystem.File.Exists(fileSystem.Path.Combine(directory, file))) ||
-            fileSystem.Path.GetRelativePath(baseDirectory, directory).Split('/').Contains("node_modules"))
+        if (IsLeftToOthers(fileSystem, baseDirectory, directory))
         {
             return false;
         }

@@ -14,6 +14,7 @@ using Peldera.SourceResolver.Infrastructure.FeatureFlags;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
 using Peldera.SourceResolver.Interfaces;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.SandboxManagement.Exceptions;
 using Peldera.SourceResolver.SandboxManagement.Kubernetes;
 
@@ -64,14 +65,14 @@ public sealed class SandboxCreator(
 
     public async Task<string> GetSandboxEvents(string resourceName)
     {
-        var result = await Run($"kubectl get events --all-namespaces --field-selector involvedObject.name={Quote(resourceName)}");
+        var result = await Run($"kubectl get events --all-namespaces --field-selector involvedObject.name={PathUtil.QuoteForShell(resourceName)}");
         return result.Success ? result.Output : throw new InvalidOperationException(result.Error);
     }
 
     private async Task<string> Start(IEnumerable<ExecutionEnvironment> executionEnvironments, string templateFilePath,
         string resourceName)
     {
-        var result = await Run($"kubectl apply -f {Quote(templateFilePath)}");
+        var result = await Run($"kubectl apply -f {PathUtil.QuoteForShell(templateFilePath)}");
         if (!result.Success)
         {
             throw new StartingSandboxException(result);
@@ -86,6 +87,4 @@ public sealed class SandboxCreator(
 
     private Task<CommandResult> Run(string command) =>
         commandExecutor.ExecuteCommand(new CommandRequest("./", command, ExecutionEnvironment.Default) { Root = true });
-
-    private static string Quote(string text) => $"'{text.Replace("'", "'\\''")}'";
 }

@@ -1,6 +1,7 @@
 using Autofac;
 using Peldera.SourceResolver.CommandExecution.Abstractions;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
+using Peldera.SourceResolver.PackageManagersDomain;
 
 namespace Peldera.SourceResolver.CommandExecution.Docker;
 
@@ -18,9 +19,7 @@ public sealed class DockerContainerNameFactory : IContainerNameFactory
 public sealed class DockerContainerCommandsFactory : IContainerCommandsFactory
 {
     public string CreateExecuteCommand(string packageManagersNamespace, string jobName, string containerName, string command) =>
-        $"docker exec {containerName} sh -c {ShellQuote(command)}";
-
-    internal static string ShellQuote(string text) => $"'{text.Replace("'", "'\\''")}'";
+        $"docker exec {containerName} sh -c {PathUtil.QuoteForShell(command)}";
 }
 
 public sealed class DockerRegistrar : Module

@@ -1,7 +1,7 @@
 using Autofac;
 using Peldera.SourceResolver.CommandExecution.Abstractions;
-using Peldera.SourceResolver.CommandExecution.Docker;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
+using Peldera.SourceResolver.PackageManagersDomain;
 
 namespace Peldera.SourceResolver.CommandExecution.Kubernetes;
 
@@ -24,7 +24,7 @@ public sealed class KubernetesContainerCommandsFactory : IContainerCommandsFacto
 {
     public string CreateExecuteCommand(string packageManagersNamespace, string jobName, string containerName, string command) =>
         "kubectl exec " + (string.IsNullOrWhiteSpace(packageManagersNamespace) ? string.Empty : $"-n {packageManagersNamespace} ") +
-        $"{jobName} -c {containerName} -- sh -c {DockerContainerCommandsFactory.ShellQuote(command)}";
+        $"{jobName} -c {containerName} -- sh -c {PathUtil.QuoteForShell(command)}";
 }
 
 public sealed class KubernetesRegistrar : Module
