@@ -5,7 +5,6 @@
  * POST .../copy-evidences-delta-scan copies what the source scan holds to the target scan.
  */
 using System.Net;
-using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 
 namespace ScanResultsApi;
@@ -18,7 +17,7 @@ public sealed class LocalScanResultsServer : IDisposable
 
     public LocalScanResultsServer()
     {
-        Address = $"http://localhost:{FreePort()}/";
+        Address = $"http://localhost:{GrpcRepostoreSourcesFetcher.LocalRepostoreServer.FreePort()}/";
         _listener.Prefixes.Add(Address);
         _listener.Start();
         _ = Serve();
@@ -111,15 +110,6 @@ public sealed class LocalScanResultsServer : IDisposable
             if (!_chunks.TryGetValue(scanKind, out var kept)) _chunks[scanKind] = kept = [];
             kept.Add(JArray.Parse(body));
         }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     public void Dispose() => _listener.Close();

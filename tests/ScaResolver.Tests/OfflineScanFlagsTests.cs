@@ -147,11 +147,4 @@ public partial class OfflineScanTests
             Environment.SetEnvironmentVariable("BRIMEDOR_AUTH_TOKEN", null);
         }
     }
-
-    private static async Task<JObject> Scan(string folder, params string[] flags)
-    {
-        var results = Path.Combine(folder, "..", "results.json");
-        Assert.Equal(0, await Program.Main(["offline", "-s", folder, "-r", results, .. flags]));
-        return JObject.Parse(await File.ReadAllTextAsync(results));
-    }
 }

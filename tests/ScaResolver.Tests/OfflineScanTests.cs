@@ -42,13 +42,14 @@ public partial class OfflineScanTests
     internal static async Task<Dictionary<string, string[]>> ScanTree(string folder, string manifest, params string[] arguments) =>
         Tree(await ScanResult(folder, manifest, arguments));
 
-    internal static async Task<JToken> ScanResult(string folder, string manifest, params string[] arguments)
+    internal static async Task<JToken> ScanResult(string folder, string manifest, params string[] arguments) =>
+        (await Scan(folder, arguments))["DependencyResolutionResults"]!.Single(file => (string)file["PackageManagerFile"] == manifest);
+
+    private static async Task<JObject> Scan(string folder, params string[] flags)
     {
         var results = Path.Combine(folder, "..", "results.json");
-        Assert.Equal(0, await Program.Main(["offline", "-s", folder, "-r", results, .. arguments]));
-
-        return JObject.Parse(await File.ReadAllTextAsync(results))["DependencyResolutionResults"]!
-            .Single(file => (string)file["PackageManagerFile"] == manifest);
+        Assert.Equal(0, await Program.Main(["offline", "-s", folder, "-r", results, .. flags]));
+        return JObject.Parse(await File.ReadAllTextAsync(results));
     }
 
     internal static Dictionary<string, string[]> Tree(JToken result) =>
