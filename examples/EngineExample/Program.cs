@@ -5,7 +5,8 @@
  *                            through ISourceResolver, prints their names and events, and runs a Maven command in the
  *                            package-managers container through ContainerCommandExecutor.
  *   results [folder]         scans the folder (samples/yarn), stores the result through IScanResultsProvider into the
- *                            loopback results API stand-in (names matching ^color- obfuscated, 3 items a chunk) and
+ *                            loopback results API stand-in (names matching ^color- obfuscated; the client posts
+ *                            manifests and warnings 3 items a chunk, dependencies and fingerprints whole) and
  *                            prints what it kept; then downloads a scan's code from the Repostore stand-in keeping
  *                            only app/**.
  */
@@ -107,7 +108,7 @@ public static class Program
         await sourceResolver.LogSandboxEvents(packageManagers);
 
         var result = await container.Resolve<ICommandExecutor>().ExecuteCommand(new CommandRequest($"{codeFolder}/core",
-            "mvn -B -o -q dependency:tree -DoutputFile=tree.txt && cat tree.txt", ExecutionEnvironment.Maven));
+            "mvn -B -q -s ../settings.xml dependency:tree -DoutputFile=tree.txt && cat tree.txt", ExecutionEnvironment.Maven));
         Console.WriteLine($"mvn in the maven container (exit {result.ExitCode}):\n{result.Output}{result.Error}");
         return result.Success ? 0 : 1;
     }

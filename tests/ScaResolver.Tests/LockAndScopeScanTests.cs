@@ -63,6 +63,38 @@ public partial class OfflineScanTests
     }
 
     [Fact]
+    public async Task PnpmWorkspaceMemberWithoutALockIsLeftToThePnpmLockAboveIt()
+    {
+        var folder = WriteFiles(new()
+        {
+            ["package.json"] = """{"private":true,"dependencies":{"ms":"2.1.3"}}""",
+            ["pnpm-workspace.yaml"] = "packages:\n  - 'packages/*'\n",
+            ["packages/a/package.json"] = """{"name":"a","dependencies":{"has-flag":"4.0.0","b":"workspace:*"}}""",
+            ["pnpm-lock.yaml"] = """
+                lockfileVersion: '9.0'
+                importers:
+                  .:
+                    dependencies:
+                      ms: {specifier: 2.1.3, version: 2.1.3}
+                  packages/a:
+                    dependencies:
+                      has-flag: {specifier: 4.0.0, version: 4.0.0}
+                packages:
+                  has-flag@4.0.0: {resolution: {integrity: sha512-a}}
+                  ms@2.1.3: {resolution: {integrity: sha512-b}}
+                snapshots:
+                  has-flag@4.0.0: {}
+                  ms@2.1.3: {}
+                """
+        });
+
+        var results = await ScanByManifest(folder);
+
+        Assert.Equal(["package.json"], results.Keys);
+        Assert.Equal(["has-flag direct", "ms direct"], Flags(results["package.json"]));
+    }
+
+    [Fact]
     public async Task YarnMakesTheMissingLockLeavingOutWhatItCannotInstallAndPutsTheFolderBack()
     {
         const string manifest = """{"dependencies":{"a":"file:../pkgs/a","gone":"file:../pkgs/gone"},"devDependencies":{"b":"file:../pkgs/b"}}""";

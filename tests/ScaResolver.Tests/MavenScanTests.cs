@@ -101,6 +101,22 @@ public sealed class MavenScanTests : IDisposable
     }
 
     [Fact]
+    public async Task IgnoreTestAndProvidedDependenciesDropMavensTestAndProvidedScopes()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        WriteMirrorSettings(folder);
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(PrivateRepositoryPom, "",
+            "<dependency><groupId>junit</groupId><artifactId>junit</artifactId><version>4.13.2</version><scope>test</scope></dependency>" +
+            "<dependency><groupId>javax.inject</groupId><artifactId>javax.inject</artifactId><version>1</version><scope>provided</scope></dependency>"));
+
+        var kept = await ScanTree(folder, "pom.xml");
+        var dropped = await ScanTree(folder, "pom.xml", "--ignore-test-dependencies", "--ignore-provided-dependencies");
+
+        Assert.Subset(kept.Keys.ToHashSet(), new HashSet<string> { "junit:junit@4.13.2", "javax.inject:javax.inject@1" });
+        Assert.Equal(["org.apache.commons:commons-lang3", "org.apache.commons:commons-text"], dropped.Keys.Select(key => key.Split('@')[0]).Order());
+    }
+
+    [Fact]
     public async Task ProxiesJoinTheProjectsOwnSettingsWhichAreRestoredAfterwards()
     {
         var folder = CopySample("maven");

@@ -67,33 +67,6 @@ public partial class OfflineScanTests
     }
 
     [Fact]
-    public async Task IgnoreTestAndProvidedDependenciesDropMavensTestAndProvidedScopes()
-    {
-        var folder = CopySample("maven");
-        var bin = Directory.CreateDirectory(Path.Combine(folder, "..", "bin")).FullName;
-        File.WriteAllText(Path.Combine(bin, "mvn"), "#!/bin/sh\necho 'Apache Maven 3.8.7 (x)'\necho ' Java version: 17.0.1, vendor'\n");
-        File.SetUnixFileMode(Path.Combine(bin, "mvn"), (UnixFileMode)0b111_101_101);
-        File.WriteAllText(Path.Combine(folder, "dependency_tree.txt"), "com.example:sample-parent:pom:1.0-SNAPSHOT\n");
-        File.WriteAllText(Path.Combine(folder, "app", "dependency_tree.txt"), "com.example:app:jar:1.0-SNAPSHOT\n");
-        File.WriteAllText(Path.Combine(folder, "core", "dependency_tree.txt"), "com.example:core:jar:1.0-SNAPSHOT\n" +
-            "+- org.example:greeting:jar:1.0:compile\n+- junit:junit:jar:4.13.2:test\n|  \\- org.hamcrest:hamcrest-core:jar:1.3:test\n" +
-            "\\- javax.servlet:servlet-api:jar:2.5:provided\n");
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", $"{bin}:{path}");
-        try
-        {
-            var results = await Scan(folder, "--ignore-test-dependencies", "--ignore-provided-dependencies");
-
-            Assert.Equal(["org.example:greeting"], results["DependencyResolutionResults"]!
-                .Single(result => (string)result["PackageManagerFile"] == "core/pom.xml")["Dependencies"]!.Select(dependency => (string)dependency["Name"]));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-        }
-    }
-
-    [Fact]
     public async Task FailuresPrintTheirMessageAndSetTheExitCode()
     {
         var folder = CopySample("pnpm");

@@ -19,12 +19,13 @@ namespace ScaResolver.Tests;
 
 /// <summary>
 /// Stores results through the registered IScanResultsProvider (under the obfuscator, flag on, pattern ^secret)
-/// into the results API stand-in, two items a chunk.
+/// into the results API stand-in, two items a chunk where the client chunks (manifests, warnings; fingerprints and
+/// dependencies go whole to the v2 routes).
 /// </summary>
 public class ScanResultsProviderTests
 {
     [Fact]
-    public async Task StoreMapsTheResultAndPostsItInChunksWithMatchingNamesHashed()
+    public async Task StoreMapsTheResultAndLeavesChunkingToTheClientWithMatchingNamesHashed()
     {
         using var api = new LocalScanResultsServer();
         await using var container = Build(api);
@@ -33,14 +34,16 @@ public class ScanResultsProviderTests
         await container.Resolve<IScanResultsProvider>().StoreEvidencesAsync(scanId, Result());
 
         var chunks = api.Chunks(scanId, "dependencies");
-        Assert.Equal([2, 1], chunks.Select(chunk => chunk.Count));
+        Assert.Equal([3], chunks.Select(chunk => chunk.Count));
+        var manifests = api.Chunks(scanId, "manifests");
+        Assert.Equal([1, 2], manifests.Select(chunk => chunk.Count).Order());
         var dependencies = chunks.SelectMany(chunk => chunk).ToDictionary(item => (string)item["Name"]);
         var hashed = dependencies.Keys.Single(name => name.Length == 64);
         Assert.Equal("0.0.0", (string)dependencies[hashed]["Version"]);
         Assert.Equal("1.0.0", (string)dependencies["app-lib"]["Version"]);
         Assert.Equal([$"{hashed}@0.0.0"], dependencies["app-lib"]["Children"]!.Select(child => (string)child));
         Assert.Equal(["app-lib@1.0.0"], dependencies[hashed]["Parents"]!.Select(parent => (string)parent));
-        Assert.Equal("Success", (string)api.Chunks(scanId, "manifests").Single()[0]!["Status"]);
+        Assert.Equal("Success", (string)manifests.SelectMany(chunk => chunk).Single(item => (string)item["FilePath"] == "package.json")["Status"]);
         Assert.Equal("lock file is stale", (string)api.Chunks(scanId, "warnings").Single()[0]!["Message"]);
     }
 
@@ -102,7 +105,9 @@ public class ScanResultsProviderTests
                     Dependency("secret-core", "2.0.0"),
                     Dependency("left-pad", "1.3.0")
                 ]
-            }
+            },
+            new DependencyResolutionResult { PackageManagerFile = "a/package.json" },
+            new DependencyResolutionResult { PackageManagerFile = "b/package.json" }
         ]
     };
 

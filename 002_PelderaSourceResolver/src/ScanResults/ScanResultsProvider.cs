@@ -1,9 +1,8 @@
 /*
  * Stores a scan's evidences through the results API: maps the SourceResolverResult to the results
- * DTOs and posts each kind through IScanResultsClient in chunks of ScanResultsPostInChunks items.
+ * DTOs and hands each kind whole to IScanResultsClient, which splits it into requests by its own rule.
  * A kind with nothing to post is skipped, since the client refuses empty collections.
  */
-using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanMetadata.Fingerprints;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
@@ -11,17 +10,16 @@ using Peldera.SourceResolver.PackageManagersDomain.Models.ScanResults;
 
 namespace Peldera.SourceResolver.ScanResults;
 
-public sealed class ScanResultsProvider(IScanResultsClient scanResultsClient, ISourceResolverConfiguration configuration)
-    : IScanResultsProvider
+public sealed class ScanResultsProvider(IScanResultsClient scanResultsClient) : IScanResultsProvider
 {
     public async Task StoreEvidencesAsync(Guid scanId, SourceResolverResult scanResult)
     {
         var results = scanResult.DependencyResolutionResults;
-        await PostInChunks(results.Select(ToManifest), chunk => scanResultsClient.PostManifestsAsync(scanId, chunk));
-        await PostInChunks(ToFingerprints(scanResult.AnalyzedFiles), chunk => scanResultsClient.PostFingerprintsAsync(scanId, chunk));
-        await PostInChunks(results.Where(result => !string.IsNullOrWhiteSpace(result.Message)).Select(ToWarning),
-            chunk => scanResultsClient.PostWarningsAsync(scanId, chunk));
-        await PostInChunks(results.SelectMany(ToDependencies), chunk => scanResultsClient.PostDependenciesAsync(scanId, chunk));
+        await PostUnlessEmpty(results.Select(ToManifest), items => scanResultsClient.PostManifestsAsync(scanId, items));
+        await PostUnlessEmpty(ToFingerprints(scanResult.AnalyzedFiles), items => scanResultsClient.PostFingerprintsAsync(scanId, items));
+        await PostUnlessEmpty(results.Where(result => !string.IsNullOrWhiteSpace(result.Message)).Select(ToWarning),
+            items => scanResultsClient.PostWarningsAsync(scanId, items));
+        await PostUnlessEmpty(results.SelectMany(ToDependencies), items => scanResultsClient.PostDependenciesAsync(scanId, items));
     }
 
     /// <summary>
@@ -29,16 +27,17 @@ public sealed class ScanResultsProvider(IScanResultsClient scanResultsClient, IS
     /// CopyScanEvidencesDeltaScanAsync), so only the fingerprints of its own files are stored.
     /// </summary>
     public Task StoreEvidencesDeltaScanAsync(Guid scanId, SourceResolverResult scanResult) =>
-        PostInChunks(ToFingerprints(scanResult.AnalyzedFiles), chunk => scanResultsClient.PostFingerprintsAsync(scanId, chunk));
+        PostUnlessEmpty(ToFingerprints(scanResult.AnalyzedFiles), items => scanResultsClient.PostFingerprintsAsync(scanId, items));
 
     public Task CopyScanEvidencesDeltaScanAsync(Guid sourceScanId, Guid targetScanId) =>
         scanResultsClient.PostCopyScanEvidencesDeltaScanAsync(sourceScanId, targetScanId);
 
-    private async Task PostInChunks<T>(IEnumerable<T> items, Func<T[], Task> post)
+    private static async Task PostUnlessEmpty<T>(IEnumerable<T> items, Func<T[], Task> post)
     {
-        foreach (var chunk in items.Chunk(configuration.ScanResultsPostInChunks))
+        var all = items.ToArray();
+        if (all.Length > 0)
         {
-            await post(chunk);
+            await post(all);
         }
     }
 
