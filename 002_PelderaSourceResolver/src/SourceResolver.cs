@@ -115,9 +115,14 @@ namespace Peldera.SourceResolver
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
-                // Cancellation is not caught and leaves the method; any other error is logged and
-                // the scan below still runs.
+                // Cancellation leaves the method once the contexts are reset; any other error is
+                // logged and the scan below still runs.
                 _logger.Error("Unable to check execution environments info.", ex);
+            }
+            catch (OperationCanceledException)
+            {
+                _scanSettingsBuilder.CleanScanContexts();
+                throw;
             }
 
             try

@@ -27,5 +27,5 @@ public readonly struct ProcessCapture
 
     public static ProcessCapture None() => new(false, false);
 
-    public override string ToString() => _stringRepresentation ?? "NoCapture";
+    public override string ToString() => string.IsNullOrEmpty(_stringRepresentation) ? "NoCapture" : _stringRepresentation;
 }

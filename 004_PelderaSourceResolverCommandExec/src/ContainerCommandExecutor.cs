@@ -70,7 +70,7 @@ public sealed class ContainerCommandExecutor : ICommandExecutor
         }
 
         var tempDir = _fileSystem.Path.GetTempPath();
-        var tempFile = _fileSystem.Path.GetTempFileName();
+        var tempFile = _fileSystem.Path.GetRandomFileName();
         var fileFullPath = _fileSystem.Path.Combine(tempDir, tempFile);
 
         request.Command += " >> " + fileFullPath;
@@ -78,10 +78,11 @@ public sealed class ContainerCommandExecutor : ICommandExecutor
 
         if (result.ExitCode != 0)
         {
+            await ExecuteCommand(new CommandRequest(string.Empty, $"rm -f {fileFullPath}", request.ExecutionEnvironment), commandExecutionTimeout);
             return result;
         }
 
-        var readOutputFileRequest = new CommandRequest(string.Empty, $"cat {fileFullPath}", request.ExecutionEnvironment);
+        var readOutputFileRequest = new CommandRequest(string.Empty, $"cat {fileFullPath} && rm -f {fileFullPath}", request.ExecutionEnvironment);
         var fileResult = await ExecuteCommand(readOutputFileRequest, commandExecutionTimeout);
 
         return fileResult.ExitCode == 0

@@ -39,7 +39,7 @@ public sealed class ScaResolverRegistrar : Module
         builder.RegisterType<FeatureFlagsEvaluatorStub>().AsImplementedInterfaces();
 
         builder.RegisterInstance(new ScaResolverConfiguration()).As<ISourceResolverConfiguration>().SingleInstance().IfNotRegistered(typeof(ISourceResolverConfiguration));
-        builder.RegisterType<ManifestFilesContextProvider>().As<IManifestFilesContextProvider>().SingleInstance();
+        builder.RegisterType<ManifestFilesContextProvider>().As<IManifestFilesContextProvider>().InstancePerLifetimeScope();
 
         builder.RegisterType<ScaResolverStoreScans>().As<IStoreScanFiles>().InstancePerDependency();
         builder.RegisterType<EmptyResultsManager>().As<IResultsManager>().SingleInstance();

@@ -23,12 +23,21 @@ internal sealed class MavenModuleHierarchyBuilder(IFileSystem fileSystem)
         foreach (var f in scanFilesRelativePaths)
         {
             var fileFullPath = fileSystem.Path.GetFullPath(fileSystem.Path.Combine(baseDirectory, f));
-            await using var fileStream = fileSystem.File.OpenRead(fileFullPath);
-            using var flattenedNamespaceStream = new NamespaceAgnosticXmlReader(fileStream);
-            // A file that deserializes to null is still added to the list and then skipped in the
-            // next loop, so every scanned path stays in the list that parent and module lookups
-            // search.
-            var project = (Project?)xmlSerializer.Deserialize(flattenedNamespaceStream);
+            // A file that deserializes to null, or cannot be read or parsed, is still added to the
+            // list and then skipped in the next loop, so every scanned path stays in the list that
+            // parent and module lookups search.
+            Project? project;
+            try
+            {
+                await using var fileStream = fileSystem.File.OpenRead(fileFullPath);
+                using var flattenedNamespaceStream = new NamespaceAgnosticXmlReader(fileStream);
+                project = (Project?)xmlSerializer.Deserialize(flattenedNamespaceStream);
+            }
+            catch (Exception)
+            {
+                project = null;
+            }
+
             poms.Add((f, fileFullPath, project!));
         }
 

@@ -37,7 +37,7 @@ internal sealed class MavenService : IMavenService
     private readonly ISourceResolverConfiguration _configuration;
     private readonly CancellationTokenContext _cancellationToken;
     private readonly IScanArguments _scanArguments;
-    private const string PrivateArtifactoryErrorRegex = @"Could not transfer artifact [^\(]*from/to ([^w]*) \((.*?)\):";
+    private const string PrivateArtifactoryErrorRegex = @"Could not transfer artifact [^\(]*from/to ([^\(]*) \((.*?)\):";
     private const string BadPomFiles = @"Non-parseable POM ";
     private readonly IFileSystem _fileSystem;
     private readonly IExtendedLogger _logger;
@@ -240,9 +240,9 @@ internal sealed class MavenService : IMavenService
         }
     }
 
-    private static void HandleProxies(string pathSettingsFile, string originalSettingsFileContent, IEnumerable<Proxy> xmlProxies)
+    private void HandleProxies(string pathSettingsFile, string originalSettingsFileContent, IEnumerable<Proxy> xmlProxies)
     {
-        var mavenSettingsXml = originalSettingsFileContent.IsNullOrEmpty() ? null : AppendProxyToSettingsXml(originalSettingsFileContent, xmlProxies);
+        var mavenSettingsXml = string.IsNullOrWhiteSpace(originalSettingsFileContent) ? null : AppendProxyToSettingsXml(originalSettingsFileContent, xmlProxies);
         if (mavenSettingsXml is null)
         {
             WriteSettingsXmlFile(pathSettingsFile, CreateSettingsXml(xmlProxies));
@@ -253,9 +253,9 @@ internal sealed class MavenService : IMavenService
     }
 
     /// <summary>
-    /// The user's settings as they are, whatever their namespace, with the proxies added; null when they cannot be read.
+    /// The user's settings as they are, whatever their namespace, with the proxies added; unchanged when they cannot be parsed.
     /// </summary>
-    private static string? AppendProxyToSettingsXml(string originalFileSettingsContent, IEnumerable<Proxy> proxies)
+    private string AppendProxyToSettingsXml(string originalFileSettingsContent, IEnumerable<Proxy> proxies)
     {
         try
         {
@@ -279,9 +279,10 @@ internal sealed class MavenService : IMavenService
 
             return document.Declaration is null ? document.ToString() : $"{document.Declaration}{Environment.NewLine}{document}";
         }
-        catch (Exception)
+        catch (Exception exception)
         {
-            return null;
+            _logger.Warning("Failed to parse settings.xml, so it is passed to Maven as it is, without the proxies.", exception);
+            return originalFileSettingsContent;
         }
     }
 

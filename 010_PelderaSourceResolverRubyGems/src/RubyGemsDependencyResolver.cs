@@ -119,11 +119,16 @@ public sealed class RubyGemsDependencyResolver : IDependencyResolver
             }
 
             var manifestLockFilePath = _fileSystem.Path.Combine(Path.GetDirectoryName(fullManifestPath) ?? string.Empty, manifestLockFile);
-            await _lockFileProcessor.ProcessLockFile(_dependencyResolutionService, manifestLockFilePath, false);
-
-            if(_fileSystem.File.Exists(manifestLockFilePath))
+            try
             {
-                _fileSystem.DeleteFile(manifestLockFilePath, _logger);
+                await _lockFileProcessor.ProcessLockFile(_dependencyResolutionService, manifestLockFilePath, false);
+            }
+            finally
+            {
+                if(_fileSystem.File.Exists(manifestLockFilePath))
+                {
+                    _fileSystem.DeleteFile(manifestLockFilePath, _logger);
+                }
             }
         }
         catch (Exception e)

@@ -64,6 +64,9 @@ public class ExecutionEnvironmentTests
         Assert.True(ExecutionEnvironment.Maven.SupportsCodeArtifact);
         Assert.False(ExecutionEnvironment.Lerna.SupportsCodeArtifact);
     }
+
+    [Fact]
+    public void AnEnvironmentWithoutACpuRequestAsksForMillicores() => Assert.Equal("200m", ExecutionEnvironment.Default.GetCpuRequest());
 }
 
 public class ContainerCommandExecutorTests

@@ -43,6 +43,83 @@ public partial class OfflineScanTests
     }
 
     [Fact]
+    public async Task PnpmSnapshotsOfOnePackageWithOtherPeersAllLinkAndMarkTheirChildren()
+    {
+        var folder = WriteFiles(new()
+        {
+            ["package.json"] = """{"devDependencies":{"a":"1.0.0","b":"1.0.0"}}""",
+            ["pnpm-lock.yaml"] = """
+                lockfileVersion: '9.0'
+                importers:
+                  .:
+                    devDependencies:
+                      a: {specifier: 1.0.0, version: 1.0.0}
+                      b: {specifier: 1.0.0, version: 1.0.0}
+                snapshots:
+                  a@1.0.0:
+                    dependencies: {foo: 1.0.0(react@17.0.2)}
+                  b@1.0.0:
+                    dependencies: {foo: 1.0.0(react@18.2.0)}
+                  foo@1.0.0(react@17.0.2):
+                    dependencies: {ms: 2.1.3, react: 17.0.2}
+                  foo@1.0.0(react@18.2.0):
+                    dependencies: {react: 18.2.0}
+                  ms@2.1.3: {}
+                  react@17.0.2: {}
+                  react@18.2.0: {}
+                """
+        });
+
+        var result = await ScanResult(folder, "package.json");
+
+        Assert.Equal(["ms@2.1.3", "react@17.0.2", "react@18.2.0"], result["Dependencies"]!.Single(dependency => (string)dependency["Name"] == "foo")["Children"]!
+            .Select(child => $"{child["Name"]}@{child["Version"]}").Order());
+        Assert.Equal(["a direct dev", "b direct dev", "foo dev", "ms dev", "react dev", "react dev"], Flags(result["Dependencies"]));
+    }
+
+    [Fact]
+    public async Task PnpmAliasesStandForTheirRealPackages()
+    {
+        var folder = WriteFiles(new()
+        {
+            ["package.json"] = """{"dependencies":{"first":"npm:a@1.0.0"},"devDependencies":{"second":"npm:b@1.0.0"}}""",
+            ["pnpm-lock.yaml"] = """
+                lockfileVersion: '9.0'
+                importers:
+                  .:
+                    dependencies:
+                      first: {specifier: 'npm:a@1.0.0', version: a@1.0.0}
+                    devDependencies:
+                      second: {specifier: 'npm:b@1.0.0', version: b@1.0.0}
+                snapshots:
+                  a@1.0.0:
+                    dependencies: {ms-cjs: ms@2.1.3}
+                  b@1.0.0:
+                    dependencies: {ms: 2.1.3}
+                  ms@2.1.3: {}
+                """
+        });
+
+        var result = await ScanResult(folder, "package.json");
+
+        Assert.Equal(["a direct", "b direct dev", "ms"], Flags(result["Dependencies"]));
+        Assert.Equal(["ms"], Tree(result)["a@1.0.0"]);
+    }
+
+    [Fact]
+    public async Task YarnDevDependencyAlsoBroughtByAnEarlierDevDependencyStaysDirect()
+    {
+        var folder = WriteFiles(new()
+        {
+            ["package.json"] = """{"devDependencies":{"loose-envify":"1.4.0","js-tokens":"^4.0.0"}}""",
+            ["yarn.lock"] = LockHeader + "\"js-tokens@^3.0.0 || ^4.0.0\", js-tokens@^4.0.0:\n  version \"4.0.0\"\n\n" +
+                            "loose-envify@1.4.0:\n  version \"1.4.0\"\n  dependencies:\n    js-tokens \"^3.0.0 || ^4.0.0\"\n"
+        });
+
+        Assert.Equal(["js-tokens direct dev", "loose-envify direct dev"], Flags((await ScanByManifest(folder))["package.json"]));
+    }
+
+    [Fact]
     public async Task YarnWorkspacesDirectDependenciesAreDirectInTheRootAndInTheirOwnResults()
     {
         var folder = WriteFiles(new()

@@ -1,3 +1,4 @@
+using System.Text;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Xunit;
 using static ScaResolver.Tests.OfflineScanTests;
@@ -83,6 +84,47 @@ public sealed class MavenScanTests : IDisposable
         Assert.Equal(DependencyResolverStatus.Resolved, (DependencyResolverStatus)(int)result["DependencyResolverStatus"]!);
         Assert.Equal(["org.apache.commons:commons-lang3"], Tree(result)["org.apache.commons:commons-text@1.10.0"]);
         Assert.True((bool)result["Dependencies"]!.Single(dependency => (string)dependency["Name"] == "com.corp:secret")["IsPrivate"]!);
+    }
+
+    [Fact]
+    public async Task NestedDependencyBehindAnUnreachableRepositoryMarksTheNativeResultAsAnError()
+    {
+        // The mirror holds com.corp:lib, and sends what it lacks (lib's dependencies) on to a closed port.
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        using var mirror = Serve(context =>
+        {
+            if (context.Request.RawUrl == "/com/corp/lib/1/lib-1.pom")
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(string.Format(PrivateRepositoryPom, "", "")));
+            else
+                context.Response.Redirect("http://127.0.0.1:9/");
+        });
+        File.WriteAllText(Path.Combine(folder, "settings.xml"),
+            $"<settings><mirrors><mirror><id>corp</id><mirrorOf>*</mirrorOf><url>{mirror.Prefixes.Single()}</url></mirror></mirrors></settings>");
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), """
+            <project><modelVersion>4.0.0</modelVersion><groupId>x</groupId><artifactId>y</artifactId><version>1</version>
+              <repositories><repository><id>corp</id><url>http://127.0.0.1:9/maven</url></repository></repositories>
+              <dependencies><dependency><groupId>com.corp</groupId><artifactId>lib</artifactId><version>1</version></dependency></dependencies>
+            </project>
+            """);
+
+        var result = await ScanResult(folder, "pom.xml");
+
+        Assert.Equal(DependencyResolverStatus.ErrorOccurredDuringParsing, (DependencyResolverStatus)(int)result["DependencyResolverStatus"]!);
+        Assert.Equal(["org.apache.commons:commons-text"], Tree(result)["com.corp:lib@1"]);
+    }
+
+    [Fact]
+    public async Task SbomFirstLeavesAMalformedPomOutOfTheModuleHierarchyAndResolvesTheOthers()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        WriteMirrorSettings(folder);
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(PrivateRepositoryPom, "", ""));
+        Directory.CreateDirectory(Path.Combine(folder, "bad"));
+        File.WriteAllText(Path.Combine(folder, "bad", "pom.xml"), "<project><broken");
+
+        var tree = await ScanTree(folder, "pom.xml", "--sbom-first");
+
+        Assert.Equal(["org.apache.commons:commons-lang3"], tree["org.apache.commons:commons-text@1.10.0"]);
     }
 
     [Fact]

@@ -1,4 +1,13 @@
+using System.Net;
+using System.Net.Sockets;
+using Autofac;
+using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
+using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.Interfaces;
+using Peldera.SourceResolver.ScaResolver.ManifestFiles;
+using ScaResolver.Configuration;
 using Xunit;
 
 namespace ScaResolver.Tests;
@@ -39,6 +48,23 @@ public partial class OfflineScanTests
         Assert.Equal(["has-flag"], tree["supports-color@7.2.0"]);
     }
 
+    [Fact]
+    public async Task ConcurrentScansEachKeepTheirOwnManifests()
+    {
+        await using var container = Program.CreateContainerBuilder(new ScaResolverConfiguration(), new ExtendedLogger(NullLogger.Instance)).Build();
+        var providers = new List<IManifestFilesContextProvider>();
+        container.ChildLifetimeScopeBeginning += (_, scan) =>
+        {
+            lock (providers) providers.Add(scan.LifetimeScope.Resolve<IManifestFilesContextProvider>());
+        };
+
+        await Task.WhenAll(new[] { "pnpm", "yarn" }.Select(sample => Task.Run(() => container.Resolve<ISourceResolver>()
+            .ScanProjectAsync(CopySample(sample), new ScanArguments { ScanTimeoutInSeconds = 60, ShouldResolveDependenciesLocally = true }, []))));
+
+        Assert.Equal(["package.json pnpm-lock.yaml", "package.json yarn.lock"],
+            providers.Select(provider => string.Join(" ", provider.GetManifests().Select(manifest => manifest.RelativePath).Order())).Order());
+    }
+
     internal static async Task<Dictionary<string, string[]>> ScanTree(string folder, string manifest, params string[] arguments) =>
         Tree(await ScanResult(folder, manifest, arguments));
 
@@ -70,6 +96,26 @@ public partial class OfflineScanTests
         }
 
         return folder;
+    }
+
+    /// <summary>An HTTP server on a free loopback port that gives every request the answer.</summary>
+    internal static HttpListener Serve(Action<HttpListenerContext> answer)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var listener = new HttpListener { Prefixes = { $"http://localhost:{((IPEndPoint)probe.LocalEndpoint).Port}/" } };
+        probe.Stop();
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                var context = await listener.GetContextAsync();
+                answer(context);
+                context.Response.Close();
+            }
+        });
+        return listener;
     }
 
     private static string FindRoot(string directory) =>

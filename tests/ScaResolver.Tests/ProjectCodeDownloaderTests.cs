@@ -1,6 +1,7 @@
 using Autofac;
 using GrpcRepostoreSourcesFetcher;
 using Microsoft.Extensions.Logging.Abstractions;
+using Peldera.FeatureFlags;
 using Peldera.Infra;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Infrastructure;
@@ -14,8 +15,10 @@ namespace ScaResolver.Tests;
 
 public class ProjectCodeDownloaderTests
 {
-    [Fact]
-    public async Task DownloaderFetchesTheScansSourcesAndExtractsTheEntriesWhosePathInTheArchiveTheFilterKeeps()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)] // The scan's binaries are asked for too, and it has none.
+    public async Task DownloaderFetchesTheScansSourcesAndExtractsTheEntriesWhosePathInTheArchiveTheFilterKeeps(bool filesGroupUpload)
     {
         var repostoreRoot = Directory.CreateTempSubdirectory().FullName;
         var scanId = Guid.NewGuid();
@@ -31,6 +34,7 @@ public class ProjectCodeDownloaderTests
         builder.RegisterInstance(ConfigurationProvider.LoadFromEnvironmentVariables<ISourceResolverConfiguration>());
         builder.RegisterModule<InfrastructureRegistrar>();
         builder.RegisterModule<ScaResolverRegistrar>();
+        if (filesGroupUpload) builder.RegisterInstance<IContextFeatureFlagsEvaluator>(new ScanResultsProviderTests.FlagsOn());
         await using var container = builder.Build();
         container.Resolve<ICancellationTokenProvider>().SetScanCancellationToken(60);
         var projectFolder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "code");

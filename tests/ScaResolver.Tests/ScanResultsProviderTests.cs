@@ -11,6 +11,7 @@ using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.ScanResults;
+using Peldera.SourceResolver.ScanResults.Exceptions;
 using Peldera.SourceResolver.ScaResolver;
 using ScanResultsApi;
 using Xunit;
@@ -28,7 +29,7 @@ public class ScanResultsProviderTests
     public async Task StoreMapsTheResultAndLeavesChunkingToTheClientWithMatchingNamesHashed()
     {
         using var api = new LocalScanResultsServer();
-        await using var container = Build(api);
+        await using var container = Build(api.Address);
         var scanId = Guid.NewGuid();
 
         await container.Resolve<IScanResultsProvider>().StoreEvidencesAsync(scanId, Result());
@@ -51,7 +52,7 @@ public class ScanResultsProviderTests
     public async Task DeltaStoreKeepsOnlyFingerprintsAndCopyGivesTheTargetTheSourcesEvidences()
     {
         using var api = new LocalScanResultsServer();
-        await using var container = Build(api);
+        await using var container = Build(api.Address);
         var provider = container.Resolve<IScanResultsProvider>();
         var (sourceScanId, targetScanId) = (Guid.NewGuid(), Guid.NewGuid());
         await provider.StoreEvidencesAsync(sourceScanId, Result());
@@ -63,18 +64,24 @@ public class ScanResultsProviderTests
         var fingerprints = api.Chunks(targetScanId, "fingerprints").Last();
         Assert.Equal(["lib/a.js", "ab12"], new[] { (string)fingerprints[0]!["FilePath"], (string)fingerprints[0]!["Value"] });
         Assert.Equal(64, ((string)fingerprints[1]!["FilePath"]).Length);
+
+        // A results API that keeps failing fails the store, after the retries.
+        using var failing = OfflineScanTests.Serve(context => context.Response.StatusCode = 503);
+        await using var failingContainer = Build(failing.Prefixes.Single());
+        var failure = await Assert.ThrowsAsync<ObfuscationException>(() => failingContainer.Resolve<IScanResultsProvider>().StoreEvidencesDeltaScanAsync(targetScanId, Result()));
+        Assert.IsType<HttpRequestException>(failure.InnerException);
     }
 
-    private static IContainer Build(LocalScanResultsServer api)
+    private static IContainer Build(string address)
     {
-        Environment.SetEnvironmentVariable("ScanResultsApi", api.Address);
+        Environment.SetEnvironmentVariable("ScanResultsApi", address);
         Environment.SetEnvironmentVariable("ScanResultsPostInChunks", "2");
         var builder = new ContainerBuilder();
         builder.RegisterInstance<IExtendedLogger>(new ExtendedLogger(NullLogger.Instance));
         var configuration = ConfigurationProvider.LoadFromEnvironmentVariables<ISourceResolverConfiguration>();
         // Read now, so the values stay once the variables are cleared.
         Assert.Equal(2, configuration.ScanResultsPostInChunks);
-        Assert.Equal(api.Address, configuration.ScanResultsApi);
+        Assert.Equal(address, configuration.ScanResultsApi);
         builder.RegisterInstance(configuration);
         builder.RegisterModule<InfrastructureRegistrar>();
         builder.RegisterModule<ScaResolverRegistrar>();
@@ -116,7 +123,7 @@ public class ScanResultsProviderTests
         Id = new ResolvedDependencyId(name, version), AdditionalData = new ResolvedDependencyAdditionalData(), Children = children.ToList()
     };
 
-    private sealed class FlagsOn : IContextFeatureFlagsEvaluator
+    internal sealed class FlagsOn : IContextFeatureFlagsEvaluator
     {
         public string EvaluateFlag(string featureFlagKey, FeatureFlagsEvaluationContext context) => "on";
     }

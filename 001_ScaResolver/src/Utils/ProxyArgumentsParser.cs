@@ -21,7 +21,7 @@ namespace ScaResolver.Utils
         /// at-sign, and the password takes everything after it, so the password may itself contain
         /// colons.
         /// </summary>
-        private static readonly Regex ProxyRegex = new("(?<type>http|https)(\\:)(?<host>[0-9a-zA-Z-.]+)(\\:)(?<port>\\d{1,5})((\\@)(?<username>[^:@]+)(\\:)(?<password>.+))?$");
+        private static readonly Regex ProxyRegex = new("^(?<type>http|https)(\\:)(?<host>[0-9a-zA-Z-.]+)(\\:)(?<port>\\d{1,5})((\\@)(?<username>[^:@]+)(\\:)(?<password>.+))?$");
         private const string TypeField = "type";
         private const string HostField = "host";
         private const string PortField = "port";

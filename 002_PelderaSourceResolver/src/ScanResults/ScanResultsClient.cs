@@ -81,6 +81,7 @@ public sealed class ScanResultsClient : IScanResultsClient
                 // When the attempt threw instead of returning a response, Result is null and the
                 // status prints as empty.
                 logger.Warning($"Request failed with {result.Result?.StatusCode}. Waiting {timeSpan} before next retry. Retry attempt {retryCount}");
+                result.Result?.Dispose();
             }
         );
     }
@@ -165,10 +166,10 @@ public sealed class ScanResultsClient : IScanResultsClient
     {
         // Each attempt calls PostStreaming again, so the body is serialized afresh and a new
         // request message is built, since a sent request cannot be reused.
-        var response = await _retryPolicy.ExecuteAsync(() => PostStreaming(resource, objectsToPost));
+        using var response = await _retryPolicy.ExecuteAsync(() => PostStreaming(resource, objectsToPost));
 
-        // A response that still fails after the last retry is only logged with its status and
-        // body. No exception reaches the caller.
+        // A response that still fails after the last retry is logged with its status and body,
+        // and its status is thrown to the caller as on the chunked route.
         if (response.IsSuccessStatusCode == false)
         {
             var content = await response.Content.ReadAsStringAsync();
@@ -179,6 +180,7 @@ public sealed class ScanResultsClient : IScanResultsClient
             };
 
             _logger.Error("An error occur while calling:" + _sourceResolverConfiguration.ScanResultsApi + "/" + resource, additionalData: additionalData);
+            response.EnsureSuccessStatusCode();
         }
     }
 

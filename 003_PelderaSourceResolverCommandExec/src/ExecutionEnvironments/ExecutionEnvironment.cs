@@ -47,7 +47,7 @@ public abstract class ExecutionEnvironment : Enumeration
         string.IsNullOrEmpty(MemoryLimit) ? "3Gi" : MemoryLimit.Trim();
 
     public string GetCpuRequest() =>
-        string.IsNullOrEmpty(CpuRequest) ? "200Mi" : CpuRequest.Trim();
+        string.IsNullOrEmpty(CpuRequest) ? "200m" : CpuRequest.Trim();
 
     public (string Image, string Tag) GetImage()
     {

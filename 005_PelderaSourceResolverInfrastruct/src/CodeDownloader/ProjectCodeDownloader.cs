@@ -76,7 +76,7 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
 
         try
         {
-            var remoteZipFile = await DownloadRemoteZipFileAndRetryOnFailure(scanArguments, false, replaceWorkerProjectDownloadEnabled, filesGroupUploadEnabled);
+            await using var remoteZipFile = await DownloadRemoteZipFileAndRetryOnFailure(scanArguments, false, replaceWorkerProjectDownloadEnabled, filesGroupUploadEnabled);
             await StoreRemoteZipFileInDisk(remoteZipFile, zipFilePath);
             ExtractAndDeleteZipFile(zipFilePath, projectFolderPath, scanArguments.ScanFilters);
         }
@@ -91,7 +91,7 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
         {
             try
             {
-                var remoteZipFileFilesGroup = await DownloadRemoteZipFileAndRetryOnFailure(scanArguments, true, replaceWorkerProjectDownloadEnabled, true);
+                await using var remoteZipFileFilesGroup = await DownloadRemoteZipFileAndRetryOnFailure(scanArguments, true, replaceWorkerProjectDownloadEnabled, true);
                 await StoreRemoteZipFileInDisk(remoteZipFileFilesGroup, zipFilePath);
                 ExtractAndDeleteZipFile(zipFilePath, projectFolderPath, scanArguments.ScanFilters);
             }
@@ -188,10 +188,11 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
             var repostoreSourcesPresignedUrl =
                 await GetRepostoreSources(scanArguments.TenantId.ToString(), scanArguments.ScanId.ToString(), binaries);
             var response = await _httpClient.GetAsync(repostoreSourcesPresignedUrl);
+            response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsStreamAsync();
         }
 
-        var projectDownloadRequest = new HttpRequestMessage(HttpMethod.Get, scanArguments.ProjectDownloadUrl);
+        using var projectDownloadRequest = new HttpRequestMessage(HttpMethod.Get, scanArguments.ProjectDownloadUrl);
         if (scanArguments.Headers != null)
         {
             foreach (var (headerKey, headerValue) in scanArguments.Headers)
@@ -206,6 +207,7 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
         }
 
         var projectDownloadResponse = await _httpClient.SendAsync(projectDownloadRequest);
+        projectDownloadResponse.EnsureSuccessStatusCode();
         return await projectDownloadResponse.Content.ReadAsStreamAsync();
     }
 

@@ -1,19 +1,19 @@
 using System.Collections.Generic;
-using System.Threading;
 
 namespace Peldera.SourceResolver.ScaResolver.ManifestFiles;
 
 internal sealed class ManifestFilesContextProvider : IManifestFilesContextProvider
 {
-    private readonly AsyncLocal<List<ManifestFile>> _manifestFiles = new();
+    // Each scan runs in its own lifetime scope, which has its own provider.
+    private readonly List<ManifestFile> _manifestFiles = [];
 
     public void AddManifest(ManifestFile manifestFile)
     {
-        (_manifestFiles.Value ??= []).Add(manifestFile);
+        _manifestFiles.Add(manifestFile);
     }
 
     public IReadOnlyCollection<ManifestFile> GetManifests()
     {
-        return _manifestFiles.Value ?? [];
+        return _manifestFiles;
     }
 }

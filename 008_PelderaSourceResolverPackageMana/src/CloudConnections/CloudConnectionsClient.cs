@@ -62,7 +62,7 @@ public sealed class CloudConnectionsClient : ICloudConnectionsClient
 
             offset += 10;
             
-        } while (response.TotalFilteredCount >= 10);
+        } while (offset < response.TotalFilteredCount);
         
         _logger.Warning($"No cloud connection found for {integrationName}.");
         return string.Empty;

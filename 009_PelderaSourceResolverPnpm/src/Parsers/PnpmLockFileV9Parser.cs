@@ -19,7 +19,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
 
         var directProdKeys = new HashSet<string>();
         var snapshotNodes = new Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2>();
-        var snapshotByKey = new Dictionary<string, SnapshotInfo>();
+        var snapshotByKey = new Dictionary<string, List<SnapshotInfo>>();
         ParseSnapshotsSection(dependencyResolutionService, lockFile, lockFileVersion, rootDevDeps, rootDeps, directProdKeys, snapshotByKey, snapshotNodes);
         LinkChildrenToParents(dependencyResolutionService, lockFile, lockFileVersion, snapshotNodes, snapshotByKey);
         PropagateIsDevelopmentStatus(lockFile.Packages, snapshotByKey, snapshotNodes, lockFileVersion, dependencyResolutionService, directProdKeys, isDev: true);
@@ -56,7 +56,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
                                        Dictionary<string, List<string>> devDeps,
                                        Dictionary<string, List<string>> deps,
                                        HashSet<string> directProdKeys,
-                                       Dictionary<string, SnapshotInfo> snapshotByKey,
+                                       Dictionary<string, List<SnapshotInfo>> snapshotByKey,
                                        Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes)
     {
         foreach (var kvp in lockFile.Snapshots)
@@ -67,13 +67,16 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
 
             var isDevelopment = false;
             bool isDirect = false;
-            if (devDeps.TryGetValue(name, out var devDepsForName) && devDepsForName.Any(v => parserUtils.TrimPeerDeps(lockFileVersion, v).Equals(snapshotVersion)))
+            // An aliased dependency ("milli: npm:ms@2.1.3") has the real package's key as its version, in importers and snapshots alike.
+            if ((devDeps.TryGetValue(name, out var devDepsForName) && devDepsForName.Any(v => parserUtils.TrimPeerDeps(lockFileVersion, v).Equals(snapshotVersion)))
+                || devDeps.Values.Any(versions => versions.Contains(kvp.Key)))
             {
                 isDevelopment = true;
                 isDirect = true;
             }
 
-            if (deps.TryGetValue(name, out var depsForName) && depsForName.Any(v => parserUtils.TrimPeerDeps(lockFileVersion, v).Equals(snapshotVersion)))
+            if ((deps.TryGetValue(name, out var depsForName) && depsForName.Any(v => parserUtils.TrimPeerDeps(lockFileVersion, v).Equals(snapshotVersion)))
+                || deps.Values.Any(versions => versions.Contains(kvp.Key)))
             {
                 isDevelopment = false;
                 isDirect = true;
@@ -83,8 +86,10 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
             var isPrivate = version.StartsWith("file:");
             var dependency = parserUtils.MapToDependency(name, version, isDirect, isDevelopment, isPrivate, resolvedUrl);
             dependencyResolutionService.AddDependency(dependency);
-            snapshotByKey[ResolveNodeKey(name, version)] = kvp.Value;
-            snapshotNodes[ResolveNodeKey(name, version)] = dependency;
+            // Snapshots that differ only in their peer suffix are one node, with the children of them all.
+            snapshotByKey.TryAdd(ResolveNodeKey(name, version), []);
+            snapshotByKey[ResolveNodeKey(name, version)].Add(kvp.Value);
+            snapshotNodes.TryAdd(ResolveNodeKey(name, version), dependency);
         }
     }
 
@@ -92,11 +97,11 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
                                        PnpmLockFile lockFile,
                                        float lockFileVersion,
                                        Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes,
-                                       Dictionary<string, SnapshotInfo> snapshotByKey)
+                                       Dictionary<string, List<SnapshotInfo>> snapshotByKey)
     {
-        foreach (var (key, parentNode) in snapshotNodes)
+        foreach (var (key, snapshotInfo) in snapshotByKey.SelectMany(kvp => kvp.Value.Select(info => (kvp.Key, info))))
         {
-            var snapshotInfo = snapshotByKey[key];
+            var parentNode = snapshotNodes[key];
 
             if (!snapshotInfo.Dependencies.IsNullOrEmpty())
             {
@@ -111,7 +116,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
     }
 
     private void PropagateIsDevelopmentStatus(Dictionary<string, PackageInfo> packages,
-                                              Dictionary<string, SnapshotInfo> snapshotByKey,
+                                              Dictionary<string, List<SnapshotInfo>> snapshotByKey,
                                               Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes,
                                               float lockfileVersion,
                                               IDependencyResolutionService dependencyResolutionService,
@@ -125,14 +130,14 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
         {
             var node = queue.Dequeue();
             var pnpmKey = ResolveNodeKey(node.Id.Name, node.Id.Version);
-            if (!visited.Add(pnpmKey) || !snapshotByKey.TryGetValue(pnpmKey, out var snapshotInfo))
+            if (!visited.Add(pnpmKey) || !snapshotByKey.TryGetValue(pnpmKey, out var snapshotInfos))
                 continue;
 
-            foreach (var dep in snapshotInfo.Dependencies.EmptyIfNull().Concat(snapshotInfo.OptionalDependencies))
+            foreach (var dep in snapshotInfos.SelectMany(info => info.Dependencies.EmptyIfNull().Concat(info.OptionalDependencies)))
             {
                 var trimmedVersion = parserUtils.TrimPeerDeps(lockfileVersion, dep.Value);
                 var version = ResolveVersion(packages, dep.Key, trimmedVersion);
-                var childKey = ResolveNodeKey(dep.Key, version);
+                var childKey = snapshotNodes.ContainsKey(version) ? version : ResolveNodeKey(dep.Key, version);
                 if (isDev && directProdKeys.Contains(childKey))
                     continue;
 
@@ -156,7 +161,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
         {
             var trimmedVersion = parserUtils.TrimPeerDeps(lockFileVersion, depVersion);
             var resolvedVersion = ResolveVersion(packages, depName, trimmedVersion);
-            if (snapshotNodes.TryGetValue(ResolveNodeKey(depName, resolvedVersion), out var childNode))
+            if (snapshotNodes.TryGetValue(resolvedVersion, out var childNode) || snapshotNodes.TryGetValue(ResolveNodeKey(depName, resolvedVersion), out childNode))
             {
                 dependencyResolutionService.AddChildDependency(parentNode, childNode);
             }

@@ -114,7 +114,7 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
         foreach (var packageKey in devKeys)
         {
             var (lockKey, packageInfo) = dependencies.FirstOrDefault(k => k.Key.Split(", ").Contains(packageKey));
-            if (string.IsNullOrWhiteSpace(lockKey) || packageInfo.IsProd || packageInfo.IsDevelopment)
+            if (string.IsNullOrWhiteSpace(lockKey) || packageInfo.IsProd || (packageInfo.IsDevelopment && !isDirect))
             {
                 continue;
             }

@@ -62,7 +62,6 @@ public sealed class YarnLockParser : IYarnLockParser
             {
                 ParsePackageString(packageInfo, packages);
                 packageInfo.Clear();
-                continue;
             }
 
             packageInfo.Add(line);
