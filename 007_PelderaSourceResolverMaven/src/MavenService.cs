@@ -242,14 +242,13 @@ internal sealed class MavenService : IMavenService
 
     private void HandleProxies(string pathSettingsFile, string originalSettingsFileContent, IEnumerable<Proxy> xmlProxies)
     {
-        var mavenSettingsXml = string.IsNullOrWhiteSpace(originalSettingsFileContent) ? null : AppendProxyToSettingsXml(originalSettingsFileContent, xmlProxies);
-        if (mavenSettingsXml is null)
+        if (string.IsNullOrWhiteSpace(originalSettingsFileContent))
         {
             WriteSettingsXmlFile(pathSettingsFile, CreateSettingsXml(xmlProxies));
             return;
         }
 
-        File.WriteAllText(pathSettingsFile, mavenSettingsXml);
+        File.WriteAllText(pathSettingsFile, AppendProxyToSettingsXml(originalSettingsFileContent, xmlProxies));
     }
 
     /// <summary>

@@ -64,8 +64,8 @@ public sealed class LocalRepostoreServer : IDisposable
         }
     }
 
-    /// <summary>A loopback port no one listens on now; the results API stand-in takes its port here too.</summary>
-    internal static int FreePort()
+    /// <summary>A loopback port no one listens on now; the results API stand-in and the tests take their ports here too.</summary>
+    public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

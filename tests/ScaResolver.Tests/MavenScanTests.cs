@@ -98,8 +98,7 @@ public sealed class MavenScanTests : IDisposable
             else
                 context.Response.Redirect("http://127.0.0.1:9/");
         });
-        File.WriteAllText(Path.Combine(folder, "settings.xml"),
-            $"<settings><mirrors><mirror><id>corp</id><mirrorOf>*</mirrorOf><url>{mirror.Prefixes.Single()}</url></mirror></mirrors></settings>");
+        WriteMirrorSettings(folder, mirror.Prefixes.Single());
         File.WriteAllText(Path.Combine(folder, "pom.xml"), """
             <project><modelVersion>4.0.0</modelVersion><groupId>x</groupId><artifactId>y</artifactId><version>1</version>
               <repositories><repository><id>corp</id><url>http://127.0.0.1:9/maven</url></repository></repositories>

@@ -1,6 +1,6 @@
 using System.Net;
-using System.Net.Sockets;
 using Autofac;
+using GrpcRepostoreSourcesFetcher;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
 using Peldera.Logging.Abstractions.Interfaces;
@@ -82,8 +82,8 @@ public partial class OfflineScanTests
         result["Dependencies"]!.ToDictionary(dependency => $"{dependency["Name"]}@{dependency["Version"]}",
             dependency => dependency["Children"]!.Select(child => (string)child["Name"]).ToArray());
 
-    internal static void WriteMirrorSettings(string folder) => File.WriteAllText(Path.Combine(folder, "settings.xml"),
-        "<settings><mirrors><mirror><id>debian</id><mirrorOf>*</mirrorOf><url>file:///usr/share/maven-repo</url></mirror></mirrors></settings>");
+    internal static void WriteMirrorSettings(string folder, string url = "file:///usr/share/maven-repo") => File.WriteAllText(Path.Combine(folder, "settings.xml"),
+        $"<settings><mirrors><mirror><id>debian</id><mirrorOf>*</mirrorOf><url>{url}</url></mirror></mirrors></settings>");
 
     internal static string CopySample(string name)
     {
@@ -101,10 +101,7 @@ public partial class OfflineScanTests
     /// <summary>An HTTP server on a free loopback port that gives every request the answer.</summary>
     internal static HttpListener Serve(Action<HttpListenerContext> answer)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var listener = new HttpListener { Prefixes = { $"http://localhost:{((IPEndPoint)probe.LocalEndpoint).Port}/" } };
-        probe.Stop();
+        var listener = new HttpListener { Prefixes = { $"http://localhost:{LocalRepostoreServer.FreePort()}/" } };
         listener.Start();
         _ = Task.Run(async () =>
         {

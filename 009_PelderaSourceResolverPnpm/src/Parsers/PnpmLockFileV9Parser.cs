@@ -59,6 +59,10 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
                                        Dictionary<string, List<SnapshotInfo>> snapshotByKey,
                                        Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes)
     {
+        // An aliased dependency ("milli: npm:ms@2.1.3") has the real package's key as its version, in importers and snapshots alike.
+        var devDepsVersions = devDeps.Values.SelectMany(versions => versions).ToHashSet();
+        var depsVersions = deps.Values.SelectMany(versions => versions).ToHashSet();
+
         foreach (var kvp in lockFile.Snapshots)
         {
             var (name, snapshotVersion) = parserUtils.ParsePnpmKey(kvp.Key, lockFileVersion);
@@ -67,16 +71,15 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
 
             var isDevelopment = false;
             bool isDirect = false;
-            // An aliased dependency ("milli: npm:ms@2.1.3") has the real package's key as its version, in importers and snapshots alike.
             if ((devDeps.TryGetValue(name, out var devDepsForName) && devDepsForName.Any(v => parserUtils.TrimPeerDeps(lockFileVersion, v).Equals(snapshotVersion)))
-                || devDeps.Values.Any(versions => versions.Contains(kvp.Key)))
+                || devDepsVersions.Contains(kvp.Key))
             {
                 isDevelopment = true;
                 isDirect = true;
             }
 
             if ((deps.TryGetValue(name, out var depsForName) && depsForName.Any(v => parserUtils.TrimPeerDeps(lockFileVersion, v).Equals(snapshotVersion)))
-                || deps.Values.Any(versions => versions.Contains(kvp.Key)))
+                || depsVersions.Contains(kvp.Key))
             {
                 isDevelopment = false;
                 isDirect = true;
@@ -87,9 +90,10 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
             var dependency = parserUtils.MapToDependency(name, version, isDirect, isDevelopment, isPrivate, resolvedUrl);
             dependencyResolutionService.AddDependency(dependency);
             // Snapshots that differ only in their peer suffix are one node, with the children of them all.
-            snapshotByKey.TryAdd(ResolveNodeKey(name, version), []);
-            snapshotByKey[ResolveNodeKey(name, version)].Add(kvp.Value);
-            snapshotNodes.TryAdd(ResolveNodeKey(name, version), dependency);
+            var nodeKey = ResolveNodeKey(name, version);
+            snapshotByKey.TryAdd(nodeKey, []);
+            snapshotByKey[nodeKey].Add(kvp.Value);
+            snapshotNodes.TryAdd(nodeKey, dependency);
         }
     }
 
@@ -137,7 +141,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
             {
                 var trimmedVersion = parserUtils.TrimPeerDeps(lockfileVersion, dep.Value);
                 var version = ResolveVersion(packages, dep.Key, trimmedVersion);
-                var childKey = snapshotNodes.ContainsKey(version) ? version : ResolveNodeKey(dep.Key, version);
+                var childKey = ResolveChildKey(snapshotNodes, dep.Key, version);
                 if (isDev && directProdKeys.Contains(childKey))
                     continue;
 
@@ -161,7 +165,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
         {
             var trimmedVersion = parserUtils.TrimPeerDeps(lockFileVersion, depVersion);
             var resolvedVersion = ResolveVersion(packages, depName, trimmedVersion);
-            if (snapshotNodes.TryGetValue(resolvedVersion, out var childNode) || snapshotNodes.TryGetValue(ResolveNodeKey(depName, resolvedVersion), out childNode))
+            if (snapshotNodes.TryGetValue(ResolveChildKey(snapshotNodes, depName, resolvedVersion), out var childNode))
             {
                 dependencyResolutionService.AddChildDependency(parentNode, childNode);
             }
@@ -173,6 +177,9 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
         var key = ResolveNodeKey(name, snapshotVersion);
         return packages.TryGetValue(key, out var package) && !package.Version.IsNullOrEmpty() ? package.Version : snapshotVersion;
     }
+
+    private static string ResolveChildKey(Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes, string name, string version) =>
+        snapshotNodes.ContainsKey(version) ? version : ResolveNodeKey(name, version);
 
     private static string ResolveNodeKey(string name, string version) => $"{name}@{version}";
 }
