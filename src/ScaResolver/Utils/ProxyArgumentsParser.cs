@@ -30,19 +30,19 @@ namespace ScaResolver.Utils
 
         public static IDictionary<ProxyType, Proxy> ParseProxies(ICollection<string> proxies)
         {
-            var response = new Dictionary<ProxyType, Proxy>();
+            var proxiesByType = new Dictionary<ProxyType, Proxy>();
 
             foreach (var proxy in proxies)
             {
                 if (ProxyRegex.IsMatch(proxy))
                 {
-                    var matches = ProxyRegex.Match(proxy);
-                    var type = matches.Groups[TypeField].Value;
-                    var host = matches.Groups[HostField].Value;
+                    var match = ProxyRegex.Match(proxy);
+                    var type = match.Groups[TypeField].Value;
+                    var host = match.Groups[HostField].Value;
                     // The port stays as the matched digit string.
-                    var port = matches.Groups[PortField].Value;
-                    var username = matches.Groups[UsernameField].Value;
-                    var password = matches.Groups[PasswordField].Value;
+                    var port = match.Groups[PortField].Value;
+                    var username = match.Groups[UsernameField].Value;
+                    var password = match.Groups[PasswordField].Value;
 
                     var (proxyType, newProxy) = type.ToLower() switch
                     {
@@ -61,12 +61,12 @@ namespace ScaResolver.Utils
                     }
 
                     // A repeated type fails the whole parse instead of replacing the first entry.
-                    if (response.ContainsKey(proxyType))
+                    if (proxiesByType.ContainsKey(proxyType))
                     {
                         throw new ArgumentException("Proxy type already exists. Please make sure there is only one proxy for each type (HTTP and/or HTTPS).");
                     }
 
-                    response[proxyType] = newProxy;
+                    proxiesByType[proxyType] = newProxy;
                 }
                 else
                 {
@@ -76,7 +76,7 @@ namespace ScaResolver.Utils
                 }
             }
 
-            return response;
+            return proxiesByType;
         }
     }
 }

@@ -54,7 +54,6 @@ public static class ScanConfigurationExtensions
         configurationsToBePopulated.ResolverTimeoutMinutes = flags.ResolverTimeoutMinutes;
         
         PopulateIncludeArchiveFiles(flags, configurationsToBePopulated, configurationFile);
-        PopulateIncludeArchiveFiles(flags, configurationsToBePopulated, configurationFile);
         PopulatePrivateValues(flags, configurationsToBePopulated, configurationFile);
         PopulateContainersValues(flags, configurationsToBePopulated);
         // The merged cache directory passes through ThrowIfNull, which makes it required.

@@ -38,7 +38,7 @@ public static class PackageManagersConfigurationFlagsExtensions
             return;
 
         // The UV flag is stored under DependencyType.UvPip, so that is the only entry looked up.
-        if (!configuration.AdditionalScanArguments.TryGetValue(Peldera.SourceResolver.Infrastructure.DependencyType.UvPip, out var uvParameters))
+        if (!configuration.AdditionalScanArguments.TryGetValue(DependencyType.UvPip, out var uvParameters))
             return;
 
         // An empty or whitespace-only value counts as not supplied and produces no warning.
@@ -60,8 +60,7 @@ public static class PackageManagersConfigurationFlagsExtensions
     {
         // Each Or call receives the file's value as a further candidate. For the package manager,
         // the chain also offers Pip as a final candidate.
-        configurationsToBePopulated.PythonVersion = flags.PythonVersion.Or(configurationFile.PythonVersion, null)
-            .Or(null, null);
+        configurationsToBePopulated.PythonVersion = flags.PythonVersion.Or(configurationFile.PythonVersion, null);
         configurationsToBePopulated.PythonPackageManager = flags.PythonPackageManager.Or(configurationFile.PythonPackageManager, null)
             .Or(PythonPackageManager.Pip, null);
 

@@ -13,7 +13,7 @@ using System.Linq;
 namespace ScaResolver.CommandLineArgs.Reports;
 
 /// <summary>
-/// Extensions to CommonConfigurationFlags implying it can handle common configurations
+/// Extensions to ReportsConfigurationFlags implying it can handle report configurations
 /// </summary>
 public static class ReportsConfigurationFlagsExtensions
 {

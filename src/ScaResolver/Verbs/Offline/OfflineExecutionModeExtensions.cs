@@ -39,9 +39,9 @@ namespace ScaResolver.Verbs.Offline
             flags.HandleSastConfiguration(scaResolverConfiguration, configurationFile);
             flags.HandleScanConfigurationFlags(scaResolverConfiguration, configurationFile);
             flags.HandleCommonConfigurationFlags(scaResolverConfiguration, configurationFile);
-            flags.HandlePackageManagersConfigurationFlags(scaResolverConfiguration, configurationFile, new global::ScaResolver.Utils.FileSystem());
+            flags.HandlePackageManagersConfigurationFlags(scaResolverConfiguration, configurationFile, new FileSystem());
             flags.HandleReportsConfigurationFlags(scaResolverConfiguration, configurationFile);
-            scaResolverConfiguration.ResolverResultPath = (flags.ResolverResultPath.Or(configurationFile.ResolverResultPath).AdjustResultsPath(flags.ProjectName, "sca")).ThrowIfNull(nameof(ScaResolverConfiguration.ResolverResultPath));
+            scaResolverConfiguration.ResolverResultPath = flags.ResolverResultPath.Or(configurationFile.ResolverResultPath).AdjustResultsPath(flags.ProjectName, "sca").ThrowIfNull(nameof(ScaResolverConfiguration.ResolverResultPath));
             scaResolverConfiguration.DisableDeltaScan = flags.DisableDeltaScan.Or(configurationFile.DisableDeltaScan, false);
             scaResolverConfiguration.EnableSbomFirst = flags.EnableSbomFirst.Or(configurationFile.EnableSbomFirst, false);
 
@@ -79,7 +79,7 @@ namespace ScaResolver.Verbs.Offline
             if (!scaResolverConfiguration.SastServer.IsNullOrEmpty())
             {
 
-                scaResolverConfiguration.SastResultPath = (flags.SastResultPath.Or(configurationFile.SastResultPath).AdjustResultsPath(flags.ProjectName, "sast")).ThrowIfNull(nameof(ScaResolverConfiguration.SastResultPath));
+                scaResolverConfiguration.SastResultPath = flags.SastResultPath.Or(configurationFile.SastResultPath).AdjustResultsPath(flags.ProjectName, "sast").ThrowIfNull(nameof(ScaResolverConfiguration.SastResultPath));
             }
 
             return scaResolverConfiguration;
