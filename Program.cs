@@ -40,7 +40,7 @@ public static class Program
         });
 
         return await parser.ParseArguments<OfflineConfigurationFlags>(args)
-            .MapResult(RunOfflineAsync, _ => Task.FromResult(1));
+            .MapResult(RunOfflineAsync, _ => Task.FromResult((int)ErrorCodes.GeneralError));
     }
 
     /// <summary>
@@ -56,7 +56,7 @@ public static class Program
         catch (Exception exception)
         {
             await Console.Error.WriteLineAsync(exception.Message);
-            return flags.BypassExitCode ? 0 : (int)((exception as ScanExecutionException)?.ErrorCode ?? ErrorCodes.GeneralError);
+            return flags.BypassExitCode ? (int)ErrorCodes.Success : (int)((exception as ScanExecutionException)?.ErrorCode ?? ErrorCodes.GeneralError);
         }
     }
 
@@ -107,7 +107,7 @@ public static class Program
             throw new ScanExecutionException($"Manifest resolution failed: {string.Join(", ", failedManifests)}", ErrorCodes.GeneralError, null);
         }
 
-        return 0;
+        return (int)ErrorCodes.Success;
     }
 
     /// <summary>The engine's registrations for this program; an engine caller can add its own before building.</summary>

@@ -59,7 +59,7 @@ public static class Program
 
     private static async Task<int> RunSandboxAsync(IExtendedLogger logger, string mavenFolder)
     {
-        // The 004 settings pick the Kubernetes modules; this process plays the resolver's pod, which the cluster holds.
+        // The container settings pick the Kubernetes modules; this process plays the resolver's pod, which the cluster holds.
         Environment.SetEnvironmentVariable("IsKubernetes", "true");
         Environment.SetEnvironmentVariable("HOSTNAME", "example-source-resolver-0");
         var podManifest = Path.Combine(Path.GetTempPath(), "example-source-resolver.yaml");
@@ -195,6 +195,6 @@ public static class Program
     private sealed class ObfuscationFlagOn : IContextFeatureFlagsEvaluator
     {
         public string EvaluateFlag(string featureFlagKey, FeatureFlagsEvaluationContext context) =>
-            featureFlagKey == "ScaObfuscationEnabled" ? "on" : "off";
+            featureFlagKey == nameof(IFeatureFlags.ScaObfuscationEnabled) ? "on" : "off";
     }
 }

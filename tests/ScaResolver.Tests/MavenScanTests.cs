@@ -13,7 +13,7 @@ namespace ScaResolver.Tests;
 [Collection("Process environment")]
 public sealed class MavenScanTests : IDisposable
 {
-    private const string PrivateRepositoryPom = """
+    private const string CommonsTextPom = """
         <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
           <groupId>x</groupId><artifactId>y</artifactId><version>1</version>{0}
           <dependencies>
@@ -75,7 +75,7 @@ public sealed class MavenScanTests : IDisposable
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         WriteMirrorSettings(folder);
-        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(PrivateRepositoryPom,
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(CommonsTextPom,
             "<repositories><repository><id>corp</id><url>http://127.0.0.1:9/maven</url></repository></repositories>",
             "<dependency><groupId>com.corp</groupId><artifactId>secret</artifactId><version>2.0</version></dependency>"));
 
@@ -94,7 +94,7 @@ public sealed class MavenScanTests : IDisposable
         using var mirror = Serve(context =>
         {
             if (context.Request.RawUrl == "/com/corp/lib/1/lib-1.pom")
-                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(string.Format(PrivateRepositoryPom, "", "")));
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(string.Format(CommonsTextPom, "", "")));
             else
                 context.Response.Redirect("http://127.0.0.1:9/");
         });
@@ -117,7 +117,7 @@ public sealed class MavenScanTests : IDisposable
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         WriteMirrorSettings(folder);
-        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(PrivateRepositoryPom, "", ""));
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(CommonsTextPom, "", ""));
         Directory.CreateDirectory(Path.Combine(folder, "bad"));
         File.WriteAllText(Path.Combine(folder, "bad", "pom.xml"), "<project><broken");
 
@@ -131,7 +131,7 @@ public sealed class MavenScanTests : IDisposable
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         WriteMirrorSettings(folder);
-        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(PrivateRepositoryPom,
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(CommonsTextPom,
             "<dependencyManagement><dependencies><dependency><groupId>com.corp</groupId><artifactId>bom</artifactId><version>1</version>" +
             "<type>pom</type><scope>import</scope></dependency></dependencies></dependencyManagement>", ""));
 
@@ -146,7 +146,7 @@ public sealed class MavenScanTests : IDisposable
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         WriteMirrorSettings(folder);
-        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(PrivateRepositoryPom, "",
+        File.WriteAllText(Path.Combine(folder, "pom.xml"), string.Format(CommonsTextPom, "",
             "<dependency><groupId>junit</groupId><artifactId>junit</artifactId><version>4.13.2</version><scope>test</scope></dependency>" +
             "<dependency><groupId>javax.inject</groupId><artifactId>javax.inject</artifactId><version>1</version><scope>provided</scope></dependency>"));
 

@@ -1,3 +1,4 @@
+using System.Net;
 using Autofac;
 using Microsoft.Extensions.Logging.Abstractions;
 using Peldera.FeatureFlags;
@@ -66,7 +67,7 @@ public class ScanResultsProviderTests
         Assert.Equal(64, ((string)fingerprints[1]!["FilePath"]).Length);
 
         // A results API that keeps failing fails the store, after the retries.
-        using var failing = OfflineScanTests.Serve(context => context.Response.StatusCode = 503);
+        using var failing = OfflineScanTests.Serve(context => context.Response.StatusCode = (int)HttpStatusCode.ServiceUnavailable);
         await using var failingContainer = Build(failing.Prefixes.Single());
         var failure = await Assert.ThrowsAsync<ObfuscationException>(() => failingContainer.Resolve<IScanResultsProvider>().StoreEvidencesDeltaScanAsync(targetScanId, Result()));
         Assert.IsType<HttpRequestException>(failure.InnerException);
