@@ -133,7 +133,7 @@ namespace Peldera.SourceResolver
                 var executionTimeCollector = scope.Resolve<IExecutionTimeCollector>();
                 var scanExecutor = scope.Resolve<IScanExecutor>();
                 return await executionTimeCollector.CollectExecutionTimeAsync(() => scanExecutor.ScanProjectAsync(executionEnvironments),
-                    "ScanTime");
+                    MetricNames.ProjectScanTime);
             }
             finally
             {
@@ -249,8 +249,6 @@ namespace Peldera.SourceResolver
         /// </summary>
         private static IRequest GetExecutionEnvironmentInfoRequest(ExecutionEnvironment executionEnvironment)
         {
-            var executionEnvironmentEnv = executionEnvironment.Env; 
-
             return executionEnvironment.Key switch
             {
                 "BOWER" => new BowerExecutionEnvironmentInfoRequest(executionEnvironment),
@@ -261,11 +259,11 @@ namespace Peldera.SourceResolver
                 "GRADLE" => new GradleExecutionEnvironmentInfoRequest(executionEnvironment),
                 "IVY" => new IvyExecutionEnvironmentInfoRequest(executionEnvironment),
                 "MAVEN" => new MavenExecutionEnvironmentInfoRequest(executionEnvironment),
-                "NPM" => executionEnvironmentEnv == "Lerna"
+                "NPM" => executionEnvironment.Env == "Lerna"
                     ? new LernaExecutionEnvironmentInfoRequest(executionEnvironment)
                     : new NpmExecutionEnvironmentInfoRequest(executionEnvironment),
                 "NUGET" => new NugetExecutionEnvironmentInfoRequest(executionEnvironment),
-                "PYTHON" => executionEnvironmentEnv == "Uv"
+                "PYTHON" => executionEnvironment.Env == "Uv"
                     ? new UvExecutionEnvironmentInfoRequest(executionEnvironment)
                     : new PipExecutionEnvironmentInfoRequest(executionEnvironment),
                 "POETRY" => new PoetryExecutionEnvironmentInfoRequest(executionEnvironment),

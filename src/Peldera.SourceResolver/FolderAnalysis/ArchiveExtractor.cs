@@ -1,6 +1,7 @@
 using System.Formats.Tar;
 using System.IO.Abstractions;
 using System.IO.Compression;
+using System.Text;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.ProjectContextConfiguration;
@@ -65,7 +66,7 @@ public sealed class ArchiveExtractor(IFileSystem fileSystem, ISourceResolverConf
         var length = stream.ReadAtLeast(header, header.Length, throwOnEndOfStream: false);
         return header[0] == 'P' && header[1] == 'K' && header[2] == 3 && header[3] == 4 ? "zip"
             : header[0] == 0x1f && header[1] == 0x8b ? "tar.gz"
-            : length >= 262 && System.Text.Encoding.ASCII.GetString(header, 257, 5) == "ustar" ? "tar"
+            : length >= header.Length && Encoding.ASCII.GetString(header, 257, 5) == "ustar" ? "tar"
             : null;
     }
 

@@ -1,4 +1,5 @@
 using System.IO.Abstractions;
+using System.Text.RegularExpressions;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 
@@ -49,7 +50,7 @@ public static class FileNameMatcher
         IsWildcardMatch(relativePath, pattern) || IsWildcardMatch(Path.GetFileName(relativePath), pattern);
 
     private static bool IsWildcardMatch(string text, string pattern) =>
-        System.Text.RegularExpressions.Regex.IsMatch(text,
-            "^" + System.Text.RegularExpressions.Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
-            System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        Regex.IsMatch(text,
+            "^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
+            RegexOptions.IgnoreCase);
 }

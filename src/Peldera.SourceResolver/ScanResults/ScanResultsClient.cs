@@ -22,8 +22,6 @@ using Microsoft.IO;
 using MoreLinq;
 using Polly;
 using Polly.Retry;
-using AuthenticationTypes = Peldera.MicroserviceCommunication.AuthenticationTypes;
-using HttpResponseMessage = System.Net.Http.HttpResponseMessage;
 
 namespace Peldera.SourceResolver.ScanResults;
 

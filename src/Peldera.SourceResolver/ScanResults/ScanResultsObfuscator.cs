@@ -158,11 +158,11 @@ public sealed class ScanResultsObfuscator(
                 dependencyResolutionResult.PackageManagerFile = Obfuscate(dependencyResolutionResult.PackageManagerFile, tenantId);
             }
 
-            await ObfuscateResolveDependency(dependencyResolutionResult.Dependencies, tenantId);
+            await ObfuscateResolvedDependencies(dependencyResolutionResult.Dependencies, tenantId);
         }
     }
 
-    private async Task ObfuscateResolveDependency(
+    private async Task ObfuscateResolvedDependencies(
         IEnumerable<ResolvedDependencyV1> resolvedDependencies, string tenantId)
     {
         foreach (var resolvedDependency in resolvedDependencies)

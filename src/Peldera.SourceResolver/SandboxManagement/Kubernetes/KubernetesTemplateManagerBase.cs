@@ -50,7 +50,7 @@ public abstract class KubernetesTemplateManagerBase(
 
     public abstract string PackageManagersContainerName { get; }
     public abstract bool SecureSandbox { get; }
-    protected virtual string PullImagesTemplateFailureMessage => "Failed to create package managers section.";
+    protected virtual string PackageManagersSectionFailureMessage => "Failed to create package managers section.";
 
     public abstract Task<string> CreateSandboxTemplate(IEnumerable<ExecutionEnvironment> executionEnvironments,
         string templateFilePath, string parameters);
@@ -139,7 +139,7 @@ public abstract class KubernetesTemplateManagerBase(
         }
         catch (Exception exception)
         {
-            Logger.Error(PullImagesTemplateFailureMessage, exception);
+            Logger.Error(PackageManagersSectionFailureMessage, exception);
             throw;
         }
     }

@@ -14,6 +14,7 @@ using Peldera.SourceResolver.CommandExecution.Container;
 using Peldera.SourceResolver.CommandExecution.Container.ContainerManagement;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using System.IO.Abstractions;
+using System.Text;
 using Peldera.SourceResolver.CommandExecution.Abstractions;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 
@@ -90,10 +91,9 @@ public sealed class SecureTemplateManager(
             // already exists, and Directory is null for a root path, which skips creation.
             FileSystem.FileInfo.New(templateFilePath).Directory?.Create();
 
-            var finalSandboxTemplate = sandboxTemplate.ToString();
-            Logger.Debug("Using secure sandbox template " + finalSandboxTemplate);
+            Logger.Debug("Using secure sandbox template " + sandboxTemplate);
 
-            await FileSystem.File.WriteAllTextAsync(templateFilePath, finalSandboxTemplate,
+            await FileSystem.File.WriteAllTextAsync(templateFilePath, sandboxTemplate,
                 ScanCancellationToken.ScanCombinedCancellationToken);
 
             return podName;
@@ -155,10 +155,9 @@ public sealed class SecureTemplateManager(
 
             FileSystem.FileInfo.New(templateFilePath).Directory?.Create();
 
-            var finalPackageManagersTemplate = packageManagersTemplate.ToString();
-            Logger.Debug("Using secure package managers template " + finalPackageManagersTemplate);
+            Logger.Debug("Using secure package managers template " + packageManagersTemplate);
 
-            await FileSystem.File.WriteAllTextAsync(templateFilePath, finalPackageManagersTemplate,
+            await FileSystem.File.WriteAllTextAsync(templateFilePath, packageManagersTemplate,
                 ScanCancellationToken.ScanCombinedCancellationToken);
         }
         catch (Exception exception)
@@ -178,7 +177,7 @@ public sealed class SecureTemplateManager(
     /// </summary>
     private string CreateSharedVolumes()
     {
-        var volumes = new System.Text.StringBuilder();
+        var volumes = new StringBuilder();
         volumes.AppendIndentString("- name: " + KubernetesConfiguration.SharedVolumeClaimName);
         volumes.AppendIndentString("persistentVolumeClaim:", 10);
         volumes.AppendIndentString("claimName: " + KubernetesConfiguration.SharedVolumeClaimName, 12);

@@ -15,6 +15,7 @@ using Peldera.SourceResolver.CommandExecution.Container.ContainerManagement;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.SandboxManagement.CodeArtifact;
 using System.IO.Abstractions;
+using System.Text;
 using Peldera.SourceResolver.CommandExecution.Abstractions;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 
@@ -46,7 +47,7 @@ public sealed class TemplateManager(
     public override bool SecureSandbox => false;
 
 
-    protected override string PullImagesTemplateFailureMessage => "Failed to create package managers template.";
+    protected override string PackageManagersSectionFailureMessage => "Failed to create package managers template.";
 
     /// <summary>
     /// Steps run in a fixed order. CodeArtifact is resolved first so that the Secret section and
@@ -131,7 +132,7 @@ public sealed class TemplateManager(
 
             // No debug log of the manifest is written here; when CodeArtifact is in use, the text
             // includes the token in the Secret's stringData.
-            await FileSystem.File.WriteAllTextAsync(templateFilePath, sandboxTemplate.ToString(),
+            await FileSystem.File.WriteAllTextAsync(templateFilePath, sandboxTemplate,
                 ScanCancellationToken.ScanCombinedCancellationToken);
 
             return podName;
@@ -149,7 +150,7 @@ public sealed class TemplateManager(
     /// </summary>
     private string CreateEmptyDirSharedVolumes(string volumeName)
     {
-        var volumes = new System.Text.StringBuilder();
+        var volumes = new StringBuilder();
         volumes.AppendIndentString("- name: " + volumeName);
         volumes.AppendIndentString("emptyDir: {}", 10);
         return volumes.ToString().TrimEnd();
@@ -166,7 +167,7 @@ public sealed class TemplateManager(
     {
         var token = await _codeArtifactTokenProvider.GetAuthorizationTokenAsync(ScanCancellationToken
             .ScanCombinedCancellationToken);
-        var secretSection = new System.Text.StringBuilder();
+        var secretSection = new StringBuilder();
         secretSection.AppendIndentString("---");
         secretSection.AppendIndentString("apiVersion: v1");
         secretSection.AppendIndentString("kind: Secret");
@@ -195,7 +196,7 @@ public sealed class TemplateManager(
             return string.Empty;
         }
 
-        var environmentVariables = new System.Text.StringBuilder();
+        var environmentVariables = new StringBuilder();
         environmentVariables.AppendIndentString("- name: UseCodeArtifact");
         environmentVariables.AppendIndentString("value: \"" + useCodeArtifact.ToString().ToLowerInvariant() + "\"", 6);
 
@@ -212,7 +213,7 @@ public sealed class TemplateManager(
     /// is referenced through secretKeyRef by secret name and key, so it never appears in the
     /// container spec itself.
     /// </summary>
-    private void AppendCodeArtifactEnvironmentVariables(System.Text.StringBuilder environmentVariables, string secretName)
+    private void AppendCodeArtifactEnvironmentVariables(StringBuilder environmentVariables, string secretName)
     {
         environmentVariables.AppendIndentString("- name: CodeArtifactDomain", 4);
         environmentVariables.AppendIndentString("value: \"" + SourceResolverConfiguration.CodeArtifactDomain + "\"", 6);
@@ -241,7 +242,7 @@ public sealed class TemplateManager(
     /// </summary>
     private static string CreateNodeScheduling()
     {
-        var nodeScheduling = new System.Text.StringBuilder();
+        var nodeScheduling = new StringBuilder();
         nodeScheduling.AppendIndentString("tolerations:");
         nodeScheduling.AppendIndentString("- key: service", 8);
         nodeScheduling.AppendIndentString("value: \"sca-source-resolver\"", 10);
