@@ -1,3 +1,4 @@
+using System.Text;
 using Peldera.Infra;
 
 namespace Peldera.SourceResolver.CommandExecution;
@@ -8,7 +9,7 @@ public static class CommandRequestExtensions
     {
         return request.EnvironmentVariables
             .EmptyIfNull()
-            .Aggregate(new System.Text.StringBuilder(), (seed, env) => seed.Append($"export {env.Key}=\"{env.Value}\"; "))
+            .Aggregate(new StringBuilder(), (script, env) => script.Append($"export {env.Key}=\"{env.Value}\"; "))
             .Append(request.Command)
             .ToString();
     }

@@ -29,7 +29,7 @@ public sealed class ProcessManager : IProcessManager
     /// <summary>
     /// Add user environment variables to the ProcessStartInfo object
     /// After .NET 7, there was a change in the environment variables initialization:
-    /// calling to EnvironmentVariables on ProcessStartInfo now itializes 
+    /// calling to EnvironmentVariables on ProcessStartInfo now initializes 
     /// the object with the current process environment variables.
     /// This means we need to explicitly clear them which was not done previously since
     /// EnvironmentVariables were initialized lazily only when we call setting a variable (startInfo.EnvironmentVariables[name] = value).

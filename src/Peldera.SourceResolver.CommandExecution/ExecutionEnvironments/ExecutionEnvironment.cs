@@ -58,10 +58,10 @@ public abstract class ExecutionEnvironment : Enumeration
     public static implicit operator string(ExecutionEnvironment executionEnvironment) =>
         $"{executionEnvironment.Env}@{executionEnvironment.Key}@{executionEnvironment.Value}";
 
-    public static explicit operator ExecutionEnvironment(string s)
+    public static explicit operator ExecutionEnvironment(string text)
     {
-        var type = s.Split("@")[0];
-        return type switch
+        var env = text.Split("@")[0];
+        return env switch
         {
             nameof(Bower) => Bower,
             nameof(CocoaPods) => CocoaPods,
