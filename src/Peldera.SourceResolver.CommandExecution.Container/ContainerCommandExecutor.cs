@@ -5,7 +5,6 @@ using Peldera.SourceResolver.CommandExecution.Container.ContainerManagement;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using System.Threading.Tasks;
-using ExecutionEnvironment = Peldera.SourceResolver.CommandExecution.ExecutionEnvironments.ExecutionEnvironment;
 
 namespace Peldera.SourceResolver.CommandExecution.Container;
 
@@ -113,6 +112,6 @@ public sealed class ContainerCommandExecutor : ICommandExecutor
         var relativeDir = request.WorkingDirectory.Replace(prefix, string.Empty);
         relativeDir = relativeDir.Replace($"/tmp/scans/{_scanArguments.InternalExecutionId}/code", string.Empty);
         var escapedRelativeDir = relativeDir.Replace("'", "'\\''");
-        request.Command = relativeDir.IsNullOrEmpty() ? $"{request.Command}" : $"cd '{escapedRelativeDir}'; {request.Command}";
+        request.Command = relativeDir.IsNullOrEmpty() ? request.Command : $"cd '{escapedRelativeDir}'; {request.Command}";
     }
 }

@@ -20,12 +20,6 @@ namespace Peldera.Logging.Abstractions.Interfaces
         void WriteMetric(IMetric metric);
     }
 
-    public static class ExtendedLoggerExtensions
-    {
-        public static void Error(this IExtendedLogger logger, string message, Exception exception = null, object parameters = null) =>
-            logger.Error(message, exception, additionalData: parameters);
-    }
-
     public sealed class ExtendedLogger : IExtendedLogger
     {
         private readonly ILogger _logger;

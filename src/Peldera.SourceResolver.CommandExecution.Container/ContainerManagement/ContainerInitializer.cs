@@ -97,14 +97,7 @@ public sealed class ContainerInitializer : IStartable
     public void Start()
     {
         string podInformationScript = _containerConfig.IsKubernetes
-            ? "kubectl get pod $HOSTNAME -o=jsonpath='{.metadata.name}," +
-              "{.metadata.namespace}," +
-              "{.spec.nodeName}," +
-              "{.spec.containers[0].image}," +
-              "{.spec.serviceAccount}," +
-              "{.spec.serviceAccountName}," +
-              "{.metadata.ownerReferences[0].kind}," +
-              "{.metadata.ownerReferences[0].name}'"
+            ? "kubectl get pod $HOSTNAME -o=jsonpath='" + PodMetadata.JsonPath + "'"
             : "docker inspect -f '{{.Config.Image}}' $HOSTNAME";
 
         var commandRequest = new CommandRequest("./", podInformationScript, ExecutionEnvironment.Default)
@@ -127,7 +120,7 @@ public sealed class ContainerInitializer : IStartable
         }
         else
         {
-            _logger.Error("The node name has not been defined!", exception: null, parameters: commandResult);
+            _logger.Error("The node name has not been defined!", exception: null, additionalData: commandResult);
         }
     }
 
@@ -135,7 +128,7 @@ public sealed class ContainerInitializer : IStartable
     {
         if (!PodMetadata.TryParse(commandResult.Output, out var metadata))
         {
-            _logger.Error("Required job values are not defined!", exception: null, parameters: commandResult);
+            _logger.Error("Required job values are not defined!", exception: null, additionalData: commandResult);
             return;
         }
 
@@ -167,7 +160,7 @@ public sealed class ContainerInitializer : IStartable
     {
         if (string.IsNullOrEmpty(commandResult.Output))
         {
-            _logger.Error("Docker image not defined.", exception: null, parameters: commandResult);
+            _logger.Error("Docker image not defined.", exception: null, additionalData: commandResult);
             return;
         }
 
@@ -176,11 +169,11 @@ public sealed class ContainerInitializer : IStartable
 
     private static void SetReleaseName(string name)
     {
-        var lastIndexOfSource = name.IndexOf("source", StringComparison.InvariantCultureIgnoreCase);
+        var indexOfSource = name.IndexOf("source", StringComparison.InvariantCultureIgnoreCase);
 
-        if (lastIndexOfSource > 0)
+        if (indexOfSource > 0)
         {
-            ReleaseName = name[..lastIndexOfSource];
+            ReleaseName = name[..indexOfSource];
         }
         else
         {
