@@ -114,7 +114,7 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
         try
         {
             using var fileStream = new FileStream(zipFilePath, FileMode.Open, FileAccess.Read);
-            using var zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(fileStream);
+            using var zipFile = new ZipFile(fileStream);
             zipFile.IsStreamOwner = true;
             ExtractZipFileToDirectory(zipFile, destinationDirectoryPath, scanFilters, extractionBudget);
         }
@@ -215,15 +215,15 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
     {
         try
         {
-            var fetchByIdRequest = new GetSourcesForScanRequest { TenantId = tenantId, ScanId = scanId };
+            var request = new GetSourcesForScanRequest { TenantId = tenantId, ScanId = scanId };
             var headers = new Metadata
             {
                 new Metadata.Entry("x-correlation-id", Guid.NewGuid().ToString()),
                 new Metadata.Entry("x-service-name", "source-resolver")
             };
             var response = !binaries
-                ? await _repostoreSourcesFetcherServiceClient.GetSourcesForScanAsync(fetchByIdRequest, headers)
-                : await _repostoreSourcesFetcherServiceClient.GetSCABinariesForScanAsync(fetchByIdRequest, headers);
+                ? await _repostoreSourcesFetcherServiceClient.GetSourcesForScanAsync(request, headers)
+                : await _repostoreSourcesFetcherServiceClient.GetSCABinariesForScanAsync(request, headers);
             if (string.IsNullOrWhiteSpace(response.PresignedURL))
             {
                 var warningMessage = !binaries ? "No project sources to fetch from repostore" : "No project binaries sources to fetch from repostore";

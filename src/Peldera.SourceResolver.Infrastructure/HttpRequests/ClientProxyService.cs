@@ -25,13 +25,13 @@ public sealed class ClientProxyService : IClientProxyService
         try
         {
             var proxy = GetProxyVariables();
-            var sealedWebProxy = new WebProxy(new Uri((proxy.Host.StartsWith("http") ? proxy.Host : "http://" + proxy.Host) + ":" + proxy.Port));
+            var webProxy = new WebProxy(new Uri((proxy.Host.StartsWith("http") ? proxy.Host : "http://" + proxy.Host) + ":" + proxy.Port));
             if (!string.IsNullOrEmpty(proxy.User) && !string.IsNullOrEmpty(proxy.Password))
             {
-                sealedWebProxy.Credentials = new NetworkCredential(proxy.User, proxy.Password);
+                webProxy.Credentials = new NetworkCredential(proxy.User, proxy.Password);
             }
 
-            return sealedWebProxy;
+            return webProxy;
         }
         catch (Exception ex)
         {

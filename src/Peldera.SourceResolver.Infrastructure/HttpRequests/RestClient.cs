@@ -9,7 +9,7 @@ namespace Peldera.SourceResolver.Infrastructure.HttpRequests;
 public sealed class RestClient : IRestClient
 {
     private readonly IClientProxyService _clientProxy;
-    private readonly global::RestSharp.IRestClient _httpClient;
+    private readonly RestSharp.IRestClient _httpClient;
     private readonly CancellationTokenContext _scanCancellationToken;
 
     public RestClient(ICancellationTokenProvider cancellationTokenProvider, IClientProxyService clientProxy)

@@ -19,8 +19,8 @@ public sealed class CustomConverter : ICustomConverter
     {
         try
         {
-            await using var sw = new StreamWriter(fileStream);
-            await using var jsonWriter = new JsonTextWriter(sw);
+            await using var streamWriter = new StreamWriter(fileStream);
+            await using var jsonWriter = new JsonTextWriter(streamWriter);
             var serializer = new JsonSerializer();
             serializer.Serialize(jsonWriter, value);
             await jsonWriter.FlushAsync();

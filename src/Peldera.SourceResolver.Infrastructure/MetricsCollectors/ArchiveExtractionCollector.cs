@@ -24,7 +24,7 @@ public sealed class ArchiveExtractionCollector : IArchiveExtractionCollector
             return;
         }
 
-        _logger.BuildMetric("ArchiveExtraction")
+        _logger.BuildMetric(MetricNames.ArchiveExtraction)
             .WithDimension("tenant", scanArgs.TenantId)
             .WithDimension("project", scanArgs.ProjectId.ToString())
             .WithDimension("scan_id", scanArgs.ScanId.ToString())

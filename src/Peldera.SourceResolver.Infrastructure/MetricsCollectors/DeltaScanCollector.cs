@@ -18,7 +18,7 @@ public sealed class DeltaScanCollector : IDeltaScanCollector
         foreach (var (packageManager, deltaScanPackageManagerDetails) in deltaScanInfo.PackageManagersDeltaScanInfoDetails)
         {
             // This metric collects the amount of delta scans running per package manager file.
-            _logger.BuildMetric("DeltaScanPackageManager")
+            _logger.BuildMetric(MetricNames.DeltaScanPackageManager)
                 .WithDimension("tenant", deltaScanInfo.TenantId)
                 .WithDimension("project", deltaScanInfo.ProjectId)
                 .WithDimension("scan_id", deltaScanInfo.ScanId)
@@ -31,7 +31,7 @@ public sealed class DeltaScanCollector : IDeltaScanCollector
                 .Send();
             
             // This metric collects the amount of delta scan reference scans elapsed time execution per package manager file.
-            _logger.BuildMetric("DeltaScanPackageManagerElapsedTime")
+            _logger.BuildMetric(MetricNames.DeltaScanPackageManagerElapsedTime)
                 .WithDimension("tenant", deltaScanInfo.TenantId)
                 .WithDimension("project", deltaScanInfo.ProjectId)
                 .WithDimension("scan_id", deltaScanInfo.ScanId)
@@ -45,7 +45,7 @@ public sealed class DeltaScanCollector : IDeltaScanCollector
         }
         
         // This metric collects the amount of delta scan reference scans running.
-        _logger.BuildMetric("DeltaScan")
+        _logger.BuildMetric(MetricNames.DeltaScan)
             .WithDimension("tenant", deltaScanInfo.TenantId)
             .WithDimension("project", deltaScanInfo.ProjectId)
             .WithDimension("scan_id", deltaScanInfo.ScanId)
@@ -57,7 +57,7 @@ public sealed class DeltaScanCollector : IDeltaScanCollector
             .Send();
         
         // This metric collects the amount of delta scan reference scans elapsed time execution.
-        _logger.BuildMetric("DeltaScanElapsedTime")
+        _logger.BuildMetric(MetricNames.DeltaScanElapsedTime)
             .WithDimension("tenant", deltaScanInfo.TenantId)
             .WithDimension("project", deltaScanInfo.ProjectId)
             .WithDimension("scan_id", deltaScanInfo.ScanId)

@@ -25,7 +25,7 @@ public sealed class ExecutionEnvironmentCollector : IExecutionEnvironmentCollect
         string languageVersionConfiguration,
         string languageVersionNumber)
     {
-         var executionEnvironmentMetric = _logger.BuildMetric("ExecutionEnvironment")
+         var executionEnvironmentMetric = _logger.BuildMetric(MetricNames.ExecutionEnvironment)
             .WithDimension("tenant", _scanArguments.TenantId)
             .WithDimension("project", _scanArguments.ProjectId.ToString())
             .WithDimension("scan_id", _scanArguments.ScanId.ToString());

@@ -92,20 +92,18 @@ public sealed class NetRcParser : INetRcParser
             return false;
         }
 
-        if (result.Success && result.Groups["inline"].Success)
+        if (result.Groups["inline"].Success)
         {
-            var inlineResult = result;
-            var machine = inlineResult.Groups["machine"].Value;
-            var login = inlineResult.Groups["login"].Value;
-            var password = inlineResult.Groups["password"].Value;
+            var machine = result.Groups["machine"].Value;
+            var login = result.Groups["login"].Value;
+            var password = result.Groups["password"].Value;
 
             credentials.Add(new NetRcCredential(machine, login, password));
 
             return true;
         }
             
-        var machineResult = result;
-        var machineValue = machineResult.Groups["machine"].Value;
+        var machineValue = result.Groups["machine"].Value;
 
         currentCredential = new NetRcCredential(machineValue);
 

@@ -59,14 +59,10 @@ public sealed class NetRcService : INetRcService
 
                 var policy = CreatePolicyForAuthenticatedRequests(httpClient, request);
 
-                var responseWithCredentials = await policy.ExecuteAsync(async () => await httpClient.ExecuteAsync(request));
-
-                return responseWithCredentials;
+                return await policy.ExecuteAsync(async () => await httpClient.ExecuteAsync(request));
             default:
             {
-                var response  = await httpClient.ExecuteAsync(request);
-
-                return response;
+                return await httpClient.ExecuteAsync(request);
             }
         }
     }
@@ -171,14 +167,14 @@ public sealed class NetRcService : INetRcService
             return _scanArguments.NetRcPath;
         }
 
-        var netRcPath = _fileSystem.Path.Combine(_projectContext.ProjectPath, ".netrc");
+        var netRcPath = _fileSystem.Path.Combine(_projectContext.ProjectPath, Constants.UnixCredentialsName);
 
         if (_fileSystem.File.Exists(netRcPath))
         {
             return netRcPath;
         }
 
-        netRcPath = _fileSystem.Path.Combine(_projectContext.ProjectPath, "_netrc");
+        netRcPath = _fileSystem.Path.Combine(_projectContext.ProjectPath, Constants.WindowsCredentialsName);
 
         if (_fileSystem.File.Exists(netRcPath))
         {
@@ -200,9 +196,9 @@ public sealed class NetRcService : INetRcService
     {
         if (!_operatingSystemProvider.IsWindows())
         {
-            return ".netrc";
+            return Constants.UnixCredentialsName;
         }
 
-        return "_netrc";
+        return Constants.WindowsCredentialsName;
     }
 }

@@ -1,11 +1,12 @@
 using System;
+using System.Diagnostics.CodeAnalysis;
 
 namespace Peldera.SourceResolver.Infrastructure.PermissionsManagement;
 
 /// <summary>
 /// Indicates that there were problem changing user permissions
 /// </summary>
-[System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
+[ExcludeFromCodeCoverage]
 public sealed class UserManagementException : Exception
 {
     public UserManagementException(string message) : base(message)

@@ -61,12 +61,12 @@ public sealed class ProjectContext : IProjectContext, IScanContext, IDisposable
 
         foreach (var key in _contextValues.Keys.ToList())
         {
-            if (!_contextValues.TryRemove(key, out var @object))
+            if (!_contextValues.TryRemove(key, out var contextValue))
             {
                 continue;
             }
 
-            if (@object is IDisposable disposable)
+            if (contextValue is IDisposable disposable)
             {
                 disposable.Dispose();
             }

@@ -28,7 +28,7 @@ public sealed class ProjectContextProvider : IProjectContextProvider
             return;
         }
 
-        ((ProjectContext)_projectContext.Value).Dispose();
+        _projectContext.Value.Dispose();
         _projectContext.Value = null;
     }
 }

@@ -36,7 +36,7 @@ public sealed class ZipFileEvaluator
 
     private bool EvaluatePathInternal(string normalizedPath)
     {
-        bool? aborted = null;
+        bool? included = null;
         bool? hasInclude = null;
 
         foreach (var filter in _patterns)
@@ -50,7 +50,7 @@ public sealed class ZipFileEvaluator
 
             if (match)
             {
-                aborted = filter.IsInclude;
+                included = filter.IsInclude;
             }
             else if (filter.Index == 0 && filter.IsInclude)
             {
@@ -58,7 +58,7 @@ public sealed class ZipFileEvaluator
             }
         }
 
-        return !(aborted ?? !(hasInclude ?? false));
+        return !(included ?? !(hasInclude ?? false));
     }
 
     private static string Normalize(string path) => path.Replace('\\', '/');
