@@ -11,17 +11,17 @@ namespace Peldera.SourceResolver.ScaResolver;
 [ExcludeFromCodeCoverage]
 public sealed class EmptyResultsManager : IResultsManager
 {
-    public Task SaveResults(SourceResolverResult scanResult, System.Guid scanId)
+    public Task SaveResults(SourceResolverResult scanResult, Guid scanId)
     {
         return Task.CompletedTask;
     }
 
-    public Task<bool> CheckDependencyResolutionResults(System.Guid scanId)
+    public Task<bool> CheckDependencyResolutionResults(Guid scanId)
     {
         return Task.FromResult(false);
     }
 
-    public Task<IReadOnlyCollection<DependencyResolutionResult>> GetDependencyResolutionResults(System.Guid scanId)
+    public Task<IReadOnlyCollection<DependencyResolutionResult>> GetDependencyResolutionResults(Guid scanId)
     {
         IReadOnlyCollection<DependencyResolutionResult> results = [];
         return Task.FromResult(results);

@@ -92,7 +92,7 @@ public sealed class ScaResolverScanExecutor : ScanExecutor
         
         if (_isCxOne && scanArguments.DeltaScanOnPrem)
         {
-            deltaScanInfo = await _executionTimeCollector.CollectExecutionTimeAsync(() => _deltaScanAnalyzer.GetDeltaScanInfo(scanArguments, metadata, dependencyResolutionConfigurations, configurationFiles, configurationFilesMetadata), "DeltaScanAnalyzerExecutionTime");
+            deltaScanInfo = await _executionTimeCollector.CollectExecutionTimeAsync(() => _deltaScanAnalyzer.GetDeltaScanInfo(scanArguments, metadata, dependencyResolutionConfigurations, configurationFiles, configurationFilesMetadata), MetricNames.DeltaScanAnalyzerExecutionTime);
         }
 
         IDeltaScanContext deltaScanContext = _deltaScanContextProvider.GetDeltaScanContext();
