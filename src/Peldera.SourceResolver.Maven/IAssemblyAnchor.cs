@@ -1,6 +1,6 @@
 namespace Peldera.SourceResolver.Maven;
 
 /// <summary>
-/// Marks the Maven part for the registrar's type scan.
+/// Marks the Maven namespace for the registrar's type scan.
 /// </summary>
 internal interface IAssemblyAnchor;

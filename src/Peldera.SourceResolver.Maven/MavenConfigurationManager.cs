@@ -33,7 +33,7 @@ public sealed class MavenConfigurationManager(
     /// </summary>
     public override string GetPackageManagerConfigurationFile()
     {
-        return "settings.xml";
+        return Constants.ConfigurationFileName;
     }
 
     public override string GetPackageManagerDirectory()

@@ -5,5 +5,5 @@ namespace Peldera.SourceResolver.Maven;
 
 internal sealed class MavenDependencyResolutionConfiguration : IResolutionConfiguration
 {
-    public ScanFilePattern SupportedFilePatterns => new("pom.xml");
+    public ScanFilePattern SupportedFilePatterns => new(Constants.ManifestFileName);
 }

@@ -83,7 +83,7 @@ internal sealed class MavenDependencyResolver : IDependencyResolver
             await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(() =>
             {
                 return RunMavenNativeApi(options, baseDirectory, relativeFilePath);
-            }, "DependencyResolver", relativeFilePath, "Maven", isFallback: false);
+            }, MetricNames.DependencyResolverTime, relativeFilePath, Constants.PackageManager, isFallback: false);
 
             if (sbomEnabled)
             {
@@ -100,7 +100,7 @@ internal sealed class MavenDependencyResolver : IDependencyResolver
             await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(() =>
             {
                 return _mavenService.TryResolveDependencies(_dependencyResolutionService, options, baseDirectory, workingDirectory, relativeFilePath, pathSettingsFile);
-            }, "DependencyResolver", relativeFilePath, "Maven", isFallback: false);
+            }, MetricNames.DependencyResolverTime, relativeFilePath, Constants.PackageManager, isFallback: false);
         }
         catch (Exception exception) when (_scanArguments.ShouldResolvePartialResults && exception is not InvalidFileException)
         {
@@ -112,7 +112,7 @@ internal sealed class MavenDependencyResolver : IDependencyResolver
             await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(() =>
             {
                 return RunMavenNativeApi(options, baseDirectory, relativeFilePath);
-            }, "DependencyResolver", relativeFilePath, "Maven", isFallback: true);
+            }, MetricNames.DependencyResolverTime, relativeFilePath, Constants.PackageManager, isFallback: true);
         }
         // Module info is recorded only for SBOM scans, and only after resolution has run.
         if (sbomEnabled)

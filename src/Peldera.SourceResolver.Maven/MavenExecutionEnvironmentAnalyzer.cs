@@ -38,6 +38,6 @@ internal sealed class MavenExecutionEnvironmentAnalyzer : IExecutionEnvironmentA
     {
         // Only the file-name part is compared, using EqualsIgnoreCase, so "module/POM.xml" matches
         // but "pom.xml.bak" does not.
-        return relativeFilePaths.Where(filePath => Path.GetFileName(filePath).EqualsIgnoreCase("pom.xml"));
+        return relativeFilePaths.Where(filePath => Path.GetFileName(filePath).EqualsIgnoreCase(Constants.ManifestFileName));
     }
 }

@@ -10,13 +10,12 @@ internal static class MavenFilePathExtensions
 {
     public static string[] OrderByPathHierarchy(this IEnumerable<string> pomFilePaths)
     {
-        Ensure.That("pomFilePaths", pomFilePaths.All(x => x.Contains("pom.xml", StringComparison.CurrentCultureIgnoreCase)));
+        Ensure.That("pomFilePaths", pomFilePaths.All(x => x.Contains(Constants.ManifestFileName, StringComparison.CurrentCultureIgnoreCase)));
 
-        var items = pomFilePaths
-            .GroupBy(inputItem => inputItem.Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries).Length)
+        return pomFilePaths
+            .GroupBy(path => path.Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries).Length)
             .OrderBy(x => x.Key)
             .SelectMany(x => x)
             .ToArray();
-        return items;
     }
 }

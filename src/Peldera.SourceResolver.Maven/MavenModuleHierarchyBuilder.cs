@@ -20,9 +20,9 @@ internal sealed class MavenModuleHierarchyBuilder(IFileSystem fileSystem)
         var xmlSerializer = new XmlSerializer(typeof(Project));
         var poms = new List<(string relativePath, string fullPath, Project pom)>();
 
-        foreach (var f in scanFilesRelativePaths)
+        foreach (var relativePath in scanFilesRelativePaths)
         {
-            var fileFullPath = fileSystem.Path.GetFullPath(fileSystem.Path.Combine(baseDirectory, f));
+            var fileFullPath = fileSystem.Path.GetFullPath(fileSystem.Path.Combine(baseDirectory, relativePath));
             // A file that deserializes to null, or cannot be read or parsed, is still added to the
             // list and then skipped in the next loop, so every scanned path stays in the list that
             // parent and module lookups search.
@@ -30,15 +30,15 @@ internal sealed class MavenModuleHierarchyBuilder(IFileSystem fileSystem)
             try
             {
                 await using var fileStream = fileSystem.File.OpenRead(fileFullPath);
-                using var flattenedNamespaceStream = new NamespaceAgnosticXmlReader(fileStream);
-                project = (Project?)xmlSerializer.Deserialize(flattenedNamespaceStream);
+                using var xmlReader = new NamespaceAgnosticXmlReader(fileStream);
+                project = (Project?)xmlSerializer.Deserialize(xmlReader);
             }
             catch (Exception)
             {
                 project = null;
             }
 
-            poms.Add((f, fileFullPath, project!));
+            poms.Add((relativePath, fileFullPath, project!));
         }
 
         foreach (var (pomFile, pomFileFullPath, pomXml) in poms)
@@ -86,9 +86,9 @@ internal sealed class MavenModuleHierarchyBuilder(IFileSystem fileSystem)
         }
         
         var moduleNames = pomModules ?? [];
-        foreach (var m in moduleNames)
+        foreach (var moduleName in moduleNames)
         {
-            AddModule(poms, pomFileDirectory, m, modules);
+            AddModule(poms, pomFileDirectory, moduleName, modules);
         }
 
         var profiles = pomProfiles ?? [];
@@ -110,7 +110,7 @@ internal sealed class MavenModuleHierarchyBuilder(IFileSystem fileSystem)
         // "core" becomes "/src/core" and matches "/src/core/pom.xml".
         var moduleFullPath = fileSystem.Path.GetFullPath(fileSystem.Path.Combine(pomFileDirectory, module));
         var moduleTuple = poms.FirstOrDefault(m =>
-            m.fullPath == moduleFullPath || m.fullPath == fileSystem.Path.Combine(moduleFullPath, "pom.xml"));
+            m.fullPath == moduleFullPath || m.fullPath == fileSystem.Path.Combine(moduleFullPath, Constants.ManifestFileName));
         // The default tuple has a null pom, so module entries that point outside the scanned files
         // are skipped.
         if (moduleTuple.pom is not null)
@@ -163,7 +163,7 @@ internal sealed class MavenModuleHierarchyBuilder(IFileSystem fileSystem)
         var candidateFullPath = fileSystem.Path.GetFullPath(fileSystem.Path.Combine(pomFileDirectory, parentPath));
         if (fileSystem.Directory.Exists(candidateFullPath))
         {
-            candidateFullPath = fileSystem.Path.Combine(candidateFullPath, "pom.xml");
+            candidateFullPath = fileSystem.Path.Combine(candidateFullPath, Constants.ManifestFileName);
         }
 
         var parent = poms.FirstOrDefault(pom => pom.fullPath == candidateFullPath);

@@ -1,5 +1,5 @@
 /*
- * Registers every type in IAssemblyAnchor's namespace (Maven's part of the program) under all of its interfaces,
+ * Registers every type in IAssemblyAnchor's namespace under all of its interfaces,
  * with a new instance for each resolve. It also registers MavenDependencyResolver as
  * IDependencyResolver under the name "MavenDependencyResolver".
  */

@@ -46,11 +46,11 @@ internal sealed class MavenResolveOptionsAnalyzer : IResolveOptionsAnalyzer
 
     public async Task<DependencyResolutionConfiguration> GenerateResolveOptions(IEnumerable<string> relativeFilePaths, string baseDirectory)
     {
-        var dimensions = new Dictionary<string, string> { { "PackageManager", "Maven" } };
+        var dimensions = new Dictionary<string, string> { { "PackageManager", Constants.PackageManager } };
         return await _executionTimeCollector.CollectExecutionTimeForPackageManagerAsync(async () =>
         {
             return await GenerateResolveOptionsAnalyzer(relativeFilePaths, baseDirectory);
-        }, "ResolveOptionsAnalyzerPM", dimensions);
+        }, MetricNames.PackageManagerResolveOptionsAnalyzerTime, dimensions);
     }
 
     private async Task<DependencyResolutionConfiguration> GenerateResolveOptionsAnalyzer(IEnumerable<string> relativeFilePaths, string baseDirectory)
@@ -59,7 +59,7 @@ internal sealed class MavenResolveOptionsAnalyzer : IResolveOptionsAnalyzer
 
         // Retrieve the global configuration file path (settings.xml)
         var userConfigurationFileFullPath = _configurationFileProvider
-            .GetConfigurationFilePath(baseDirectory, "settings.xml", ResolvingModuleType.GlobalConfig);
+            .GetConfigurationFilePath(baseDirectory, Constants.ConfigurationFileName, ResolvingModuleType.GlobalConfig);
 
         var scanFilesRelativePaths = GetManifestsFilesRelativePaths(relativeFilePaths);
 
@@ -83,7 +83,7 @@ internal sealed class MavenResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var configurationFileRelativePath = GetConfigurationFileRelativePath(baseDirectory, manifestFileRelativePath);
                 if (!string.IsNullOrEmpty(configurationFileRelativePath))
                 {
-                    dependencyResolutionConfiguration.ConfigurationFiles.AddRange([configurationFileRelativePath]);
+                    dependencyResolutionConfiguration.ConfigurationFiles.Add(configurationFileRelativePath);
                 }
 
                 // A module's own settings.xml is passed to mvn for it; the others get the project's.
@@ -141,7 +141,7 @@ internal sealed class MavenResolveOptionsAnalyzer : IResolveOptionsAnalyzer
 
     private static IEnumerable<string> GetManifestsFilesRelativePaths(IEnumerable<string> relativeFilePaths) =>
         relativeFilePaths
-            .Where(filePath => Path.GetFileName(filePath).EqualsIgnoreCase("pom.xml"))
+            .Where(filePath => Path.GetFileName(filePath).EqualsIgnoreCase(Constants.ManifestFileName))
             .OrderByPathHierarchy();
 
     private string GetConfigurationFileRelativePath(string baseDirectory, string manifestFileRelativePath)
@@ -155,7 +155,7 @@ internal sealed class MavenResolveOptionsAnalyzer : IResolveOptionsAnalyzer
             return string.Empty;
         }
 
-        var fullPomConfigurationFilePath = _fileSystem.Path.Combine(fullPomParentDirectoryPath, "settings.xml");
+        var fullPomConfigurationFilePath = _fileSystem.Path.Combine(fullPomParentDirectoryPath, Constants.ConfigurationFileName);
 
         return !_fileSystem.File.Exists(fullPomConfigurationFilePath)
             ? string.Empty

@@ -1,6 +1,7 @@
 using System.IO.Abstractions;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using System.Xml.Serialization;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.Infrastructure;
@@ -86,26 +87,26 @@ internal sealed class MavenService : IMavenService
             // Check if file exists and create if it doesn't
             pathSettingsFile = !options.ConfigFileFullPath.IsNullOrEmpty()
                 ? options.ConfigFileFullPath
-                : _fileSystem.Path.Combine(workingDirectory, "settings.xml");
+                : _fileSystem.Path.Combine(workingDirectory, Constants.ConfigurationFileName);
 
             originalSettingsFileContent = _fileSystem.File.Exists(pathSettingsFile)
                 ? await _fileSystem.ReadFileAsync(pathSettingsFile, _logger, _cancellationToken.ScanCombinedCancellationToken)
                 : string.Empty;
-            var proxies = GetProxy(_scanArguments.Proxies);
+            var proxies = GetProxies(_scanArguments.Proxies);
             HandleProxies(pathSettingsFile, originalSettingsFileContent, proxies);
         }
 
         _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Maven, out var additionalArguments);
 
         var outputFilePath = _mavenFileSystemProvider.GetOutputFile(workingDirectory);
-        using var _ = new Disposable(() =>
+        using var outputFileCleanup = new Disposable(() =>
         {
             if (_fileSystem.File.Exists(outputFilePath))
             {
                 _fileSystem.DeleteFile(outputFilePath, _logger);
             }
         }, _logger);
-        using var __ = new Disposable(() =>
+        using var settingsFileRestore = new Disposable(() =>
         {
             if (hasProxies)
             {
@@ -179,8 +180,8 @@ internal sealed class MavenService : IMavenService
     {
         try
         {
-            var mavenProjectRootDirectory = _fileSystem.Path.Combine(baseDirectory, rootPom);
-            var pomDirectory = _fileSystem.Path.GetDirectoryName(mavenProjectRootDirectory) ?? "";
+            var rootPomFullPath = _fileSystem.Path.Combine(baseDirectory, rootPom);
+            var pomDirectory = _fileSystem.Path.GetDirectoryName(rootPomFullPath) ?? "";
             var modulePath = _fileSystem.Path.GetRelativePath(pomDirectory, workingDirectory);
             await GenerateDependenciesTreeFile(pomDirectory, pathSettingsFile, additionalArguments, true, modulePath);
             var (dependencyTree, parsedRows) = await ParseDependenciesTreeRows(outputFilePath);
@@ -222,11 +223,10 @@ internal sealed class MavenService : IMavenService
         }
     }
 
-    private static IEnumerable<Proxy> GetProxy(IDictionary<ProxyType, HttpProxy> scanArgumentsProxies)
+    private static IEnumerable<Proxy> GetProxies(IDictionary<ProxyType, HttpProxy> scanArgumentsProxies)
     {
-        foreach (var (key, value) in scanArgumentsProxies)
+        foreach (var (type, proxy) in scanArgumentsProxies)
         {
-            var (type, proxy) = (key, value);
             yield return new Proxy
             {
                 Id = Guid.NewGuid().ToString(),
@@ -254,11 +254,11 @@ internal sealed class MavenService : IMavenService
     /// <summary>
     /// The user's settings as they are, whatever their namespace, with the proxies added; unchanged when they cannot be parsed.
     /// </summary>
-    private string AppendProxyToSettingsXml(string originalFileSettingsContent, IEnumerable<Proxy> proxies)
+    private string AppendProxyToSettingsXml(string originalSettingsFileContent, IEnumerable<Proxy> proxies)
     {
         try
         {
-            var document = XDocument.Parse(originalFileSettingsContent, LoadOptions.PreserveWhitespace);
+            var document = XDocument.Parse(originalSettingsFileContent, LoadOptions.PreserveWhitespace);
             var ns = document.Root!.Name.Namespace;
             var proxiesElement = document.Root.Element(ns + "proxies");
             if (proxiesElement is null)
@@ -281,7 +281,7 @@ internal sealed class MavenService : IMavenService
         catch (Exception exception)
         {
             _logger.Warning("Failed to parse settings.xml, so it is passed to Maven as it is, without the proxies.", exception);
-            return originalFileSettingsContent;
+            return originalSettingsFileContent;
         }
     }
 
@@ -301,21 +301,21 @@ internal sealed class MavenService : IMavenService
 
     private static void WriteSettingsXmlFile(string pathSettingsFile, Settings mavenSettingsXml)
     {
-        var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(Settings));
+        var xmlSerializer = new XmlSerializer(typeof(Settings));
         using var streamWriter = new StreamWriter(pathSettingsFile);
         xmlSerializer.Serialize(streamWriter, mavenSettingsXml);
         streamWriter.Close();
     }
 
-    private void RestoreSettingsXmlFile(string pathSettingsFile, string originalFileSettingsContent)
+    private void RestoreSettingsXmlFile(string pathSettingsFile, string originalSettingsFileContent)
     {
-        if (string.IsNullOrEmpty(originalFileSettingsContent))
+        if (string.IsNullOrEmpty(originalSettingsFileContent))
         {
             _fileSystem.DeleteFile(pathSettingsFile, _logger);
             return;
         }
 
-        _fileSystem.WriteFile(pathSettingsFile, originalFileSettingsContent);
+        _fileSystem.WriteFile(pathSettingsFile, originalSettingsFileContent);
     }
 
     private async Task<CommandResult> InvokeCliForDependencyResolution(string workingDirectory, string command)

@@ -36,20 +36,20 @@ namespace Peldera.SourceResolver.Maven.CommandExecutor
 
         public async Task<ExecutionEnvironmentInfo> GetExecutionEnvironmentInfo(ExecutionEnvironment executionEnvironment)
         {
-            var mavenVersionOutput = await GetToolVersionOutput(executionEnvironment, Maven.Constants.PackageManager, CheckMavenInstallCommand);
+            var mavenVersionOutput = await GetToolVersionOutput(executionEnvironment, Constants.PackageManager, CheckMavenInstallCommand);
 
-            var mavenInfo = mavenVersionOutput is null ? string.Empty : 
-                ToolVersionParser.ParseToolVersion(_logger, Maven.Constants.PackageManager, mavenVersionOutput, ParsePackageManagerVersionRegex);
-            var javaInfo = mavenVersionOutput is null ? string.Empty : 
+            var mavenVersion = mavenVersionOutput is null ? string.Empty : 
+                ToolVersionParser.ParseToolVersion(_logger, Constants.PackageManager, mavenVersionOutput, ParsePackageManagerVersionRegex);
+            var javaVersion = mavenVersionOutput is null ? string.Empty : 
                 ToolVersionParser.ParseToolVersion(_logger, Constants.Language, mavenVersionOutput, ParseJavaVersionRegex);
 
-            return ExecutionEnvironmentInfo.Empty.WithPackageManagerInfo(Maven.Constants.PackageManager, mavenInfo)
-                .WithLanguageInfo(Constants.Language, javaInfo);
+            return ExecutionEnvironmentInfo.Empty.WithPackageManagerInfo(Constants.PackageManager, mavenVersion)
+                .WithLanguageInfo(Constants.Language, javaVersion);
         }
 
         public async Task<bool> IsMavenInstalled()
         {
-            return await GetToolVersionOutput(ExecutionEnvironment.Maven, Maven.Constants.PackageManager, CheckMavenInstallCommand) is not null;
+            return await GetToolVersionOutput(ExecutionEnvironment.Maven, Constants.PackageManager, CheckMavenInstallCommand) is not null;
         }
         
         public Task<bool> IsNativeMavenApiInstalled()

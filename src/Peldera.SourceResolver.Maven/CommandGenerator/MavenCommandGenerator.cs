@@ -1,6 +1,5 @@
 using Peldera.SourceResolver.Infrastructure.OperatingSystem;
 using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
-using Peldera.SourceResolver.Maven.CommandGenerator;
 using Peldera.SourceResolver.PackageManagersDomain;
 using System;
 
@@ -36,7 +35,7 @@ namespace Peldera.SourceResolver.Maven.CommandGenerator
         }
 
         /// <summary>
-        /// The native tool responsible for resolving the depndency tree of the given pom.xml
+        /// The native tool responsible for resolving the dependency tree of the given pom.xml
         /// </summary>
         public string BuildResolveDependenciesNativeApiArgs(string relativeFilePath, string localRepositoryFolder, string outputFilePath, bool ignorePrivateRepos)
         {

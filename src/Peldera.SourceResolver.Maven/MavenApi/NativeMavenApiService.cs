@@ -17,7 +17,6 @@ using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder.Builder;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder.PrivatePackage;
 using Newtonsoft.Json;
-using Package = Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.Package;
 
 namespace Peldera.SourceResolver.Maven.MavenApi
 {
@@ -63,7 +62,7 @@ namespace Peldera.SourceResolver.Maven.MavenApi
             var disposableOutputFile = new Disposable(() => _fileSystem.DeleteFile(outputFile, _logger), _logger);
             try
             {
-                var command = _mavenCommandGenerator.BuildResolveDependenciesNativeApiArgs(manifestRelativePath, $"{localRepositoryFolder}",
+                var command = _mavenCommandGenerator.BuildResolveDependenciesNativeApiArgs(manifestRelativePath, localRepositoryFolder.Path,
                     outputFile, ignorePrivateRepos);
 
                 var result = await _mavenCommandExecutor.InvokeCliService(baseDirectory, command);
@@ -106,8 +105,8 @@ namespace Peldera.SourceResolver.Maven.MavenApi
             foreach (var node in nodes)
             {
                 hasRepositoryNotAvailableError |= IsRepositoryNotAvailableError(node);
-                var isDev = parent?.IsDevelopment == true || MavenResolution.IsDevelopmentScope(node.Scope);
-                var isProvidedDependency = parent?.IsProvidedDependency == true || MavenResolution.IsProvidedScope(node.Scope);
+                var isDev = parent?.IsDevelopment == true || node.Scope.IsDevelopmentScope();
+                var isProvidedDependency = parent?.IsProvidedDependency == true || node.Scope.IsProvidedScope();
                 var resolvedDependency = ResolvedDependencyCreatorV2.CreateMaven(Guid.NewGuid(), node.GroupId, node.ArtifactId, node.Version, isDirect, isDev, false, resolvingModuleType, isProvidedDependency);
 
                 if (parent == null && node.Failures?.Count > 0)
@@ -119,9 +118,9 @@ namespace Peldera.SourceResolver.Maven.MavenApi
 
                 dependencyResolutionService.AddDependency(resolvedDependency);
 
-                if (parent is ResolvedDependencyV2 _parent)
+                if (parent is ResolvedDependencyV2 parentDependency)
                 {
-                    dependencyResolutionService.AddChildDependency(_parent, resolvedDependency);
+                    dependencyResolutionService.AddChildDependency(parentDependency, resolvedDependency);
                 }
 
                 if (node.NestedDependencies != null)

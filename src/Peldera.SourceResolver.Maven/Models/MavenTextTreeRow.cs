@@ -37,10 +37,10 @@ public sealed class MavenTextTreeRow : ITextTreeRow
             ArtifactId,
             Version,
             isDirect,
-            MavenResolution.IsDevelopmentScope(Scope),
+            Scope.IsDevelopmentScope(),
             PotentialPrivate,
             ResolvingModuleType.Maven,
-            MavenResolution.IsProvidedScope(Scope));
+            Scope.IsProvidedScope());
 
     public static IReadOnlyCollection<MavenTextTreeRow> Parse(
         Dictionary<string, string> potentialPrivate,
@@ -76,10 +76,10 @@ public sealed class MavenTextTreeRow : ITextTreeRow
             return null;
         }
 
-        var scopeToken = tokens[^1];
-        return MavenScopes.Contains(scopeToken)
+        var lastToken = tokens[^1];
+        return MavenScopes.Contains(lastToken)
             ? null
-            : new MavenGav(tokens[0], tokens[1], scopeToken);
+            : new MavenGav(tokens[0], tokens[1], lastToken);
     }
 
     private static string[] SplitOutputLines(string rawOutput) =>
@@ -104,9 +104,9 @@ public sealed class MavenTextTreeRow : ITextTreeRow
         var hierarchyLevel = GetHierarchyLevel(outputLine);
 
         var dependencyMatch = DependencyRegex.Match(outputLine);
-        var gavKey = dependencyMatch.Groups["GroupId"].Value + ":" + dependencyMatch.Groups["ArtifactId"].Value;
+        var artifactKey = dependencyMatch.Groups["GroupId"].Value + ":" + dependencyMatch.Groups["ArtifactId"].Value;
 
-        var semverMatch = potentialPrivate.TryGetValue(gavKey, out var version);
+        var isListedAsPrivate = potentialPrivate.TryGetValue(artifactKey, out var version);
 
         return new MavenTextTreeRow
         {
@@ -115,7 +115,7 @@ public sealed class MavenTextTreeRow : ITextTreeRow
             Version = dependencyMatch.Groups["Version"].Value,
             Scope = dependencyMatch.Groups["Scope"].Value,
             Hierarchy = hierarchyLevel,
-            PotentialPrivate = semverMatch && (version == string.Empty ||
+            PotentialPrivate = isListedAsPrivate && (version == string.Empty ||
                                                version == dependencyMatch.Groups["Version"].Value)
         };
     }

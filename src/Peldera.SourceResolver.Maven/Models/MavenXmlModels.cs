@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Xml;
 using System.Xml.Serialization;
-using PluginRepository = Peldera.SourceResolver.Maven.Models.Repository;
 
 namespace Peldera.SourceResolver.Maven.Models;
 
@@ -11,7 +10,7 @@ namespace Peldera.SourceResolver.Maven.Models;
 /// </summary>
 internal sealed class NamespaceAgnosticXmlReader : XmlTextReader
 {
-    public NamespaceAgnosticXmlReader(Stream reader) : base(reader)
+    public NamespaceAgnosticXmlReader(Stream stream) : base(stream)
     {
         DtdProcessing = DtdProcessing.Prohibit;
         XmlResolver = null;
@@ -200,7 +199,7 @@ public sealed class Snapshots
 public sealed class PluginRepositories
 {
     [XmlElement("pluginRepository")]
-    public List<PluginRepository> PluginRepository { get; set; }
+    public List<Repository> PluginRepository { get; set; }
 }
 
 [SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Global")]

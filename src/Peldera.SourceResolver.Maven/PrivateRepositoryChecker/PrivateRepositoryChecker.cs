@@ -35,7 +35,6 @@ internal sealed class PrivateRepositoryChecker : IPrivateRepositoryChecker
         _commandGenerator = commandGenerator;
         _restClient = restClient;
         _fileSystem = fileSystem;
-        _operatingSystemProvider = operatingSystemProvider;
         _logger = logger;
     }
 
@@ -45,15 +44,15 @@ internal sealed class PrivateRepositoryChecker : IPrivateRepositoryChecker
         var outputFile = _fileSystem.Path.Combine(workingDirectory, _userContext.GetRandomFileName());
         using var disposableOutputFile = new Disposable(() => _fileSystem.DeleteFile(outputFile, _logger), _logger);
 
-        var argsToolkit = _commandGenerator.BuildResolveRepositoriesNativeApiArgs(
+        var command = _commandGenerator.BuildResolveRepositoriesNativeApiArgs(
             relativeFilePath,
             localRepositoryFolder.Path,
             outputFile);
-        var res = await _mavenCommandExecutor.InvokeCliService(workingDirectory, argsToolkit);
-        if (!res.Success)
+        var result = await _mavenCommandExecutor.InvokeCliService(workingDirectory, command);
+        if (!result.Success)
         {
             _logger.Warning(
-                $"Fail to retrieve repositories for: {relativeFilePath}. Continue with normal flow", null, new {Err = res.Error, Out = res.Output, Code = res.ExitCode});
+                $"Fail to retrieve repositories for: {relativeFilePath}. Continue with normal flow", null, new {Err = result.Error, Out = result.Output, Code = result.ExitCode});
             return false;
         }
 
@@ -63,7 +62,7 @@ internal sealed class PrivateRepositoryChecker : IPrivateRepositoryChecker
             var invalidUrl = repository.IsInvalidUrl(_logger);
             if (!invalidUrl)
             {
-                invalidUrl = await _restClient.IsUrlUnreachableWithTimeout(ValidateHttpResponse, _logger,
+                invalidUrl = await _restClient.IsUrlUnreachableWithTimeout(IsFailedResponse, _logger,
                     repository, Method.HEAD);
             }
 
@@ -73,7 +72,7 @@ internal sealed class PrivateRepositoryChecker : IPrivateRepositoryChecker
         return false;
     }
 
-    private static bool ValidateHttpResponse(IRestResponse response, string _) => !response.IsSuccessful;
+    private static bool IsFailedResponse(IRestResponse response, string _) => !response.IsSuccessful;
 
     private IEnumerable<string> GetRepositories(string filePath)
     {
