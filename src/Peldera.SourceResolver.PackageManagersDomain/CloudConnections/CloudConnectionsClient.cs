@@ -8,13 +8,13 @@ namespace Peldera.SourceResolver.PackageManagersDomain.CloudConnections;
 
 public sealed class CloudConnectionsClient : ICloudConnectionsClient
 {
-    private readonly GrpcCloudConnections.CloudConnectionService.CloudConnectionServiceClient _client;
+    private readonly CloudConnectionService.CloudConnectionServiceClient _client;
     private readonly IExtendedLogger _logger;
     private const string IdentityHeader = "X-Tenant-Identity";
     private readonly IScanArguments _scanArguments;
 
     public CloudConnectionsClient(
-        GrpcCloudConnections.CloudConnectionService.CloudConnectionServiceClient cloudConnectionServiceClient,
+        CloudConnectionService.CloudConnectionServiceClient cloudConnectionServiceClient,
         IScanArgumentsProvider scanArgumentsProvider,
         IExtendedLogger logger)
     {
@@ -60,7 +60,7 @@ public sealed class CloudConnectionsClient : ICloudConnectionsClient
                 return string.Empty;
             }
 
-            offset += 10;
+            offset += request.Limit;
             
         } while (offset < response.TotalFilteredCount);
         

@@ -4,7 +4,7 @@ using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 namespace Peldera.SourceResolver.PackageManagersDomain.CrossPMCommunication;
 
 /// <summary>
-/// Asks the Maven part to resolve a manifest through the native Maven API on behalf of another package manager.
+/// Asks the Maven resolver to resolve a manifest through the native Maven API on behalf of another package manager.
 /// </summary>
 public sealed record NativeMavenApiRequest(string WorkingDirectory, string ManifestFile, ResolvingModuleType ResolvingModuleType)
     : IRequest<IEnumerable<DependencyResolutionResult>>;

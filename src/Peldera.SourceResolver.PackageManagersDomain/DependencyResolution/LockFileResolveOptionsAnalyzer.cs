@@ -24,7 +24,7 @@ public abstract class LockFileResolveOptionsAnalyzer(IFileSystem fileSystem, IEx
     {
         var telemetryProperties = new Dictionary<string, string> { { "PackageManager", packageManager } };
         return await executionTimeCollector.CollectExecutionTimeForPackageManagerAsync(() => GenerateResolveOptionsAnalyzer(relativeFilePaths, baseDirectory),
-            "ResolveOptionsAnalyzerPM",
+            MetricNames.PackageManagerResolveOptionsAnalyzerTime,
             telemetryProperties);
     }
 

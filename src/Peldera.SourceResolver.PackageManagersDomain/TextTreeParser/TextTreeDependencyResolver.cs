@@ -1,3 +1,4 @@
+using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 
 namespace Peldera.SourceResolver.PackageManagersDomain.TextTreeParser;
@@ -16,7 +17,7 @@ public static class TextTreeDependencyResolver<T> where T : ITextTreeRow
         }
 
         var directHierarchy = rows.Min(row => row.Hierarchy);
-        var parents = new Stack<(int Hierarchy, Models.DependenciesScan.ResolvedDependencyV2 Dependency)>();
+        var parents = new Stack<(int Hierarchy, ResolvedDependencyV2 Dependency)>();
         int? ignoredHierarchy = null;
         foreach (var row in rows)
         {

@@ -11,7 +11,7 @@ public sealed class RegistriesConfiguration : IRegistriesConfiguration
 {
     private readonly RegistriesConfigurationServiceClient _client;
     private readonly IExtendedLogger _logger;
-    private const string IdentityHeader = "Lordavio-Authentication-Type";
+    private const string AuthenticationTypeHeader = "Lordavio-Authentication-Type";
     private const string TenantIdHeader = "Lordavio-Tenant-Id";
     private readonly IScanArguments _scanArguments;
 
@@ -30,7 +30,7 @@ public sealed class RegistriesConfiguration : IRegistriesConfiguration
             var request = new ProjectLookup { Id = projectId };
             
             var authenticationHeader = new Metadata.Entry(
-                key: IdentityHeader,
+                key: AuthenticationTypeHeader,
                 value: AuthenticationTypes.Service);
 
             var tenantHeader = new Metadata.Entry(
@@ -57,7 +57,7 @@ public sealed class RegistriesConfiguration : IRegistriesConfiguration
         try
         {
             var authenticationHeader = new Metadata.Entry(
-                key: IdentityHeader,
+                key: AuthenticationTypeHeader,
                 value: AuthenticationTypes.Service);
 
             var tenantHeader = new Metadata.Entry(
