@@ -1,6 +1,6 @@
 namespace Peldera.SourceResolver.Pnpm;
 
 /// <summary>
-/// Marks the pnpm part for the registrar's type scan.
+/// Marks the pnpm namespace for the registrar's type scan.
 /// </summary>
 internal interface IAssemblyAnchor;

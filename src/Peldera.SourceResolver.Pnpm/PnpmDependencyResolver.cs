@@ -45,7 +45,7 @@ public sealed class PnpmDependencyResolver : IDependencyResolver
     public Task<IEnumerable<DependencyResolutionResult>> ResolveDependencies(string baseDirectory, string relativeFilePath, ResolveOptions resolveOptions)
     {
         return _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(() => Resolve(resolveOptions, baseDirectory, relativeFilePath),
-            "DependencyResolver", relativeFilePath, nameof(Pnpm));
+            MetricNames.DependencyResolverTime, relativeFilePath, nameof(Pnpm));
     }
 
     private async Task<IEnumerable<DependencyResolutionResult>> Resolve(ResolveOptions resolveOptions, string baseDirectory, string relativeFilePath)

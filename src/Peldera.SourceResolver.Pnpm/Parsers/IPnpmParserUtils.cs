@@ -5,6 +5,6 @@ namespace Peldera.SourceResolver.Pnpm.Parsers;
 public interface IPnpmParserUtils
 {
     ResolvedDependencyV2 MapToDependency(string name, string parsedVersion, bool isDirect, bool dev, bool isPrivate, string resolvedUrl);
-    (string name, string version) ParsePnpmKey(string pnpmKey, float lockfileVersion);
-    string TrimPeerDeps(float lockfileVersion, string dPath);
+    (string name, string version) ParsePnpmKey(string pnpmKey, float lockFileVersion);
+    string TrimPeerDeps(float lockFileVersion, string dependencyPath);
 }

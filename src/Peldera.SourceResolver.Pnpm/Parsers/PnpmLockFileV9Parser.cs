@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Peldera.Infra;
+using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.Pnpm.Models;
 
@@ -18,7 +19,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
         ParseImportersSection(lockFile, rootDeps, rootDevDeps);
 
         var directProdKeys = new HashSet<string>();
-        var snapshotNodes = new Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2>();
+        var snapshotNodes = new Dictionary<string, ResolvedDependencyV2>();
         var snapshotByKey = new Dictionary<string, List<SnapshotInfo>>();
         ParseSnapshotsSection(dependencyResolutionService, lockFile, lockFileVersion, rootDevDeps, rootDeps, directProdKeys, snapshotByKey, snapshotNodes);
         LinkChildrenToParents(dependencyResolutionService, lockFile, lockFileVersion, snapshotNodes, snapshotByKey);
@@ -28,9 +29,9 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
 
     private static void ParseImportersSection(PnpmLockFile lockFile, Dictionary<string, List<string>> deps, Dictionary<string, List<string>> devDeps)
     {
-        foreach (var package in lockFile.Importers)
+        foreach (var importer in lockFile.Importers)
         {
-            foreach (var (name, info) in package.Value.Dependencies)
+            foreach (var (name, info) in importer.Value.Dependencies)
             {
                 if (!info.Version.IsNullOrEmpty())
                 {
@@ -39,7 +40,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
                 }
             }
 
-            foreach (var (name, info) in package.Value.DevDependencies)
+            foreach (var (name, info) in importer.Value.DevDependencies)
             {
                 if (!info.Version.IsNullOrEmpty())
                 {
@@ -57,7 +58,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
                                        Dictionary<string, List<string>> deps,
                                        HashSet<string> directProdKeys,
                                        Dictionary<string, List<SnapshotInfo>> snapshotByKey,
-                                       Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes)
+                                       Dictionary<string, ResolvedDependencyV2> snapshotNodes)
     {
         // An aliased dependency ("milli: npm:ms@2.1.3") has the real package's key as its version, in importers and snapshots alike.
         var devDepsVersions = devDeps.Values.SelectMany(versions => versions).ToHashSet();
@@ -100,7 +101,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
     private void LinkChildrenToParents(IDependencyResolutionService dependencyResolutionService,
                                        PnpmLockFile lockFile,
                                        float lockFileVersion,
-                                       Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes,
+                                       Dictionary<string, ResolvedDependencyV2> snapshotNodes,
                                        Dictionary<string, List<SnapshotInfo>> snapshotByKey)
     {
         foreach (var (key, snapshotInfo) in snapshotByKey.SelectMany(kvp => kvp.Value.Select(info => (kvp.Key, info))))
@@ -121,25 +122,25 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
 
     private void PropagateIsDevelopmentStatus(Dictionary<string, PackageInfo> packages,
                                               Dictionary<string, List<SnapshotInfo>> snapshotByKey,
-                                              Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes,
-                                              float lockfileVersion,
+                                              Dictionary<string, ResolvedDependencyV2> snapshotNodes,
+                                              float lockFileVersion,
                                               IDependencyResolutionService dependencyResolutionService,
                                               HashSet<string> directProdKeys,
                                               bool isDev)
     {
-        var queue = new Queue<Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2>(snapshotNodes.Values.Where(node => node.IsDirect && node.IsDevelopment == isDev));
+        var queue = new Queue<ResolvedDependencyV2>(snapshotNodes.Values.Where(node => node.IsDirect && node.IsDevelopment == isDev));
         var visited = new HashSet<string>();
 
         while (queue.Count > 0)
         {
             var node = queue.Dequeue();
-            var pnpmKey = ResolveNodeKey(node.Id.Name, node.Id.Version);
-            if (!visited.Add(pnpmKey) || !snapshotByKey.TryGetValue(pnpmKey, out var snapshotInfos))
+            var nodeKey = ResolveNodeKey(node.Id.Name, node.Id.Version);
+            if (!visited.Add(nodeKey) || !snapshotByKey.TryGetValue(nodeKey, out var snapshotInfos))
                 continue;
 
             foreach (var dep in snapshotInfos.SelectMany(info => info.Dependencies.EmptyIfNull().Concat(info.OptionalDependencies)))
             {
-                var trimmedVersion = parserUtils.TrimPeerDeps(lockfileVersion, dep.Value);
+                var trimmedVersion = parserUtils.TrimPeerDeps(lockFileVersion, dep.Value);
                 var version = ResolveVersion(packages, dep.Key, trimmedVersion);
                 var childKey = ResolveChildKey(snapshotNodes, dep.Key, version);
                 if (isDev && directProdKeys.Contains(childKey))
@@ -159,7 +160,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
         }
     }
 
-    private void AddChildRelationships(Dictionary<string, PackageInfo> packages, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2 parentNode, float lockFileVersion, Dictionary<string, string> deps, Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes, IDependencyResolutionService dependencyResolutionService)
+    private void AddChildRelationships(Dictionary<string, PackageInfo> packages, ResolvedDependencyV2 parentNode, float lockFileVersion, Dictionary<string, string> deps, Dictionary<string, ResolvedDependencyV2> snapshotNodes, IDependencyResolutionService dependencyResolutionService)
     {
         foreach (var (depName, depVersion) in deps)
         {
@@ -178,7 +179,7 @@ public sealed class PnpmLockFileV9Parser(IPnpmParserUtils parserUtils) : IParsin
         return packages.TryGetValue(key, out var package) && !package.Version.IsNullOrEmpty() ? package.Version : snapshotVersion;
     }
 
-    private static string ResolveChildKey(Dictionary<string, Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyV2> snapshotNodes, string name, string version) =>
+    private static string ResolveChildKey(Dictionary<string, ResolvedDependencyV2> snapshotNodes, string name, string version) =>
         snapshotNodes.ContainsKey(version) ? version : ResolveNodeKey(name, version);
 
     private static string ResolveNodeKey(string name, string version) => $"{name}@{version}";

@@ -18,14 +18,14 @@ public sealed class PnpmParserUtils : IPnpmParserUtils
         return new ResolvedDependencyV2(Guid.NewGuid(), name, parsedVersion, isDirect, dev, ResolvingModuleType.NodeModule, isOptional: false, isBundled: false, additionalData, childDependencies: null, resolutionContext: null, isPrivate: isPrivate, isStandardProcessed: false, isResultProcessed: false);
     }
 
-    public (string name, string version) ParsePnpmKey(string pnpmKey, float lockfileVersion)
+    public (string name, string version) ParsePnpmKey(string pnpmKey, float lockFileVersion)
     {
-        var trimmedRegistry = TrimRegistry(pnpmKey, lockfileVersion);
-        var (scope, dPath) = SeparateScope(trimmedRegistry);
-        var (name, dPathWithoutName) = SeparateName(lockfileVersion, dPath);
+        var trimmedRegistry = TrimRegistry(pnpmKey, lockFileVersion);
+        var (scope, dependencyPath) = SeparateScope(trimmedRegistry);
+        var (name, pathWithoutName) = SeparateName(lockFileVersion, dependencyPath);
 
         name = scope == string.Empty ? name : $"{scope}/{name}";
-        var version = TrimPeerDeps(lockfileVersion, dPathWithoutName);
+        var version = TrimPeerDeps(lockFileVersion, pathWithoutName);
         return (name, version);
     }
 
@@ -33,19 +33,19 @@ public sealed class PnpmParserUtils : IPnpmParserUtils
     /// Peer dependencies can be not exact, and should be trimmed to be used as a version part in pnpm snapshot key
     /// Only the exact peer dependencies with version are stored on package level
     /// </summary>
-    public string TrimPeerDeps(float lockfileVersion, string dPath)
+    public string TrimPeerDeps(float lockFileVersion, string dependencyPath)
     {
-        var peerSplitter = lockfileVersion < 6.0f ? "_" : "(";
-        return dPath.Split(peerSplitter)[0];
+        var peerSplitter = lockFileVersion < 6.0f ? "_" : "(";
+        return dependencyPath.Split(peerSplitter)[0];
     }
 
     /// <summary>
     /// Registry does not matter to match packages
     /// </summary>
-    private string TrimRegistry(string pnpmKey, float lockfileVersion)
+    private string TrimRegistry(string pnpmKey, float lockFileVersion)
     {
         var trimmedRegistry = pnpmKey;
-        if (lockfileVersion < 9.0d)
+        if (lockFileVersion < 9.0f)
         {
             var split = pnpmKey.Split("/", 2);
             if (split.Length == 2)
@@ -57,25 +57,25 @@ public sealed class PnpmParserUtils : IPnpmParserUtils
         return trimmedRegistry;
     }
 
-    private (string name, string dPath) SeparateName(float lockfileVersion, string dPath)
+    private (string name, string dependencyPath) SeparateName(float lockFileVersion, string dependencyPath)
     {
-        var splitter = lockfileVersion < 6.0f ? "/" : "@";
-        var split = dPath.Split(splitter);
+        var splitter = lockFileVersion < 6.0f ? "/" : "@";
+        var split = dependencyPath.Split(splitter);
         var name = split[0];
-        dPath = split[1];
-        return (name, dPath);
+        dependencyPath = split[1];
+        return (name, dependencyPath);
     }
 
-    private (string scope, string dPath) SeparateScope(string dPath)
+    private (string scope, string dependencyPath) SeparateScope(string dependencyPath)
     {
         var scope = "";
-        if (dPath.StartsWith("@"))
+        if (dependencyPath.StartsWith("@"))
         {
-            var split = dPath.Split("/", 2);
+            var split = dependencyPath.Split("/", 2);
             scope = split[0];
-            dPath = split[1];
+            dependencyPath = split[1];
         }
 
-        return (scope, dPath);
+        return (scope, dependencyPath);
     }
 }
