@@ -1,6 +1,6 @@
 namespace Peldera.SourceResolver.RubyGems;
 
 /// <summary>
-/// Marks the RubyGems part for the registrar's type scan.
+/// Marks the RubyGems namespace for the registrar's type scan.
 /// </summary>
 internal interface IAssemblyAnchor;

@@ -46,7 +46,7 @@ public sealed class RubyGemsDependencyResolver : IDependencyResolver
     public Task<IEnumerable<DependencyResolutionResult>> ResolveDependencies(string baseDirectory, string relativeFilePath, ResolveOptions resolveOptions)
     {
         return _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(() => Resolve(resolveOptions, baseDirectory, relativeFilePath),
-            "DependencyResolver", relativeFilePath, nameof(RubyGems));
+            MetricNames.DependencyResolverTime, relativeFilePath, nameof(RubyGems));
     }
 
     private async Task<IEnumerable<DependencyResolutionResult>> Resolve(ResolveOptions resolveOptions, string baseDirectory, string relativeFilePath)
@@ -112,10 +112,10 @@ public sealed class RubyGemsDependencyResolver : IDependencyResolver
 
             var manifestLockFile = _fileSystem.Path.GetRandomFileName();
 
-            var bundlerLockCommand = await _commandExecutorService.RunLockCreationCommand(workingDirectory, relativeFilePath, manifestLockFile);
-            if (!bundlerLockCommand.Success)
+            var bundlerLockResult = await _commandExecutorService.RunLockCreationCommand(workingDirectory, relativeFilePath, manifestLockFile);
+            if (!bundlerLockResult.Success)
             {
-                return FailBundlerLockCommand(bundlerLockCommand, relativeFilePath);
+                return FailBundlerLockCommand(bundlerLockResult, relativeFilePath);
             }
 
             var manifestLockFilePath = _fileSystem.Path.Combine(Path.GetDirectoryName(fullManifestPath) ?? string.Empty, manifestLockFile);

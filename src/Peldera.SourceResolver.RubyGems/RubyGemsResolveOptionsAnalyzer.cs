@@ -40,14 +40,14 @@ public sealed class RubyGemsResolveOptionsAnalyzer : IResolveOptionsAnalyzer
     {
         var telemetryProperties = new Dictionary<string, string> { { "PackageManager", "RubyGems" } };
         return await _executionTimeCollector.CollectExecutionTimeForPackageManagerAsync(() => GenerateResolveOptionsAnalyzer(relativeFilePaths, baseDirectory),
-            "ResolveOptionsAnalyzerPM",
+            MetricNames.PackageManagerResolveOptionsAnalyzerTime,
             telemetryProperties);
     }
 
     private async Task<DependencyResolutionConfiguration> GenerateResolveOptionsAnalyzer(IEnumerable<string> relativeFilePaths, string baseDirectory)
     {
-        var resolutionSolutionOptions = new DependencyResolutionConfiguration();
-        var additionalFilesToScan = new List<string>();
+        var resolutionConfiguration = new DependencyResolutionConfiguration();
+        var lockFilesRelativePaths = new List<string>();
 
         var manifestFilesRelativePaths = GetManifestsFilesRelativePaths(relativeFilePaths);
 
@@ -58,9 +58,9 @@ public sealed class RubyGemsResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var fullManifestPath = _fileSystem.Path.Combine(baseDirectory, manifestFileRelativePath);
                 var lockFileFullPath = GetLockFileFullPath(fullManifestPath);
                 
-                if (!EnumerableExtensions.IsNullOrEmpty(lockFileFullPath))
+                if (!lockFileFullPath.IsNullOrEmpty())
                 {
-                    additionalFilesToScan.Add(_fileSystem.Path.GetRelativePath(baseDirectory, lockFileFullPath!));
+                    lockFilesRelativePaths.Add(_fileSystem.Path.GetRelativePath(baseDirectory, lockFileFullPath!));
                 }
                 var shouldNotBeResolved = fullManifestPath == lockFileFullPath;
 
@@ -68,12 +68,12 @@ public sealed class RubyGemsResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 {
                     ExecutionEnvironment = ExecutionEnvironment.RubyGems
                 };
-                resolutionSolutionOptions.FileResolveConfigurations.Add(manifestFileRelativePath, resolveOptions);
+                resolutionConfiguration.FileResolveConfigurations.Add(manifestFileRelativePath, resolveOptions);
 
                 var configurationFileRelativePath = GetBundleConfigFileRelativePath(baseDirectory, fullManifestPath);
                 if (!string.IsNullOrEmpty(configurationFileRelativePath))
                 {
-                    resolutionSolutionOptions.ConfigurationFiles.Add(configurationFileRelativePath);
+                    resolutionConfiguration.ConfigurationFiles.Add(configurationFileRelativePath);
                 }
             }
             catch (Exception e)
@@ -82,9 +82,9 @@ public sealed class RubyGemsResolveOptionsAnalyzer : IResolveOptionsAnalyzer
             }
         }
 
-        var manifestFilesRelativePathsWithDepFiles = Enumerable.Concat(Enumerable.Concat(manifestFilesRelativePaths, additionalFilesToScan), resolutionSolutionOptions.ConfigurationFiles);
-        await _storeScanFiles.Store(baseDirectory, _scanArguments, manifestFilesRelativePathsWithDepFiles);
-        return resolutionSolutionOptions;
+        var filesToStore = manifestFilesRelativePaths.Concat(lockFilesRelativePaths).Concat(resolutionConfiguration.ConfigurationFiles);
+        await _storeScanFiles.Store(baseDirectory, _scanArguments, filesToStore);
+        return resolutionConfiguration;
     }
 
     private IEnumerable<string> GetManifestsFilesRelativePaths(IEnumerable<string> relativeFilePaths)

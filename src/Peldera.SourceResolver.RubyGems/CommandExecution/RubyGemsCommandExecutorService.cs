@@ -46,13 +46,13 @@ internal sealed class RubyGemsCommandExecutorService : IRubyGemsCommandExecutorS
         var bundlerOutput = await GetToolVersionOutput(executionEnvironment, PackageManager, BundlerVersionCommand);
         var rubyOutput = await GetToolVersionOutput(executionEnvironment, Language, RubyVersionCommand);
 
-        var bundlerInfo = bundlerOutput is null ? string.Empty :
+        var bundlerVersion = bundlerOutput is null ? string.Empty :
             ToolVersionParser.ParseToolVersion(_logger, PackageManager, bundlerOutput, ParseBundlerVersionRegex);
-        var rubyInfo = rubyOutput is null ? string.Empty :
+        var rubyVersion = rubyOutput is null ? string.Empty :
             ToolVersionParser.ParseToolVersion(_logger, Language, rubyOutput, ParseRubyVersionRegex);
 
-        return ExecutionEnvironmentInfo.Empty.WithPackageManagerInfo(PackageManager, bundlerInfo)
-            .WithLanguageInfo(Language, rubyInfo);
+        return ExecutionEnvironmentInfo.Empty.WithPackageManagerInfo(PackageManager, bundlerVersion)
+            .WithLanguageInfo(Language, rubyVersion);
     }
 
     private async Task<string> GetToolVersionOutput(ExecutionEnvironment executionEnvironment, string tool, string command)

@@ -4,9 +4,9 @@ public static class LockFileOptionsExtensions
 {
     public static string? GetKeyOrDefault(
         this IDictionary<string, IList<string>> options,
-        params string[] key)
+        params string[] keys)
     {
-        var listValues = key.Where(options.ContainsKey)
+        var listValues = keys.Where(options.ContainsKey)
             .Select(k => options[k])
             .FirstOrDefault();
 
