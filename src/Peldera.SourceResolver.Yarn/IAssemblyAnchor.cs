@@ -1,6 +1,6 @@
 namespace Peldera.SourceResolver.Yarn;
 
 /// <summary>
-/// Marks the yarn part for the registrar's type scan.
+/// Marks the yarn namespace for the registrar's type scan.
 /// </summary>
 internal interface IAssemblyAnchor;

@@ -55,7 +55,7 @@ public sealed class YarnDependencyResolver : IDependencyResolver
     public Task<IEnumerable<DependencyResolutionResult>> ResolveDependencies(string baseDirectory, string relativeFilePath, ResolveOptions resolveOptions)
     {
         return _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(() => Resolve(resolveOptions, baseDirectory, relativeFilePath),
-            "DependencyResolver", relativeFilePath, nameof(Yarn));
+            MetricNames.DependencyResolverTime, relativeFilePath, nameof(Yarn));
     }
 
     private async Task<IEnumerable<DependencyResolutionResult>> Resolve(ResolveOptions resolveOptions, string baseDirectory, string relativeFilePath)

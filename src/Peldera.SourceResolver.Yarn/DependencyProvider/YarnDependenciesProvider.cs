@@ -51,10 +51,10 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
     {
         Ensure.NotNullOrWhitespace(nameof(dirPath), dirPath);
 
-        var lockFilePath = _fileSystem.Path.Combine(dirPath, "yarn.lock");
+        var lockFilePath = _fileSystem.Path.Combine(dirPath, Constants.LockFileName);
         var dependencies = await _yarnLockStrategy.ParseFile(lockFilePath);
 
-        var packageJsonString = await _fileSystem.ReadFileAsync(_fileSystem.Path.Combine(dirPath, "package.json"), _logger, _cancellationToken.ScanCombinedCancellationToken);
+        var packageJsonString = await _fileSystem.ReadFileAsync(_fileSystem.Path.Combine(dirPath, Constants.ManifestFileName), _logger, _cancellationToken.ScanCombinedCancellationToken);
         var packageJson = _jsonParser.ParseString<PackageJsonDto>(packageJsonString);
         var (prodKeys, devKeys) = GetPackageKeys(packageJson, workspacesFiles);
 
@@ -162,29 +162,29 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
             sourcesExclusionPaths: null
         );
 
-        IEnumerable<ResolvedDependencyV2>? childrenRode = AddChildDependencies(resolvedDependency, yarnDependencyValue.AllDependencies, lockDependencies);
+        IEnumerable<ResolvedDependencyV2>? children = AddChildDependencies(resolvedDependency, yarnDependencyValue.AllDependencies, lockDependencies);
 
         dependencyResolutionService.AddDependency(resolvedDependency);
 
-        foreach (var childDependency in childrenRode.EmptyIfNull())
+        foreach (var childDependency in children.EmptyIfNull())
             dependencyResolutionService.AddChildDependency(resolvedDependency, childDependency);
     }
 
-    private IEnumerable<ResolvedDependencyV2>? AddChildDependencies(ResolvedDependencyV2 parent, IEnumerable<string>? valueDependencies, Dictionary<string, YarnPackageLockDependency> lockDependencies)
+    private IEnumerable<ResolvedDependencyV2>? AddChildDependencies(ResolvedDependencyV2 parent, IEnumerable<string>? childKeys, Dictionary<string, YarnPackageLockDependency> lockDependencies)
     {
-        List<ResolvedDependencyV2> childrenRode = [];
+        List<ResolvedDependencyV2> children = [];
 
-        foreach (var valueDependency in valueDependencies.EmptyIfNull())
+        foreach (var childKey in childKeys.EmptyIfNull())
         {
-            (string fullDependency, string name) = SearchLockDependencies(lockDependencies, valueDependency);
+            (string lockKey, string name) = SearchLockDependencies(lockDependencies, childKey);
 
-            if (string.IsNullOrEmpty(fullDependency))
+            if (string.IsNullOrEmpty(lockKey))
                 continue;
 
             if (string.IsNullOrEmpty(name))
                 return null;
 
-            var dependency = lockDependencies[fullDependency];
+            var dependency = lockDependencies[lockKey];
             string resolvedUrl = string.Empty;
             if (dependency.Resolved != null)
             {
@@ -194,11 +194,11 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
             var allDependencies = dependency.AllDependencies?
                 .Select(dep =>
                 {
-                    (string fullDependency, string name) = SearchLockDependencies(lockDependencies, dep);
+                    (string lockKey, string name) = SearchLockDependencies(lockDependencies, dep);
 
-                    if (!string.IsNullOrEmpty(fullDependency))
+                    if (!string.IsNullOrEmpty(lockKey))
                     {
-                        string version = lockDependencies[fullDependency].Version;
+                        string version = lockDependencies[lockKey].Version;
                         return new ResolvedDependencyId(name, version);
                     }
 
@@ -220,15 +220,15 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
                 sourcesExclusionPaths: null
             );
 
-            childrenRode.Add(childDependency);
+            children.Add(childDependency);
 
             parent.Children.Add(new ResolvedDependencyId(name, dependency.Version));
         }
 
-        return childrenRode;
+        return children;
     }
 
-    internal static (string fullDependency, string name) SearchLockDependencies(Dictionary<string, YarnPackageLockDependency> lockDependencies, string dep)
+    internal static (string lockKey, string name) SearchLockDependencies(Dictionary<string, YarnPackageLockDependency> lockDependencies, string dep)
     {
         var searchResult = lockDependencies.Keys.FirstOrDefault(k => k.Split(", ").Contains(dep));
         if (TryGetNameFromKey(dep, out var name) && string.IsNullOrEmpty(searchResult))
@@ -241,8 +241,8 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
 
     private static bool TryGetNameFromKey(string yarnDependencyKey, out string? name)
     {
-        var packageKeyWithoutRanges = yarnDependencyKey.Split(", ").First();
-        var match = PackageKeyRegex.Match(packageKeyWithoutRanges);
+        var firstPackageKey = yarnDependencyKey.Split(", ").First();
+        var match = PackageKeyRegex.Match(firstPackageKey);
         name = match.Groups["package"].Value;
         return match.Success;
     }

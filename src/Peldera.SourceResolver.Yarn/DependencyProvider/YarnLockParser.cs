@@ -19,15 +19,15 @@ public sealed class YarnLockParser : IYarnLockParser
 
     public async Task<bool> ValidateFile(string lockFilePath)
     {
-        await using var fss = _fileSystem.File.OpenRead(lockFilePath);
-        using var r = new StreamReader(fss);
+        await using var stream = _fileSystem.File.OpenRead(lockFilePath);
+        using var reader = new StreamReader(stream);
 
         var cancellationToken = _cancellationTokenProvider.GetScanCancellationToken().ScanCombinedCancellationToken;
 
-        var firstLine = await r.ReadLineAsync(cancellationToken);
+        var firstLine = await reader.ReadLineAsync(cancellationToken);
         if (firstLine == null) return false;
 
-        var yarnVersionString = await r.ReadLineAsync(cancellationToken);
+        var yarnVersionString = await reader.ReadLineAsync(cancellationToken);
         if (yarnVersionString == null) return false;
         if (!yarnVersionString.Equals("# yarn lockfile v1")) return false;
         return true;
@@ -35,17 +35,17 @@ public sealed class YarnLockParser : IYarnLockParser
 
     public async Task<Dictionary<string, YarnPackageLockDependency>> ParseFile(string lockFilePath)
     {
-        await using var fss = _fileSystem.File.OpenRead(lockFilePath);
-        using var r = new StreamReader(fss);
+        await using var stream = _fileSystem.File.OpenRead(lockFilePath);
+        using var reader = new StreamReader(stream);
 
         var cancellationToken = _cancellationTokenProvider.GetScanCancellationToken().ScanCombinedCancellationToken;
 
-        await r.ReadLineAsync(cancellationToken);
-        await r.ReadLineAsync(cancellationToken);
+        await reader.ReadLineAsync(cancellationToken);
+        await reader.ReadLineAsync(cancellationToken);
 
         var packages = new Dictionary<string, YarnPackageLockDependency>();
         var packageInfo = new List<string>();
-        while (await r.ReadLineAsync(cancellationToken) is { } line)
+        while (await reader.ReadLineAsync(cancellationToken) is { } line)
         {
             if (line == string.Empty)
             {
@@ -99,15 +99,15 @@ public sealed class YarnLockParser : IYarnLockParser
             }
             else if (currentRow.StartsWith("  dependencies:"))
             {
-                var paragraphs = packageRows.Skip(i + 1).ToList();
-                packageItem.Dependencies = ParseDependencies(paragraphs);
+                var followingRows = packageRows.Skip(i + 1).ToList();
+                packageItem.Dependencies = ParseDependencies(followingRows);
                 if (packageItem.Dependencies != null)
                     i += packageItem.Dependencies.Count;
             }
             else if (currentRow.StartsWith("  optionalDependencies:"))
             {
-                var paragraphs = packageRows.Skip(i + 1).ToList();
-                packageItem.OptionalDependencies = ParseDependencies(paragraphs);
+                var followingRows = packageRows.Skip(i + 1).ToList();
+                packageItem.OptionalDependencies = ParseDependencies(followingRows);
                 if (packageItem.OptionalDependencies != null)
                     i += packageItem.OptionalDependencies.Count;
             }
@@ -118,17 +118,17 @@ public sealed class YarnLockParser : IYarnLockParser
 
     private static List<string> ParseDependencies(IList<string> packageRows)
     {
-        var returnList = new List<string>();
+        var dependencies = new List<string>();
         foreach (var row in packageRows)
         {
             if (!row.StartsWith("    "))
             {
-                return returnList;
+                return dependencies;
             }
 
-            returnList.Add(Regex.Replace(row, PackageVersionChildPattern, PackageVersionChildReplacePattern, RegexOptions.Compiled).Trim());
+            dependencies.Add(Regex.Replace(row, PackageVersionChildPattern, PackageVersionChildReplacePattern, RegexOptions.Compiled).Trim());
         }
 
-        return returnList;
+        return dependencies;
     }
 }

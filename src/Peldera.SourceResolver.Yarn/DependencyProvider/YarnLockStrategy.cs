@@ -3,11 +3,11 @@ using System.Collections.Generic;
 namespace Peldera.SourceResolver.Yarn.DependencyProvider;
 
 public sealed class YarnLockStrategy(
-    IEnumerable<IYarnLockParser> yarnLockParser) : IYarnLockStrategy
+    IEnumerable<IYarnLockParser> yarnLockParsers) : IYarnLockStrategy
 {
     public async Task<Dictionary<string, YarnPackageLockDependency>> ParseFile(string lockFilePath)
     {
-        foreach (var parser in yarnLockParser)
+        foreach (var parser in yarnLockParsers)
         {
             if (await parser.ValidateFile(lockFilePath))
                 return await parser.ParseFile(lockFilePath);
